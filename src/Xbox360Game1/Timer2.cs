@@ -1,0 +1,189 @@
+#region Using Statements
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+#endregion
+
+namespace Xbox360Game1
+{
+    /// <summary>
+    /// Timers are run from the game loop through actionTimer, once per frame, not by their own
+    /// clock.
+    /// </summary>
+    public static class Timer2
+    {
+        private static List<ourStuff> ourTimers = new List<ourStuff>();
+
+        public static Exception exc = null;
+
+        private static bool get = false;
+        private static bool pause = false;
+        private static bool resume = false;
+        private static bool kill = false;
+        private static int theTime = 0;
+
+        public static Timer3 ourTimer;
+
+        private struct ourStuff
+        {
+            public Timer3 theTimer;
+            public bool enabled;
+
+            /// <summary>
+            /// enabled stays false until TimerPause records a state, so TimerResume with no earlier
+            /// TimerPause turns every timer off.
+            /// </summary>
+            public ourStuff(int interval)
+            {
+                theTimer = new Timer3(interval);
+                enabled = false;
+            }
+        }
+
+        public static bool threadSwitch = false;
+
+        private static Timer3 theTimer;
+
+        public static void actionTimer(GameTime gameTime)
+        {
+            try
+            {
+                for (int i = 0; i < ourTimers.Count; i++)
+                {
+                    threadSwitch = true;
+                    // List timers are skipped while the profile is paused. ourTimer ignores the
+                    // pause, is checked once per list entry each frame, and never runs while the
+                    // list is empty.
+                    if (ourTimers[i].theTimer.Enabled && ourTimers[i].theTimer.sender2 != null && profile.isPaused == false)
+                        ourTimers[i].theTimer.doStuff(gameTime);
+                    if (ourTimer.Enabled && ourTimer.sender2 != null)
+                        ourTimer.doStuff(gameTime);
+                    threadSwitch = false;
+
+                    // Requests are serviced only inside this loop, so none are handled while the
+                    // list is empty.
+                    if (get == true)
+                    {
+                        theTimer = TimerGet2(theTime);
+                        get = false;
+                    }
+                    if (pause == true)
+                    {
+                        TimerPause2();
+                        pause = false;
+                    }
+                    if (resume == true)
+                    {
+                        TimerResume2();
+                        resume = false;
+                    }
+                    if (kill == true)
+                    {
+                        TimerKill2();
+                        kill = false;
+                    }
+
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        public static Timer3 TimerGet2(int interval)
+        {
+            theTime = interval;
+            get = true;
+            while (get == true) { }
+
+            return theTimer;
+                
+        }
+
+        public static Timer3 TimerGet(int interval)
+        {
+            // Each call adds a new entry that stays in the list until TimerKill, even if the
+            // caller drops it.
+            ourTimers.Add(new ourStuff(interval));
+            return ourTimers[ourTimers.Count - 1].theTimer;
+        }
+
+        public static void TimerPause2()
+        {
+            pause = true;
+            while (pause == true) { }
+
+        }
+
+        public static void TimerPause()
+        {
+            try
+            {
+                for (int i = 0; i < ourTimers.Count; i++)
+                {
+                    // ourStuff is a struct, so the entry is copied, changed and written back;
+                    // changing ourTimers[i].enabled in place would not compile.
+                    ourStuff temp = ourTimers[i];
+                    // Recording Enabled before Stop lets TimerResume restart only timers that were
+                    // running.
+                    temp.enabled = ourTimers[i].theTimer.Enabled;
+                    temp.theTimer.Stop();
+                    ourTimers[i] = temp;
+                }
+            }
+            catch
+            {
+                
+            }
+        }
+
+        public static void TimerResume2()
+        {
+            resume = true;
+            while (resume == true) { }
+
+        }
+
+        public static void TimerResume()
+        {
+            try
+            {
+                for (int i = 0; i < ourTimers.Count; i++)
+                {
+                    ourStuff temp = ourTimers[i];
+                    temp.theTimer.Enabled = temp.enabled;
+                    ourTimers[i] = temp;
+                }
+            }
+            catch
+            {
+                
+            }
+        }
+
+        public static void TimerKill2()
+        {
+            kill = true;
+            while (kill == true) { }
+
+        }
+
+        public static void TimerKill()
+        {
+            try
+            {
+                // Walking backwards keeps RemoveAt from shifting entries not yet visited.
+                for (int i = ourTimers.Count - 1; i >= 0; i--)
+                {
+                    ourTimers[i].theTimer.Dispose();
+                    ourTimers.RemoveAt(i);
+                }
+            }
+            catch
+            {
+                
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using InnovationEngine;
+using JigLibX.Geometry;
+using JigLibX.Utils;
+
+namespace Xbox360Game1
+{
+    /// <summary>
+    /// targets and names are separate arrays, presumably paired by index; nothing here keeps their
+    /// lengths equal.
+    /// </summary>
+    internal struct tempSt
+    {
+        public int[] targets;
+        public string[] names;
+    }
+}

@@ -303,9 +303,8 @@ namespace FighterGame
            public int EXP;
         }
 
-        DepthStencilBuffer Statustexture_DepthStencilBuffer;
-        DepthStencilBuffer Paneltexture_DepthStencilBuffer;
-        DepthStencilBuffer old;
+        // 3.1 drew additive passes as SourceAlpha/One; BasicEffect output is premultiplied now, so One/One.
+        static readonly BlendState AdditiveOneOne = new BlendState { ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One, ColorDestinationBlend = Blend.One, AlphaDestinationBlend = Blend.One };
 
         int draw_levelpanel_triger;
 
@@ -850,11 +849,11 @@ namespace FighterGame
             show_signin=false;
 
             // Twenty full-screen targets form a chain of past frames used by the turn effect.
-            // Their depth buffers are created lazily in the first Draw.
+            // Each carries its own depth buffer.
             renderTarget = new RenderTarget2D[20];
             for (int i = 0; i < renderTarget.Length; i++)
             {
-                renderTarget[i] = new RenderTarget2D(graphics.GraphicsDevice, 1280, 720, 0, SurfaceFormat.Color);
+                renderTarget[i] = new RenderTarget2D(graphics.GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
 
 
 
@@ -867,7 +866,7 @@ namespace FighterGame
 
             // This off-screen 450x450 texture holds the status panel. It is then mapped onto
             // status_model in 3D.
-            Status_texture = new RenderTarget2D(graphics.GraphicsDevice, 450, 450, 0, SurfaceFormat.Color);
+            Status_texture = new RenderTarget2D(graphics.GraphicsDevice, 450, 450, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
             status_model = new Figure(Content.Load<Model>("status_model"));
             status_model.ScaleY = 2;
             status_model.ScaleZ = 2;
@@ -885,13 +884,10 @@ namespace FighterGame
             status_cover.ScaleX = 5.5f;
             status_cover.ScaleY = 1.6f;
 
-            // A render target bigger or differently sized than the back buffer needs its own depth
-            // buffer. Draw swaps it in while rendering to Status_texture.
-            Statustexture_DepthStencilBuffer = GfxComponent.CreateDepthStencil(Status_texture, DepthFormat.Depth24Stencil8Single);//深度バッファ
 
             // The tile info panel is drawn to this 500x300 texture and then mapped onto
             // panel_model.
-            Panel_Status_texture = new RenderTarget2D(graphics.GraphicsDevice, 500, 300, 0, SurfaceFormat.Color);
+            Panel_Status_texture = new RenderTarget2D(graphics.GraphicsDevice, 500, 300, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
             panel_model = new Figure(Content.Load<Model>("status_model"));
             panel_model.ScaleX *= 2;
             panel_model.ScaleZ *= 1.2f;
@@ -901,7 +897,6 @@ namespace FighterGame
             panel_model.PositionZ = -0.8f;
             panel_model.Use_defaultlight = false;
             panel_model.Alpha = 1.0f;
-            Paneltexture_DepthStencilBuffer = GfxComponent.CreateDepthStencil(Panel_Status_texture, DepthFormat.Depth24Stencil8Single);//深度バッファ
 
             audiomaster = new AudioMaster();
 
@@ -2406,35 +2401,28 @@ namespace FighterGame
             spriteBatch.Begin();
 
 
-            // The off-screen targets need their own same-size depth buffers. The back buffer's
-            // buffer is saved and restored after each.
-            old = GraphicsDevice.DepthStencilBuffer;
-            GraphicsDevice.DepthStencilBuffer = Statustexture_DepthStencilBuffer;
-            graphics.GraphicsDevice.SetRenderTarget(0, Status_texture);
+            graphics.GraphicsDevice.SetRenderTarget(Status_texture);
             graphics.GraphicsDevice.Clear(new Color((byte)(100), (byte)(100), (byte)(100), (byte)(0))); //背景色
 
 
             Draw_Status(0, 0);
             spriteBatch.End();
-            GraphicsDevice.DepthStencilBuffer = old;
 
 
 
             spriteBatch.Begin();
-            GraphicsDevice.DepthStencilBuffer = Paneltexture_DepthStencilBuffer;
-            graphics.GraphicsDevice.SetRenderTarget(0, Panel_Status_texture);
+            graphics.GraphicsDevice.SetRenderTarget(Panel_Status_texture);
             graphics.GraphicsDevice.Clear(new Color((byte)(100), (byte)(100), (byte)(100), (byte)(0))); //背景色
 
 
             Draw_panel_info(0, 20);
             spriteBatch.End();
-            GraphicsDevice.DepthStencilBuffer = old;
 
 
 
 
             // Rendering to the back buffer resumes here.
-            graphics.GraphicsDevice.SetRenderTarget(0, null);
+            graphics.GraphicsDevice.SetRenderTarget(null);
 
             // During a turn change, each of the 20 targets copies its predecessor (19 from 18 down
             // to 1 from 0), and then target 0 is bound for this frame's scene. The chain holds up
@@ -2445,19 +2433,18 @@ namespace FighterGame
                 {
 
 
-                    graphics.GraphicsDevice.SetRenderTarget(0, renderTarget[i]);
+                    graphics.GraphicsDevice.SetRenderTarget(renderTarget[i]);
                     spriteBatch.Begin();
                     graphics.GraphicsDevice.Clear(new Color((byte)(100), (byte)(100), (byte)(100), (byte)(0))); //背景色
 
-                    spriteBatch.Draw(renderTarget[i - 1].GetTexture(), new Rectangle(0, 0, 1280, 720), Color.White);
+                    spriteBatch.Draw(renderTarget[i - 1], new Rectangle(0, 0, 1280, 720), Color.White);
                     spriteBatch.End();
 
                 }
-                graphics.GraphicsDevice.SetRenderTarget(0, renderTarget[0]);
+                graphics.GraphicsDevice.SetRenderTarget(renderTarget[0]);
             }
 
-            // On the first frame only, each history target gets a depth buffer and is cleared. The
-            // back buffer's depth buffer is restored afterward.
+            // On the first frame only, each history target is cleared.
             if (!bulaready)
             {
                 
@@ -2465,12 +2452,10 @@ namespace FighterGame
 
                     for (int ccstage = 0; ccstage < renderTarget.Length; ccstage++)
                     {
-                        GraphicsDevice.DepthStencilBuffer = GfxComponent.CreateDepthStencil(renderTarget[ccstage], DepthFormat.Depth24Stencil8Single);
-                        graphics.GraphicsDevice.SetRenderTarget(0, renderTarget[ccstage]);
+                        graphics.GraphicsDevice.SetRenderTarget(renderTarget[ccstage]);
                         graphics.GraphicsDevice.Clear(new Color((byte)(100), (byte)(100), (byte)(100), (byte)(0))); //背景色
                     }
-                    graphics.GraphicsDevice.SetRenderTarget(0, null);
-                    GraphicsDevice.DepthStencilBuffer = old;
+                    graphics.GraphicsDevice.SetRenderTarget(null);
                     bulaready = true;
 
             }
@@ -2593,8 +2578,8 @@ namespace FighterGame
                     spriteBatch.End();
                     // Snow and the background hexes are drawn additively without depth. Blending
                     // and depth are then restored before the solid board.
-                    GraphicsDevice.RenderState.DestinationBlend = Blend.One;
-                    GraphicsDevice.RenderState.DepthBufferEnable = false;
+                    GraphicsDevice.BlendState = AdditiveOneOne;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.None;
                     Snoweffect.Draw(camera);
                     //背景陣地の更新（描画）＆ロード
 
@@ -2603,8 +2588,8 @@ namespace FighterGame
                         BackGround_Tile[i].Alpha = 0.10f + 0.05f * (float)Math.Sin(Background_alpha);
                         BackGround_Tile[i].Draw(camera);
                     }
-                    GraphicsDevice.RenderState.DepthBufferEnable = true; 
-                    GraphicsDevice.RenderState.DestinationBlend = Blend.Zero;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.Default; 
+                    GraphicsDevice.BlendState = BlendState.Opaque;
                     //タイル
                     for (int i = 0; i < tile.Length; i++)
                     {
@@ -2621,8 +2606,8 @@ namespace FighterGame
                         }
 
                     }
-                    GraphicsDevice.RenderState.DepthBufferEnable = false;
-                    GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.None;
+                    GraphicsDevice.BlendState = AdditiveOneOne;
                     for (int i = 0; i < particleEffect.Length; i++)
                     {
                         particleEffect[i].Draw(camera);
@@ -2672,7 +2657,7 @@ namespace FighterGame
                             {
                                 panel_model.PositionZ = 2.5f;
                             }
-                            panel_model.Draw(camera, Panel_Status_texture.GetTexture());
+                            panel_model.Draw(camera, Panel_Status_texture);
 
                         }
 
@@ -2703,7 +2688,7 @@ namespace FighterGame
                             status_model.Alpha *= 1.2f;
                         }
 
-                        status_model.Draw(camera, Status_texture.GetTexture());
+                        status_model.Draw(camera, Status_texture);
 
                     }
 
@@ -2866,7 +2851,7 @@ namespace FighterGame
             // before the overlays.
             if (render_target_changer)
             {
-                graphics.GraphicsDevice.SetRenderTarget(0, null);
+                graphics.GraphicsDevice.SetRenderTarget(null);
             }
             // Turn effects arm render_target_changer, and it is cleared after one frame, so one
             // frame enters the chain per arming.
@@ -3246,10 +3231,10 @@ namespace FighterGame
                 {
                     temp = new Color(1, 1, 1, 0.01f);
                 }
-                spriteBatch.Draw(renderTarget[i].GetTexture(), new Rectangle(0, 0, 1280, 720), temp);
+                spriteBatch.Draw(renderTarget[i], new Rectangle(0, 0, 1280, 720), temp);
             }
             // Only the most recent history frame is drawn at full strength.
-            spriteBatch.Draw(renderTarget[0].GetTexture(), new Rectangle(0, 0, 1280, 720), Color.White);
+            spriteBatch.Draw(renderTarget[0], new Rectangle(0, 0, 1280, 720), Color.White);
 
             spriteBatch.End();
 
@@ -4026,14 +4011,13 @@ namespace FighterGame
         int levels; //マルチサンプリングの段階を収納するための変数。
         //4、2の２段階を調べて、対応していたらアンチエイリアスを掛ける。
 
-            MultiSampleType[] ms = new MultiSampleType[] { MultiSampleType.FourSamples, MultiSampleType.TwoSamples };
+            int[] ms = new int[] { 4, 2 };
             for (int i = 0; i < ms.Length; i++)
             {
                 levels = 0;
-                if (adapter.CheckDeviceMultiSampleType(DeviceType.Hardware, format, false, ms[i], out levels))
+                // MonoGame has no multisample check; it clamps the count to what the device supports.
                 {
-                    pp.MultiSampleQuality = 0;
-                    pp.MultiSampleType = ms[i];
+                    pp.MultiSampleCount = ms[i];
                     break;
                 }
             }

@@ -7,9 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Innovation;
 using JigLibX.Collision;
 using JigLibX.Geometry;
-using JigLibX.Math;
 using JigLibX.Physics;
-using JigLibX.Vehicles;
 using System.Xml.Serialization;
 
 namespace Xbox360Game1
@@ -337,8 +335,8 @@ namespace Xbox360Game1
             missionData.heightMapInfo = heightMapInfo;
 
             OurContent.audioCategory.SetVolume(.5f);
-            // tester is the loading-screen text drawn by Doload. These lines are the last status
-            // shown before setReset clears it.
+            // tester is the loading progress text, shown if the load fails. These lines are the
+            // last status before setReset clears it.
             tester += " (Complete)";
             tester += "\nReady for combat.";
 
@@ -500,27 +498,13 @@ namespace Xbox360Game1
         {
             try
             {
-                BeginDraw();
-
-                menuControl.Draw();
+                // This runs on the timer thread and OpenGL only draws from the game's thread, so it
+                // just advances the loading text; the game's Draw shows the "Loading" window.
                 thety++;
                 // One underscore is added every 8 ticks, which is about every 400 ms at the 50 ms
                 // interval.
                 if (thety % 8 == 0)
                     tester += "_";
-
-                if (tester != null && tester != "")
-                {
-                    spriteBatch.Begin();
-                    spriteBatch.DrawString(font,
-                                           tester,
-                                           new Vector2(256, 250), Color.White,
-                                           0, Vector2.Zero, 1.25f,
-                                           SpriteEffects.None, 1);
-                    spriteBatch.End();
-                }
-
-                EndDraw();
             }
             catch { }
         }

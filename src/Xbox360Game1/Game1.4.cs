@@ -3,10 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using InnovationMenu;
 using JigLibX.Collision;
 using JigLibX.Geometry;
-using JigLibX.Math;
 using JigLibX.Physics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -17,7 +15,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 using Innovation;
-using Xbox360Game2;
 
 #endregion Using Statements
 

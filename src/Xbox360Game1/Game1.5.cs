@@ -13,7 +13,6 @@ using System.Xml.Serialization;
 using JigLibX.Collision;
 using JigLibX.Physics;
 using JigLibX.Geometry;
-using JigLibX.Math;
 using Microsoft.Xna.Framework.Media;
 
 namespace Xbox360Game1

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 
@@ -23,11 +22,9 @@ namespace Xbox360Game1
   using Microsoft.Xna.Framework.Input;
   using Microsoft.Xna.Framework.Storage;
 
-  using JigLibX.Math;
   using JigLibX.Geometry;
   using JigLibX.Collision;
   using JigLibX.Physics;
-  using JigLibX.Vehicles;
 
   public partial class Game1 : Microsoft.Xna.Framework.Game
   {

@@ -9,7 +9,6 @@ using JigLibX.Collision;
 using JigLibX.Physics;
 using JigLibX.Geometry;
 
-using InnovationEngine;
 
 using System.Xml.Serialization;
 

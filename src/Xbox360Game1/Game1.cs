@@ -11,12 +11,9 @@ using Innovation;
 #if !WINDOWS
 using Microsoft.Xna.Framework.Storage;
 #endif
-using Xbox360Game2;
 using JigLibX.Geometry;
 using JigLibX.Collision;
 using JigLibX.Physics;
-using JigLibX.Math;
-using JigLibX.Vehicles;
 namespace Xbox360Game1
 {
     public partial class Game1 : Microsoft.Xna.Framework.Game
@@ -186,12 +183,14 @@ namespace Xbox360Game1
             Activated += new EventHandler<EventArgs>(Game1_Activated);
             Deactivated += new EventHandler<EventArgs>(Game1_Deactivated);
             graphics = new GraphicsDeviceManager(this);
+            graphics.GraphicsProfile = GraphicsProfile.HiDef;
             Content = new ContentManager(Services);
             Content.RootDirectory = "Content";
             Content2 = new ContentManager(Services);
             Content2.RootDirectory = "Content";
             OurContent.Content = Content2;
             Components.Add(new GamerServicesComponent(this));
+            Components.Add(new VirtualGamePad(this));
             IsFixedTimeStep = false;
             graphics.SynchronizeWithVerticalRetrace = true;
             graphics.PreferredBackBufferWidth = 1024;
@@ -204,7 +203,7 @@ namespace Xbox360Game1
 
             physicsCode = new ThreadCode(this.Update2);
             if (physicsCode2 == null)
-                physicsCode2 = new ThreadCode(Xbox360Game2.Timer2.actionTimer);
+                physicsCode2 = new ThreadCode(Timer2.actionTimer);
             threadIndex2 = tmgr2.AddThread2(physicsCode2, 0, 1);
 
             if (physicsCode3 == null)
@@ -314,7 +313,7 @@ namespace Xbox360Game1
             dustG = new dust(this, Content);
             powderG = new powder(this, Content);
             bulletFire = new BulletFire(this, Content);
-            bulletSmoke = new BulletSmoke(this, Content);
+            bulletSmoke = new OpenSmoke(this, Content);
             explosion2 = new Explosion2(this, Content);
             trailp.DrawOrder = 100;
             smokePlumeParticles.DrawOrder = 100;

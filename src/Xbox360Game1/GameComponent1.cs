@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using JigLibX.Geometry;
-using JigLibX.Math;
 using JigLibX.Physics;
 using JigLibX.Collision;
 using Innovation;

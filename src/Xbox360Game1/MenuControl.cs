@@ -885,7 +885,7 @@ namespace Xbox360Game1
         {
             // The campaign file name comes from campaigns.xml and gets ".xml" appended; a missing
             // file throws here and stops the constructor, since nothing catches it.
-            FileStream fs = new FileStream(Content.RootDirectory + "\\DataTest\\" + campaign + ".xml", FileMode.Open, FileAccess.Read);
+            FileStream fs = new FileStream(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + "\\DataTest\\" + campaign + ".xml").Replace('\\', '/')), FileMode.Open, FileAccess.Read);
             XmlSerializer xs = new XmlSerializer(typeof(List<missionLevel>));
             // The deserialized list replaces the empty list the constructor placed in this slot
             // just before the call.
@@ -897,7 +897,7 @@ namespace Xbox360Game1
         {
             // Must run before ourLevels is sized, because the campaign count decides the array
             // length and the number of campaign rows in the mission menu.
-            Stream TextStream = new FileStream(Content.RootDirectory + "\\DataTest\\campaigns.xml", FileMode.Open, FileAccess.Read);
+            Stream TextStream = new FileStream(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + "\\DataTest\\campaigns.xml").Replace('\\', '/')), FileMode.Open, FileAccess.Read);
             XmlSerializer xs2 = new XmlSerializer(typeof(List<descriptions>));
             ourDescriptions = (List<descriptions>)xs2.Deserialize(TextStream);
             TextStream.Close();

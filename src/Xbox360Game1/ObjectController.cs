@@ -7,7 +7,6 @@ using JigLibX.Collision;
 using JigLibX.Physics;
 using JigLibX.Geometry;
 
-using InnovationEngine;
 
 namespace Xbox360Game1
 {

@@ -20,7 +20,7 @@ using System.Xml.Serialization;
 
 
 
-using TerrainMap; 
+using static Xbox360Game1.TerrainMap; 
 namespace Xbox360Game1
 {
     /// <summary>
@@ -297,9 +297,9 @@ namespace Xbox360Game1
         /// </summary>
         public static void Load(string ourFile, out List<missionLevel> levelObjects)
         {
-            if (File.Exists(OurContent.Content.RootDirectory
+            if (File.Exists(Path.Combine(AppContext.BaseDirectory, (OurContent.Content.RootDirectory
                 + "\\DataTest\\"
-                + ourFile) == false)
+                + ourFile).Replace('\\', '/'))) == false)
             {
                 levelObjects = null;
                 return;
@@ -308,9 +308,9 @@ namespace Xbox360Game1
             {
                 //create a new stream for read-access
                 FileStream ourStream =
-                    new FileStream(OurContent.Content.RootDirectory
+                    new FileStream(Path.Combine(AppContext.BaseDirectory, (OurContent.Content.RootDirectory
                         + "\\DataTest\\"
-                        + ourFile, FileMode.Open, FileAccess.Read);
+                        + ourFile).Replace('\\', '/')), FileMode.Open, FileAccess.Read);
 
                 //create a serializer
                 XmlSerializer serializer =

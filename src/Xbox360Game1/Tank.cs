@@ -3685,10 +3685,10 @@ namespace Xbox360Game1
 
         public enum PowerState { Off, MasterBattery, Ignition, Running };
         // Related to the attack state of the tank
-        public enum AttackState { None, Standby, Attack, Retreat };
+        public enum AttackState { None, Standby, Attack, Retreat, NA = None };
         // Related to the high level command state - does the tank
         // follow a commanding tank, fire on site, or patrol
-        public enum CommandState { FollowMe, FireOnSite, Patrol };
+        public enum CommandState { None = -1, FollowMe, FireOnSite, Patrol };
         // Related to the manual or automatic mode for driver
         public enum DriverOrders { AutoDrive, FreeDrive };
         public enum GunnerOrders { Autofire, FreeFire };
@@ -3696,13 +3696,14 @@ namespace Xbox360Game1
         // Related to the state of the particles
         public enum ParticleState { None, SmokePlume, RingOfFire, Explosions, Destroyed };
         // Related to the throttle setting of the engine
-        public enum ThrottleState { None, OneQuarter, OneHalf, ThreeQuarters, Full };
+        public enum ThrottleState { None, OneQuarter, OneHalf, ThreeQuarters, Full, Max = Full };
 
         // Related to the state of the main gun
         public enum WeaponsState { None, Free, GunAim, GunLock, GunStandDown };
 
 
-        public enum MobileState { None, Free, FollowMe, Patrol, Persue, Proceed };
+        public enum MobileState { None, Free, FollowMe, Patrol, Persue, Proceed, Standing = None };
+        public enum SelectState { Driver, Gunner, Command };
 
         /// <summary>
         /// Which target the gunner is locked on

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using System.IO;
 using System.Xml.Serialization;
@@ -1764,12 +1763,12 @@ namespace Xbox360Game1
 
         public void Load(string ourFile, out List<missionLevel> levelObjects)
         {
-            if (!File.Exists(Content.RootDirectory + "\\DataTest\\" + ourFile))
+            if (!File.Exists(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + "\\DataTest\\" + ourFile).Replace('\\', '/'))))
             {
                 levelObjects = null;
                 return;
             }
-            FileStream stream = new FileStream(Content.RootDirectory + "\\DataTest\\" + ourFile, FileMode.Open, FileAccess.Read);
+            FileStream stream = new FileStream(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + "\\DataTest\\" + ourFile).Replace('\\', '/')), FileMode.Open, FileAccess.Read);
             XmlSerializer deserializer = new XmlSerializer(typeof(List<missionLevel>));
             try
             {

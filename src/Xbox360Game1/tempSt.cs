@@ -1,6 +1,4 @@
-using InnovationEngine;
 using JigLibX.Geometry;
-using JigLibX.Utils;
 
 namespace Xbox360Game1
 {

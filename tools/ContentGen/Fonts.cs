@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using StbTrueTypeSharp;
+
+namespace ContentGen
+{
+    /// <summary>SpriteFonts rasterised from a system font, or hollow boxes when none is installed.</summary>
+    public static unsafe class Fonts
+    {
+        static readonly string[] SystemFonts =
+        {
+            "/usr/share/fonts/opentype/ipaexfont-gothic/ipaexg.ttf",
+            "/usr/share/fonts/truetype/fonts-japanese-gothic.ttf",
+            "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf",
+        };
+
+        const int AtlasWidth = 1024;
+
+        public static void Write(Entry entry)
+        {
+            int size = entry.Int(0);
+            string defaultText = entry.Get("default", "?");
+            SortedSet<char> chars = new SortedSet<char>(entry.Get("chars", ""));
+            if (entry.Has("ascii"))
+                for (char c = ' '; c <= '~'; c++) chars.Add(c);
+            foreach (string file in entry.List("scan"))
+                chars.UnionWith(Literals(File.ReadAllText(Program.ManifestPath(file))));
+            if (defaultText.Length > 0) chars.Add(defaultText[0]);
+            chars.RemoveWhere(c => c < ' ' || char.IsSurrogate(c));
+
+            string fontFile = SystemFonts.FirstOrDefault(File.Exists);
+            StbTrueType.stbtt_fontinfo font = fontFile == null ? null : StbTrueType.CreateFont(File.ReadAllBytes(fontFile), 0);
+            float scale = 1;
+            int ascent = size * 4 / 5, descent = 0, lineGap = 0, lineSpacing = size + 2;
+            if (font != null)
+            {
+                scale = StbTrueType.stbtt_ScaleForPixelHeight(font, size);
+                StbTrueType.stbtt_GetFontVMetrics(font, &ascent, &descent, &lineGap);
+                lineSpacing = (int)Math.Ceiling((ascent - descent + lineGap) * scale);
+                ascent = (int)Math.Round(ascent * scale);
+            }
+
+            // Glyph images are packed in rows into one atlas; white, coverage premultiplied.
+            List<byte[]> images = new List<byte[]>();
+            List<int[]> bounds = new List<int[]>(), cropping = new List<int[]>();
+            int x = 0, y = 0, rowHeight = 0;
+            foreach (char c in chars)
+            {
+                int x0 = 0, y0 = 0, x1 = 0, y1 = 0, advance, bearing;
+                byte[] image;
+                if (font != null && StbTrueType.stbtt_FindGlyphIndex(font, c) != 0)
+                {
+                    StbTrueType.stbtt_GetCodepointHMetrics(font, c, &advance, &bearing);
+                    advance = (int)Math.Round(advance * scale);
+                    StbTrueType.stbtt_GetCodepointBitmapBox(font, c, scale, scale, &x0, &y0, &x1, &y1);
+                    image = new byte[(x1 - x0) * (y1 - y0)];
+                    if (image.Length > 0)
+                        fixed (byte* output = image)
+                            StbTrueType.stbtt_MakeCodepointBitmap(font, output, x1 - x0, y1 - y0, x1 - x0, scale, scale, c);
+                }
+                else
+                {
+                    advance = size * 3 / 5;
+                    (x0, y0, x1, y1) = (1, -ascent + 2, advance - 1, 0);
+                    image = HollowBox(x1 - x0, y1 - y0, c == ' ');
+                }
+                int w = x1 - x0, h = y1 - y0;
+                if (x + w > AtlasWidth) { x = 0; y += rowHeight + 1; rowHeight = 0; }
+                images.Add(image);
+                bounds.Add(new[] { x, y, w, h });
+                cropping.Add(new[] { x0, ascent + y0, advance, lineSpacing });
+                x += w + 1;
+                rowHeight = Math.Max(rowHeight, h);
+            }
+
+            int height = y + rowHeight + 1;
+            byte[] atlas = new byte[AtlasWidth * height * 4];
+            for (int i = 0; i < images.Count; i++)
+            {
+                int[] b = bounds[i];
+                for (int j = 0; j < b[2] * b[3]; j++)
+                {
+                    int p = ((b[1] + j / b[2]) * AtlasWidth + b[0] + j % b[2]) * 4;
+                    atlas[p] = atlas[p + 1] = atlas[p + 2] = atlas[p + 3] = images[i][j];
+                }
+            }
+
+            Xnb xnb = new Xnb();
+            xnb.Begin(0, "SpriteFontReader", "Texture2DReader",
+                "ListReader`1[[Microsoft.Xna.Framework.Rectangle, MonoGame.Framework]]", "RectangleReader",
+                "ListReader`1[[System.Char, mscorlib]]", "CharReader",
+                "ListReader`1[[Microsoft.Xna.Framework.Vector3, MonoGame.Framework]]", "Vector3Reader");
+            xnb.Obj(1);
+            xnb.Obj(2);
+            Textures.WritePayload2D(xnb, AtlasWidth, height, atlas);
+            foreach (List<int[]> rectangles in new[] { bounds, cropping })
+            {
+                xnb.Obj(3);
+                xnb.Write(rectangles.Count);
+                foreach (int[] r in rectangles)
+                    foreach (int v in r) xnb.Write(v);
+            }
+            xnb.Obj(5);
+            xnb.Write(chars.Count);
+            foreach (char c in chars) xnb.Write(c);
+            xnb.Write(lineSpacing);
+            xnb.Write(0f);
+            // The pen moves by the whole advance; the image offset is in the cropping rectangle.
+            xnb.Obj(7);
+            xnb.Write(cropping.Count);
+            foreach (int[] r in cropping)
+            {
+                xnb.Write(0f);
+                xnb.Write((float)r[2]);
+                xnb.Write(0f);
+            }
+            xnb.Write(defaultText.Length > 0);
+            if (defaultText.Length > 0) xnb.Write(defaultText[0]);
+            xnb.Save(Program.OutputPath(entry.Name, ".xnb"));
+        }
+
+        static byte[] HollowBox(int w, int h, bool blank)
+        {
+            byte[] image = new byte[w * h];
+            for (int i = 0; i < image.Length && !blank; i++)
+                if (i % w == 0 || i % w == w - 1 || i / w == 0 || i / w == h - 1) image[i] = 255;
+            return image;
+        }
+
+        /// <summary>The characters inside the string and char literals of C# source; comments are skipped.</summary>
+        public static IEnumerable<char> Literals(string source)
+        {
+            for (int i = 0; i < source.Length; i++)
+            {
+                if (source[i] == '/' && i + 1 < source.Length && source[i + 1] == '/')
+                    i = source.IndexOf('\n', i) < 0 ? source.Length : source.IndexOf('\n', i);
+                else if (source[i] == '/' && i + 1 < source.Length && source[i + 1] == '*')
+                    i = source.IndexOf("*/", i + 2) < 0 ? source.Length : source.IndexOf("*/", i + 2) + 1;
+                else if (source[i] == '"' || source[i] == '\'')
+                {
+                    char quote = source[i];
+                    bool verbatim = quote == '"' && i > 0 && (source[i - 1] == '@' || (i > 1 && source[i - 2] == '@'));
+                    for (i++; i < source.Length; i++)
+                    {
+                        if (source[i] == quote && verbatim && i + 1 < source.Length && source[i + 1] == quote) { yield return quote; i++; }
+                        else if (source[i] == quote || (source[i] == '\n' && !verbatim)) break;
+                        else if (source[i] == '\\' && !verbatim && i + 1 < source.Length)
+                        {
+                            i++;
+                            if (source[i] == 'u' && i + 4 < source.Length)
+                            {
+                                yield return (char)Convert.ToInt32(source.Substring(i + 1, 4), 16);
+                                i += 4;
+                            }
+                            else yield return source[i];
+                        }
+                        else yield return source[i];
+                    }
+                }
+            }
+        }
+    }
+}

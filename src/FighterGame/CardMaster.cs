@@ -1123,6 +1123,9 @@ namespace FighterGame
                     if (Game.tilestate[tile].Paneltype == 0 || Game.tilestate[tile].Faction == 2 || Game.tilestate[tile].Faction == 4)
                     {
                         Game.tilestate[tile].Paneltype = card;
+                        Game.tilestate[tile].Power = Unit_card[card].power;
+                        Game.tilestate[tile].Morale_gain = Unit_card[card].morale;
+                        Game.tilestate[tile].Mana_gain = Unit_card[card].mana;
                         Game.tilestate[tile].Damage = 0;
                         Game.tilestate[tile].Faction = 4;
                         Game.Card_effecter(card);
@@ -1213,12 +1216,15 @@ namespace FighterGame
 
             //最終的に砦が陥落したか検査します
             enemypow = Game.tilestate[tile].Power;
-            // On capture the unit is written straight to Paneltype without Set_panel. Power and
-            // the gains are not updated and no cost is charged.
+            // On capture the unit is written straight to Paneltype without Set_panel, so no cost
+            // is charged; Power and the gains come from Unit_card.
             if (enemypow < 1)
             {
                 //攻撃駒をスポーン
                 Game.tilestate[tile].Paneltype = card;
+                Game.tilestate[tile].Power = Unit_card[card].power;
+                Game.tilestate[tile].Morale_gain = Unit_card[card].morale;
+                Game.tilestate[tile].Mana_gain = Unit_card[card].mana;
                 Game.tilestate[tile].Damage = 0;
                 if (Game.tilestate[tile].isProtected == true)
                 {

@@ -147,7 +147,7 @@ namespace FighterGame
         ParticleEffect Snoweffect;
         ParticleEffect[] HitEffecct;
         public static int hit_times = 0;
-        public static int num_of_hit = 0; //画面内にある重なった全体のeffecterのうち設置されたインスタンスのインデックス番号
+        public static int num_of_hit = 0; // hit count of the last attack
         public static int hit_interval = 0;
         public static int counter_lifetime = 0; //ヒットカウンターの持続時間
         int effect_relord_timer;
@@ -2082,7 +2082,8 @@ namespace FighterGame
                 // finish before choosing.
                 if (!(Network_mode) & !Player_2.Actioned & turn_effect_timer == 0)
                 {
-                    cardmaster.Enemy_action(EnemyAI.Enemy_action(), EnemyAI.Tile_for_action());
+                    int enemy_tile = EnemyAI.Tile_for_action(); // first: it sets failure_flag for the action
+                    cardmaster.Enemy_action(EnemyAI.Enemy_action(), enemy_tile);
                     Player_2.Actioned = true;
                 }
 
@@ -3286,9 +3287,9 @@ namespace FighterGame
                 counter_lifetime--;
                 if (hit_times == 0)
                 {
-                    // After the last marker spawns, the marker at index num_of_hit is refreshed to
-                    // show the final count while the counter lives.
-                    HitEffecct[num_of_hit].Hit_mark((hit_times - num_of_hit) * -1);
+                    // After the last marker spawns, one marker (slot num_of_hit modulo the pool)
+                    // is refreshed to show the final count while the counter lives.
+                    HitEffecct[num_of_hit % HitEffecct.Length].Hit_mark((hit_times - num_of_hit) * -1);
                 }
             }
 

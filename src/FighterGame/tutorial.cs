@@ -33,6 +33,8 @@ namespace FighterGame
                 Game.skillmaster.Skill_downer(i);
             }
             Game.skillmaster.skill_culc();
+            // The starting points (3), so both raises succeed even before the skill screen set them.
+            Game.skillmaster.set_skill_point_max(0);
             Game.skillmaster.Skill_upper(0);
             Game.skillmaster.Skill_upper(2);
             Game.skillmaster.skills[0].is_mastered = true;

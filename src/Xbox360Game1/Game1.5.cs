@@ -594,7 +594,7 @@ namespace Xbox360Game1
                         ourPhysics.PhysicsSystem.Integrate(oldTime);
                         stopTime = System.DateTime.Now;
 
-                        oldTime = (stopTime - startTime).Milliseconds / (moveSpeed * 7.5f);
+                        oldTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
                     }
 #endif
                 }

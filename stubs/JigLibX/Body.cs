@@ -17,9 +17,11 @@ namespace JigLibX.Physics
         private Matrix orientation = Matrix.Identity;
         private Vector3 velocity, angularVelocity;
         internal Vector3 force, torque;
+        // Forces added before an Integrate call act through all its sub-steps.
+        internal Vector3 heldForce, heldTorque;
         private float mass = 1, invMass = 1;
         private Vector3 bodyInertia = Vector3.One, invBodyInertia = Vector3.One;
-        private bool inertiaFixed, inertiaDirty = true;
+        private bool inertiaDirty = true;
         private bool immovable, active = true;
         internal bool enabled;
         internal float stillTime;
@@ -83,8 +85,6 @@ namespace JigLibX.Physics
         /// <summary>An inactive body sleeps where it is until it is hit, pushed by a moving body or woken.</summary>
         public bool IsActive { get { return active; } }
 
-        public bool IsBodyEnabled { get { return enabled; } }
-
         public void SetActive()
         {
             active = true;
@@ -122,15 +122,6 @@ namespace JigLibX.Physics
             enabled = false;
         }
 
-        /// <summary>Overrides the inertia worked out from the skin with these body-frame principal moments.</summary>
-        public void SetBodyInertia(float xx, float yy, float zz)
-        {
-            bodyInertia = new Vector3(xx, yy, zz);
-            invBodyInertia = new Vector3(1 / xx, 1 / yy, 1 / zz);
-            inertiaFixed = true;
-            inertiaDirty = false;
-        }
-
         public void AddWorldForce(Vector3 f)
         {
             force += f;
@@ -157,11 +148,6 @@ namespace JigLibX.Physics
             torque += Vector3.Cross(Vector3.TransformNormal(p, orientation), wf);
         }
 
-        public void AddWorldTorque(Vector3 t)
-        {
-            torque += t;
-        }
-
         /// <summary>A torque given in the body's frame.</summary>
         public void AddBodyTorque(Vector3 t)
         {
@@ -176,16 +162,9 @@ namespace JigLibX.Physics
             angularVelocity += ApplyInvInertia(Vector3.Cross(p - position, impulse));
         }
 
-        public void ApplyWorldImpulse(Vector3 impulse)
-        {
-            if (immovable) return;
-            velocity += impulse * invMass;
-        }
-
         public void ClearForces()
         {
-            force = Vector3.Zero;
-            torque = Vector3.Zero;
+            force = torque = heldForce = heldTorque = Vector3.Zero;
         }
 
         /// <summary>True when the body moves under forces and contacts.</summary>
@@ -195,7 +174,7 @@ namespace JigLibX.Physics
 
         internal void InertiaChanged()
         {
-            if (!inertiaFixed) inertiaDirty = true;
+            inertiaDirty = true;
         }
 
         /// <summary>World inverse inertia applied to a world vector (zero for non-dynamic bodies).</summary>
@@ -218,7 +197,7 @@ namespace JigLibX.Physics
         {
             inertiaDirty = false;
             Vector3 min = new Vector3(-0.5f), max = new Vector3(0.5f);
-            if (CollisionSkin != null && CollisionSkin.NumPrimitives > 0)
+            if (CollisionSkin != null && CollisionSkin.Primitives.Count > 0)
             {
                 min = new Vector3(float.MaxValue); max = new Vector3(float.MinValue);
                 foreach (Primitive prim in CollisionSkin.Primitives)

@@ -49,9 +49,7 @@ namespace JigLibX.Collision
             Owner = owner;
         }
 
-        public Body Owner { get; set; }
-
-        public int NumPrimitives { get { return primitives.Count; } }
+        public Body Owner { get; private set; }
 
         /// <summary>Adds a shape; its index is the order of adding, as GetPrimitiveLocal reads it.</summary>
         public void AddPrimitive(Primitive prim)

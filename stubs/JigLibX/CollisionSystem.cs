@@ -29,7 +29,7 @@ namespace JigLibX.Collision
         {
         }
 
-        public void AddCollisionSkin(CollisionSkin skin)
+        internal void AddCollisionSkin(CollisionSkin skin)
         {
             lock (sync) if (!skins.Contains(skin)) skins.Add(skin);
         }
@@ -65,6 +65,7 @@ namespace JigLibX.Collision
                 if (!Takes(skin) || (pred != null && !pred.ConsiderSkin(skin))) continue;
                 foreach (Primitive prim in skin.Primitives.ToArray())
                 {
+                    if (prim == null) continue;
                     Vector3 c; Matrix o;
                     skin.WorldPose(prim, out c, out o);
                     if (!(prim is Heightmap) && DistanceToSegment(c, seg) > prim.BoundRadius) continue;
@@ -107,6 +108,8 @@ namespace JigLibX.Collision
         {
             Posed p = new Posed { Skin = skin, Body = skin.Owner };
             p.Prims = skin.Primitives.ToArray();
+            // The game may empty a skin from its own thread while a step runs.
+            if (Array.IndexOf(p.Prims, null) >= 0) p.Prims = Array.FindAll(p.Prims, x => x != null);
             p.Centres = new Vector3[p.Prims.Length];
             p.Orients = new Matrix[p.Prims.Length];
             p.Centre = skin.Owner != null ? skin.Owner.Position : Vector3.Zero;
@@ -158,22 +161,18 @@ namespace JigLibX.Collision
                     pts[k] = c + o.Up * (cap.Length * ((float)k / (n - 1) - 0.5f));
                 return n;
             }
-            // A box: its 8 corners and 12 edge midpoints.
+            // A box: its 8 corners.
             radius = 0;
             Vector3 h = ((Box)p).SideLengths * 0.5f;
             int m = 0;
-            for (int x = -1; x <= 1; x++)
-                for (int y = -1; y <= 1; y++)
-                    for (int z = -1; z <= 1; z++)
-                    {
-                        int zeros = (x == 0 ? 1 : 0) + (y == 0 ? 1 : 0) + (z == 0 ? 1 : 0);
-                        if (zeros > 1) continue;
+            for (int x = -1; x <= 1; x += 2)
+                for (int y = -1; y <= 1; y += 2)
+                    for (int z = -1; z <= 1; z += 2)
                         pts[m++] = c + o.Right * (x * h.X) + o.Up * (y * h.Y) + o.Backward * (z * h.Z);
-                    }
             return m;
         }
 
-        [ThreadStatic] private static Vector3[] scratch;
+        [ThreadStatic] private static Vector3[] scratch, boxScratch;
 
         private static void Ground(Body a, Primitive p, Vector3 c, Matrix o, Body ground, Heightmap map, List<Contact> contacts)
         {
@@ -290,6 +289,7 @@ namespace JigLibX.Collision
             // n points from the reference box toward the incident one.
             Vector3 n = Vector3.Dot(ci - cr, u0) >= 0 ? u0 : -u0;
             float face = Get(hr, axis);
+            bool found = false;
             for (int x = -1; x <= 1; x += 2)
                 for (int y = -1; y <= 1; y += 2)
                     for (int z = -1; z <= 1; z += 2)
@@ -304,6 +304,22 @@ namespace JigLibX.Collision
                         if (!inside) continue;
                         if (faceOfB) Add(contacts, a, b, p, n, depth);
                         else Add(contacts, a, b, p, -n, depth);
+                        found = true;
+                    }
+            if (found) return;
+            // The incident face overhangs the reference face: the reference corners inside the incident box.
+            for (int x = -1; x <= 1; x += 2)
+                for (int y = -1; y <= 1; y += 2)
+                    for (int z = -1; z <= 1; z += 2)
+                    {
+                        Vector3 q = cr + orr.Right * (x * hr.X) + orr.Up * (y * hr.Y) + orr.Backward * (z * hr.Z);
+                        Vector3 rel = q - ci;
+                        if (System.Math.Abs(Vector3.Dot(rel, oi.Right)) > hi.X + 0.05f || System.Math.Abs(Vector3.Dot(rel, oi.Up)) > hi.Y + 0.05f
+                            || System.Math.Abs(Vector3.Dot(rel, oi.Backward)) > hi.Z + 0.05f) continue;
+                        float depth = Vector3.Dot(rel, n) + Reach(hi, oi, n);
+                        if (depth <= 0) continue;
+                        if (faceOfB) Add(contacts, a, b, q, n, depth);
+                        else Add(contacts, a, b, q, -n, depth);
                     }
         }
 
@@ -313,7 +329,8 @@ namespace JigLibX.Collision
         /// </summary>
         private static void BoxPoints(Body a, Primitive pa, Vector3 ca, Matrix oa, Body b, Box box, Vector3 cb, Matrix ob, List<Contact> contacts, bool flip)
         {
-            Vector3[] pts = new Vector3[24];
+            if (boxScratch == null) boxScratch = new Vector3[24];
+            Vector3[] pts = boxScratch;
             float r;
             int n = Samples(pa, ca, oa, pts, out r);
             Vector3 h = box.SideLengths * 0.5f;
@@ -329,7 +346,7 @@ namespace JigLibX.Collision
                     // Outside: the nearest point of the box.
                     Vector3 d = l - q;
                     float dist = d.Length();
-                    if (dist >= r) continue;
+                    if (dist >= r || dist <= 0) continue;
                     Vector3 nl = d / dist;
                     normal = ob.Right * nl.X + ob.Up * nl.Y + ob.Backward * nl.Z;
                     point = cb + ob.Right * q.X + ob.Up * q.Y + ob.Backward * q.Z;

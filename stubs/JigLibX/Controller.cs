@@ -14,8 +14,6 @@ namespace JigLibX.Physics
         {
         }
 
-        public bool IsControllerEnabled { get { return enabled; } }
-
         public void EnableController()
         {
             enabled = true;

@@ -18,7 +18,7 @@ namespace JigLibX.Geometry
             Delta = delta;
         }
 
-        public Vector3 GetPoint(float t)
+        internal Vector3 GetPoint(float t)
         {
             return Origin + t * Delta;
         }
@@ -31,7 +31,7 @@ namespace JigLibX.Geometry
         public Vector3 Position { get; set; }
 
         /// <summary>Local orientation in its body's frame (a pure rotation).</summary>
-        public Matrix Orientation { get; set; } = Matrix.Identity;
+        internal Matrix Orientation = Matrix.Identity;
 
         /// <summary>Radius of a sphere about Position that holds the whole shape.</summary>
         internal abstract float BoundRadius { get; }
@@ -63,7 +63,7 @@ namespace JigLibX.Geometry
 
     public class Sphere : Primitive
     {
-        public float Radius;
+        internal float Radius;
 
         public Sphere(Vector3 position, float radius)
         {
@@ -83,7 +83,7 @@ namespace JigLibX.Geometry
     /// <summary>A box centred on Position, its edges SideLengths long along the axes of Orientation.</summary>
     public class Box : Primitive
     {
-        public Vector3 SideLengths;
+        internal Vector3 SideLengths;
 
         public Box(Vector3 position, Matrix orientation, Vector3 sideLengths)
         {
@@ -133,8 +133,8 @@ namespace JigLibX.Geometry
     /// </summary>
     public class Capsule : Primitive
     {
-        public float Radius;
-        public float Length;
+        internal float Radius;
+        internal float Length;
 
         public Capsule(Vector3 position, Matrix orientation, float radius, float length)
         {
@@ -186,8 +186,8 @@ namespace JigLibX.Geometry
     /// </summary>
     public class Heightmap : Primitive
     {
-        public float[,] Heights;
-        public float X0, Z0, Dx, Dz;
+        internal float[,] Heights;
+        internal float X0, Z0, Dx, Dz;
 
         public Heightmap(float[,] heights, float x0, float z0, float dx, float dz)
         {
@@ -199,7 +199,7 @@ namespace JigLibX.Geometry
         internal override Vector3 HalfExtents { get { return new Vector3(float.MaxValue); } }
 
         /// <summary>Height and upward unit normal of the ground under world (x, z).</summary>
-        public float GetHeight(float x, float z, out Vector3 normal)
+        internal float GetHeight(float x, float z, out Vector3 normal)
         {
             int w = Heights.GetLength(0), l = Heights.GetLength(1);
             float fx = MathHelper.Clamp((x - X0) / Dx, 0, w - 1.001f);
@@ -213,29 +213,35 @@ namespace JigLibX.Geometry
             return MathHelper.Lerp(MathHelper.Lerp(h00, h10, u), MathHelper.Lerp(h01, h11, u), v);
         }
 
+        /// <summary>Narrows [t0, t1] to where origin + t * delta lies within [lo, hi]; false if nothing is left.</summary>
+        private static bool Clip(float origin, float delta, float lo, float hi, ref float t0, ref float t1)
+        {
+            if (System.Math.Abs(delta) < 1e-9f) return origin >= lo && origin <= hi;
+            float a = (lo - origin) / delta, b = (hi - origin) / delta;
+            if (a > b) { float s = a; a = b; b = s; }
+            t0 = System.Math.Max(t0, a);
+            t1 = System.Math.Min(t1, b);
+            return t0 <= t1;
+        }
+
         internal override bool SegmentHit(Segment seg, Vector3 centre, Matrix orient, out float frac, out Vector3 normal)
         {
             frac = 0; normal = Vector3.Up;
             float minH = float.MaxValue, maxH = float.MinValue;
             foreach (float h in Heights) { if (h < minH) minH = h; if (h > maxH) maxH = h; }
-            // Clip the segment to the slab of heights the ground can have.
+            // Clip the segment to the grid's rectangle and to the slab of heights the ground can have.
             float t0 = 0, t1 = 1;
-            if (System.Math.Abs(seg.Delta.Y) < 1e-9f)
+            if (!Clip(seg.Origin.X, seg.Delta.X, X0, X0 + Dx * (Heights.GetLength(0) - 1), ref t0, ref t1)
+                || !Clip(seg.Origin.Z, seg.Delta.Z, Z0, Z0 + Dz * (Heights.GetLength(1) - 1), ref t0, ref t1)) return false;
+            if (!Clip(seg.Origin.Y, seg.Delta.Y, minH, maxH, ref t0, ref t1))
             {
                 if (seg.Origin.Y > maxH) return false;
-            }
-            else
-            {
-                float a = (maxH - seg.Origin.Y) / seg.Delta.Y, b = (minH - seg.Origin.Y) / seg.Delta.Y;
-                if (a > b) { float s = a; a = b; b = s; }
-                t0 = System.Math.Max(t0, a); t1 = System.Math.Min(t1, b);
-                if (t0 > t1) return false;
+                t1 = t0;
             }
             Vector3 n;
             Vector3 p = seg.GetPoint(t0);
-            float prev = p.Y - GetHeight(p.X, p.Z, out n);
             // A segment starting below the ground does not hit it.
-            if (prev < 0 && t0 == 0) return false;
+            if (p.Y - GetHeight(p.X, p.Z, out n) < 0) return false;
             float horizontal = new Vector2(seg.Delta.X, seg.Delta.Z).Length() * (t1 - t0);
             float step = System.Math.Min(Dx, Dz) * 0.25f;
             int steps = (int)System.Math.Ceiling(horizontal / step) + 1;

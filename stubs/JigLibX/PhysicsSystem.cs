@@ -4,39 +4,40 @@
 //
 // API summary (what callers use)
 // ------------------------------
-// World:   new PhysicsSystem()  -> becomes PhysicsSystem.CurrentPhysicsSystem (static, settable) and
-//          owns a new CollisionSystem (.CollisionSystem). Gravity defaults to (0, -9.81, 0).
-//          Integrate(dt): runs the step (see below). AddController(c), AddBody(b), RemoveBody(b) : bool.
+// World:   new PhysicsSystem() becomes PhysicsSystem.CurrentPhysicsSystem (static, settable) and owns a
+//          new CollisionSystem (.CollisionSystem). Gravity is (0, -9.81, 0).
+//          Integrate(dt) runs the step (below). AddController(c), RemoveBody(b) : bool.
 // Bodies:  var body = new Body(); var skin = new CollisionSkin(body); body.CollisionSkin = skin;
-//          skin.AddPrimitive(prim) (in order: GetPrimitiveLocal(i) returns the i-th, live);
-//          body.MoveTo(position, orientation); body.Mass = m (also sets an inertia from the box
-//          holding the skin's shapes; SetBodyInertia(xx, yy, zz) overrides it);
-//          body.EnableBody() puts body AND skin into CurrentPhysicsSystem (call it for every body,
-//          immovable ones such as the ground too); DisableBody() takes it out of the step and collisions.
-//          Position, Orientation (pure rotation), Velocity (setting non-zero wakes), AngularVelocity
-//          (world frame), Immovable, IsActive, SetActive(), SetInactive() (sleeps, zeroes velocities),
-//          AddWorldForce(f[, worldPoint]), AddBodyForce(f[, bodyPoint]) (body frame),
-//          AddWorldTorque(t), AddBodyTorque(t) (body frame), ApplyWorldImpulse(i[, worldPoint]), ClearForces().
-// Shapes:  (JigLibX.Geometry; positions/orientations in the owner body's frame, body origin = centre of mass)
-//          new Sphere(localCentre, radius)                 (.Position settable: the tank suspension)
-//          new Box(localCentre, localOrientation, sideLengths)   (full edge lengths)
-//          new Capsule(localCentre, localOrientation, radius, length)  axis along orientation.Up,
-//                                                          length = distance between the end centres
-//          new Heightmap(float[,] heights, x0, z0, dx, dz) world space: heights[i,j] at X=x0+i*dx,
-//                Z=z0+j*dz, bilinear, read live (craters count). For the game's map: (heightData, 0, 0, 1, 1).
-//                Put it on a skin of an immovable, enabled body; the game expects that skin's ID = 2.
+//          skin.AddPrimitive(prim) (GetPrimitiveLocal(i) returns the i-th added, live);
+//          body.MoveTo(position, orientation); body.Mass = m (also sets the inertia of a solid box
+//          holding the skin's shapes); body.EnableBody() puts body AND skin into CurrentPhysicsSystem
+//          (needed for every body, immovable ones such as the ground too); DisableBody() takes it out of
+//          the step and the collisions. Position, Orientation (pure rotation, body to world),
+//          Velocity (setting a non-zero one wakes), AngularVelocity (world frame), Immovable, IsActive,
+//          SetActive(), SetInactive() (sleeps, zeroes velocities), AddWorldForce(f[, worldPoint]),
+//          AddBodyForce(f[, bodyPoint]) and AddBodyTorque(t) (body frame), ApplyWorldImpulse(i, worldPoint),
+//          ClearForces().
+// Shapes:  (JigLibX.Geometry; given in the owner body's frame, whose origin is the centre of mass)
+//          new Sphere(localCentre, radius)                           .Position settable (tank suspension)
+//          new Box(localCentre, localOrientation, sideLengths)       full edge lengths
+//          new Capsule(localCentre, localOrientation, radius, length) axis along localOrientation.Up,
+//                                                                     length between the end centres
+//          new Heightmap(float[,] heights, x0, z0, dx, dz)  world space: heights[i, j] at X = x0 + i*dx,
+//                Z = z0 + j*dz, bilinear, read live (craters count); the game's map: (heightData, 0, 0, 1, 1).
+//                Put it on the skin of an immovable, enabled body; the game expects that skin's ID to be 2.
 // Skins:   CollisionSkin.alive (default true), ID, missile, Owner, event callbackFn
-//          (CollisionCallbackFn: bool(owner, collidee)), RemoveAllPrimitives(), NumPrimitives.
-//          CollisionSystem: AddCollisionSkin, RemoveCollisionSkin, SegmentIntersect(out frac, out skin,
-//          out pos, out normal, Segment(origin, delta), predicate); ImmovableSkinPredicate takes every
-//          skin with an owner body.
+//          (CollisionCallbackFn: bool (owner, collidee)), RemoveAllPrimitives().
+//          CollisionSystem: RemoveCollisionSkin(skin), SegmentIntersect(out frac, out skin, out pos,
+//          out normal, new Segment(origin, delta), predicate): closest hit, frac in [0, 1] along delta;
+//          ImmovableSkinPredicate takes every skin with an owner body.
 // Step:    Integrate(dt) cuts dt into sub-steps of at most 1/240 s (at most 16 of them). Each sub-step:
-//          enabled controllers' UpdateController(h); gravity, forces and torques to velocities of
+//          enabled controllers' UpdateController(h); gravity, forces and torques to the velocities of
 //          active movable bodies; contacts (shapes against shapes and against heightmaps); for each
 //          touching skin pair both skins' callbacks run (once per pair per Integrate call, the answer
 //          is kept for the later sub-steps) and a false from either cancels the response; impulses
-//          with restitution and friction; positions and orientations; forces cleared. Inactive
-//          bodies stay put until something moving touches them; bodies that stay still for 1 s sleep.
+//          with restitution and friction; positions and orientations. Forces a controller adds last
+//          one sub-step; forces added before the call act through all of it; all are cleared after it.
+//          Inactive bodies stay put until something moving touches them; bodies still for 1 s sleep.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -67,22 +68,17 @@ namespace JigLibX.Physics
             CurrentPhysicsSystem = this;
         }
 
-        public CollisionSystem CollisionSystem { get; set; }
+        public CollisionSystem CollisionSystem { get; private set; }
 
-        public Vector3 Gravity { get; set; } = new Vector3(0, -9.81f, 0);
+        internal Vector3 Gravity = new Vector3(0, -9.81f, 0);
 
         public void AddController(Controller c)
         {
             lock (sync) if (!controllers.Contains(c)) controllers.Add(c);
         }
 
-        public bool RemoveController(Controller c)
-        {
-            lock (sync) return controllers.Remove(c);
-        }
-
         /// <summary>Adds the body to the step and its skin to the collision system.</summary>
-        public void AddBody(Body b)
+        internal void AddBody(Body b)
         {
             lock (sync) if (!bodies.Contains(b)) bodies.Add(b);
             if (b.CollisionSkin != null && CollisionSystem != null) CollisionSystem.AddCollisionSkin(b.CollisionSkin);
@@ -108,6 +104,11 @@ namespace JigLibX.Physics
             answers.Clear();
             skinIds.Clear();
             List<Contact> contacts = new List<Contact>();
+            foreach (Body b in bodyArr)
+            {
+                b.heldForce = b.force;
+                b.heldTorque = b.torque;
+            }
             for (int step = 0; step < n; step++)
             {
                 foreach (Controller c in controllerArr)
@@ -120,7 +121,8 @@ namespace JigLibX.Physics
                 foreach (Body b in bodyArr)
                 {
                     b.IntegratePosition(h);
-                    b.ClearForces();
+                    b.force = b.heldForce;
+                    b.torque = b.heldTorque;
                     if (b.Dynamic)
                     {
                         if (b.Velocity.Length() < SleepSpeed && b.AngularVelocity.Length() < SleepSpeed)
@@ -132,6 +134,7 @@ namespace JigLibX.Physics
                     }
                 }
             }
+            foreach (Body b in bodyArr) b.ClearForces();
         }
 
         private int SkinId(CollisionSkin s)

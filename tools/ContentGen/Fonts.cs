@@ -25,8 +25,12 @@ namespace ContentGen
             SortedSet<char> chars = new SortedSet<char>(entry.Get("chars", ""));
             if (entry.Has("ascii"))
                 for (char c = ' '; c <= '~'; c++) chars.Add(c);
-            foreach (string file in entry.List("scan"))
-                chars.UnionWith(Literals(File.ReadAllText(Program.ManifestPath(file))));
+            foreach (string scan in entry.List("scan"))
+            {
+                string path = Program.ManifestPath(scan);
+                foreach (string file in Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path)))
+                    chars.UnionWith(Literals(File.ReadAllText(file)));
+            }
             if (defaultText.Length > 0) chars.Add(defaultText[0]);
             chars.RemoveWhere(c => c < ' ' || char.IsSurrogate(c));
 

@@ -18,7 +18,8 @@
 //                                           SpriteFont of SIZE pixels. Characters: those of TEXT, plus
 //                                           printable ASCII 32..126 with "ascii", plus every character
 //                                           inside the string and char literals of the scanned C# files
-//                                           (paths relative to the manifest's folder). default= sets
+//                                           (paths relative to the manifest's folder; the file name may
+//                                           hold wildcards, e.g. scan=*.cs). default= sets
 //                                           DefaultCharacter (drawn for unlisted characters; default
 //                                           '?'; "default=" with no value sets none). Glyphs come from
 //                                           the first system font found (IPAex Gothic, then DejaVu), or
@@ -36,16 +37,22 @@
 //                                           effect: none means BasicEffect; else an Effect asset path
 //                                           relative to the model's folder (e.g. ../Effects/Water),
 //                                           used as the material of every mesh.
-//   effect NAME [mode=mesh|sprite] [params=NAME:TYPE,...] [techniques=T:P+P,...] [color=R,G,B,A]
-//                                           MGFX (OpenGL, GLSL) effect. TYPE: bool int float float2
+//   effect NAME [mode=mesh|sprite] [params=NAME:TYPE,...] [techniques=T:P+P,...] [transforms=T:M+M,...]
+//          [color=R,G,B,A]                  MGFX (OpenGL, GLSL) effect. TYPE: bool int float float2
 //                                           float3 float4 float4x4 texture texture2D texture3D
 //                                           textureCube, with [N] for an array (e.g. Bones:float4x4[59]).
 //                                           techniques: each technique with its passes joined by '+'
-//                                           (default Technique1:Pass1). mesh mode: transforms
-//                                           World/View/Projection/WorldViewProjection (those listed)
-//                                           are applied to Position 0; the first texture2D is sampled
-//                                           with TextureCoordinate 0, else color= is drawn. sprite mode:
-//                                           pixel shader only, for SpriteBatch.Begin(..., effect).
+//                                           (default Technique1:Pass1); the first is the current one.
+//                                           mesh mode: each technique's vertex shader transforms
+//                                           Position 0 by the float4x4 parameters M, in order, named
+//                                           for it in transforms=; by default, picked by name
+//                                           (ignoring case and an "x" or "mat" prefix): wvp /
+//                                           WorldViewProjection alone, else World then ViewProj (or
+//                                           vp), else World, View, Projection (or Proj), those present.
+//                                           The pixel shader samples the first texture2D parameter
+//                                           with TextureCoordinate 0, else draws color= (default white).
+//                                           sprite mode: pixel shader only, for SpriteBatch.Begin(...,
+//                                           effect): draws the sprite's texture and colour.
 //   song NAME [ms=1000]                     Song: NAME.xnb plus a silent Ogg Vorbis file NAME.ogg.
 //   sound NAME [ms=100]                     SoundEffect of silence, 16-bit mono 22050 Hz.
 //   xact XGS XWB XSB cues=NAME,... [loop=NAME,...] [categories=NAME,...] [variables=NAME,...]
@@ -58,7 +65,7 @@
 //
 // Example:
 //   texture Textures\grass 64 64 color=0,128,0,255
-//   font Messagetable 20 ascii scan=MessageTable.cs,Game.cs
+//   font Messagetable 20 ascii scan=*.cs default=?
 //   model Models/tank size=2,1,3 layout=pnt bones=Root,Body,Turret:Body meshes=Body,Turret effect=../Effects/Tank
 //   xact audio.xgs "Wave Bank.xwb" "Sound Bank.xsb" cues=select,beep loop=bgm
 
@@ -70,7 +77,7 @@ using System.Text;
 
 namespace ContentGen
 {
-    public static partial class Program
+    public static class Program
     {
         static string outDir;
         static string manifestDir;

@@ -15,15 +15,16 @@ namespace Innovation
         public static GameServiceContainer Services = new GameServiceContainer();
         public static List<IGameComponent> GameScreens = new List<IGameComponent>();
         public static GraphicsDevice GraphicsDevice;
-        public static Game Game;
 
         /// <summary>
-        /// Called once the device exists (LoadContent), before any object draws.
+        /// Called once the device exists (LoadContent), before any object is made: starts with an
+        /// empty registry and no screens.
         /// </summary>
         public static void SetupEngine(GraphicsDeviceManager graphics, Game game)
         {
-            Game = game;
             GraphicsDevice = graphics.GraphicsDevice;
+            Services = new GameServiceContainer();
+            GameScreens.Clear();
         }
     }
 

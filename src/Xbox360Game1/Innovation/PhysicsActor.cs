@@ -61,7 +61,8 @@ namespace Innovation
         public Vector4 sunColor = Vector4.One;
         public TextureCube skyboxTexture;
         public TextureCube skyboxTextures2;
-        Vector3 scale = Vector3.One;
+        // The size of the object: the box is drawn this size, and the AI steers around it.
+        public Vector3 Scale = Vector3.One;
         Matrix[] transforms;
         float spin = 0;
         bool spinning = false;
@@ -90,15 +91,6 @@ namespace Innovation
         {
             get { return physicsObject.Body.Position; }
             set { physicsObject.Body.Position = value; }
-        }
-
-        /// <summary>
-        /// The size of the object: the box is drawn this size, and the AI steers around it.
-        /// </summary>
-        public Vector3 Scale
-        {
-            get { return scale; }
-            set { scale = value; }
         }
 
         /// <summary>
@@ -275,7 +267,7 @@ namespace Innovation
                     }
                 }
                 else
-                    DrawBox(Matrix.CreateScale(scale) * world, view, projection, eye);
+                    DrawBox(Matrix.CreateScale(Scale) * world, view, projection, eye);
             }
             catch { }
         }

@@ -87,7 +87,7 @@ namespace Xbox360Game1
    waterVertexBuffer = new VertexBuffer(device, typeof(VertexPositionTexture),
     vertices.Length, BufferUsage.WriteOnly);
    waterVertexBuffer.SetData(vertices);
-   waterIndexBuffer = new IndexBuffer(device, typeof(short),
+   waterIndexBuffer = new IndexBuffer(device, IndexElementSize.SixteenBits,
     indices.Length, BufferUsage.WriteOnly);
    waterIndexBuffer.SetData(indices);
   }

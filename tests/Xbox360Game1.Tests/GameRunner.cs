@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace Xbox360Game1.Tests
+{
+    // Runs the real Game1 headless (without DISPLAY, SDL renders offscreen) frame by frame, and
+    // presses keys by putting them into the list MonoGame's Keyboard.GetState reads; the game's own
+    // VirtualGamePad then copies them into the pad. Saves go to a fresh temporary folder.
+    // Tests using it belong to [Collection("Game statics")], so no two games run at once.
+    public sealed class GameRunner : IDisposable
+    {
+        public readonly Game1 Game;
+        public readonly string SaveRoot;
+        readonly List<Keys> keys;
+        readonly MethodInfo pollEvents;
+        readonly object platform;
+
+        public GameRunner()
+        {
+            SaveRoot = Path.Combine(Path.GetTempPath(), "x360test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(SaveRoot);
+            Environment.SetEnvironmentVariable("XNA_SAVE_ROOT", SaveRoot);
+            Game = new Game1();
+            keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            pollEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+        }
+
+        /// <summary>
+        /// Runs n frames; SDL's events (the virtual pad's connection and its state) are taken in
+        /// before each one, as the game's own run loop does. The offscreen window never gets the
+        /// focus, so the game is told it is active (Game1 pauses while it is not).
+        /// </summary>
+        public void Frames(int n)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                pollEvents.Invoke(platform, null);
+                platform.GetType().GetProperty("IsActive").SetValue(platform, true);
+                Game.RunOneFrame();
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until done answers true (menu transitions take real time); false if it never
+        /// does within the given seconds.
+        /// </summary>
+        public bool Until(Func<bool> done, double seconds = 10)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds)
+                    return false;
+                Frames(1);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Holds the key down for some frames, then lets it go for as many.
+        /// </summary>
+        public void Press(Keys key, int frames = 3)
+        {
+            keys.Add(key);
+            Frames(frames);
+            keys.Remove(key);
+            Frames(frames);
+        }
+
+        /// <summary>
+        /// Types text into the game window, as SDL's text input events do.
+        /// </summary>
+        public void Type(string text)
+        {
+            MethodInfo onTextInput = typeof(GameWindow).GetMethod("OnTextInput", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (char c in text)
+                onTextInput.Invoke(Game.Window, new object[] { new TextInputEventArgs(c, Keys.None) });
+        }
+
+        /// <summary>
+        /// A field of the game or of another object, public or not (Game1 keeps its parts private).
+        /// </summary>
+        public static T Get<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        public T Get<T>(string name)
+        {
+            return Get<T>(Game, name);
+        }
+
+        public void Dispose()
+        {
+            keys.Clear();
+            Game.Dispose();
+            Directory.Delete(SaveRoot, true);
+        }
+    }
+}

@@ -2632,6 +2632,8 @@ namespace FighterGame
                     //
                     if (scene == Scene.PLAYER_TURN)
                     {
+                        // The panels' render targets hold straight (not premultiplied) alpha; 3.1 blended them SourceAlpha.
+                        GraphicsDevice.BlendState = BlendState.NonPremultiplied;
                         // When selection changes, the info panel restarts small and transparent,
                         // and the status panel replays its slide-in (trigger 60).
                         if (selectingTile != last_selecting_tile)

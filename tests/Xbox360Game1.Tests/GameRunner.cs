@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 namespace Xbox360Game1.Tests
@@ -15,19 +17,44 @@ namespace Xbox360Game1.Tests
     public sealed class GameRunner : IDisposable
     {
         public readonly Game1 Game;
+        public readonly Microsoft.Xna.Framework.Game Running;   // Game, or the game given to the second constructor
         public readonly string SaveRoot;
         readonly List<Keys> keys;
         readonly MethodInfo pollEvents;
         readonly object platform;
 
+        [DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
+
+        static GameRunner()
+        {
+            // Mesa's software renderer without its worker threads.
+            setenv("LP_NUM_THREADS", "0", 1);
+        }
+
+        /// <summary>
+        /// A new Game1, as Program.Main makes it. The statics a process starts with (the profile,
+        /// the timers, the Guide) are set back first, since earlier games in this process changed them.
+        /// </summary>
         public GameRunner()
+            : this(null)
+        {
+        }
+
+        /// <summary>
+        /// Runs the game that create makes (after the reset), or a new Game1 when create is null.
+        /// </summary>
+        public GameRunner(Func<Microsoft.Xna.Framework.Game> create)
         {
             SaveRoot = Path.Combine(Path.GetTempPath(), "x360test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(SaveRoot);
             Environment.SetEnvironmentVariable("XNA_SAVE_ROOT", SaveRoot);
-            Game = new Game1();
+            foreach (Type type in new[] { typeof(profile), typeof(Timer2), typeof(Guide) })
+                ResetStatics(type);
+            Running = create == null ? new Game1() : create();
+            Game = Running as Game1;
             keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Running);
             pollEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
@@ -42,7 +69,7 @@ namespace Xbox360Game1.Tests
             {
                 pollEvents.Invoke(platform, null);
                 platform.GetType().GetProperty("IsActive").SetValue(platform, true);
-                Game.RunOneFrame();
+                Running.RunOneFrame();
             }
         }
 
@@ -80,7 +107,7 @@ namespace Xbox360Game1.Tests
         {
             MethodInfo onTextInput = typeof(GameWindow).GetMethod("OnTextInput", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (char c in text)
-                onTextInput.Invoke(Game.Window, new object[] { new TextInputEventArgs(c, Keys.None) });
+                onTextInput.Invoke(Running.Window, new object[] { new TextInputEventArgs(c, Keys.None) });
         }
 
         /// <summary>
@@ -102,10 +129,25 @@ namespace Xbox360Game1.Tests
             return Get<T>(Game, name);
         }
 
+        static void ResetStatics(Type type)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+                if (!field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            type.TypeInitializer?.Invoke(null, null);
+        }
+
         public void Dispose()
         {
             keys.Clear();
-            Game.Dispose();
+            // The game's worker threads (the timer loop never sleeps) end as the Exit menu ends them.
+            if (Game != null)
+            {
+                ThreadManager threads = Get<ThreadManager>("tmgr2");
+                for (int i = 0; i < threads.Count; i++)
+                    threads.KillThread(i);
+            }
+            Running.Dispose();
             Directory.Delete(SaveRoot, true);
         }
     }

@@ -14,7 +14,7 @@ namespace Xbox360Game1.Tests
 
         static void PressOnActive(GameRunner run, MenuControl menus, Keys key)
         {
-            Assert.True(run.Until(() => menus.activeMenu.runningState == WindowState.Active));
+            Assert.True(run.Until(() => menus.activeMenu.runningState == WindowState.Active, 5000));
             run.Press(key);
         }
 
@@ -38,12 +38,26 @@ namespace Xbox360Game1.Tests
                 output.WriteLine("until begun " + run.Until(() => GameRunner.Get<bool>(d, "hasMissionBegun"), 2000));
                 Tank[] tanks = run.Get<Tank[]>("tanks");
                 int ti = run.Get<int>("tankIndex");
-                output.WriteLine("begun " + GameRunner.Get<bool>(run.Get<object>("missionData"), "hasMissionBegun") + " pos " + tanks[ti].Position);
-                for (int i = 0; i < 10; i++)
+                var objs = run.Get<System.Collections.Generic.List<GameObject>>("ourGameObjects");
+                for (int i = 0; i < objs.Count; i++)
                 {
-                    run.Press(Keys.W, 30);
-                    output.WriteLine("pos " + tanks[ti].Position);
+                    GameObject o = objs[i];
+                    output.WriteLine(i + " " + o.GetType().Name + " team " + o.tankOverallStatus.team + " idx " + o.ourIndex + " pos " + o.Position + (o.theBullet != null ? " desc " + o.theBullet.description + " max " + o.theBullet.maxDamage + " alive " + o.theBullet.alive + " id " + o.theBullet.PhysicsObject.CollisionSkin.ID : " state " + o.tankOverallStatus.theTankState));
                 }
+                object obs = GameRunner.Get<object>(d, "obs");
+                foreach (var f in obs.GetType().GetFields()) output.WriteLine(f.Name + "=" + f.GetValue(obs));
+                // fire at a depot placed in front
+                GameObject target = null;
+                foreach (GameObject o in objs) if (o.theBullet != null && o.theBullet.maxDamage > 0 && o.theBullet.description.Length > 1) { target = o; break; }
+                Vector3 axle, spin;
+                tanks[ti].bulletPos(run.Get<Innovation.Physics>("ourPhysics"), out axle, out spin, tanks[ti].Orientation.Backward);
+                output.WriteLine("axle " + axle + " spin " + spin + " tankpos " + tanks[ti].Position + " target " + (target == null ? "none" : target.theBullet.description));
+                output.WriteLine("scale " + target.theBullet.Scale + " imm " + target.theBullet.PhysicsObject.Body.Immovable);
+                target.theBullet.Position = tanks[ti].Position + spin + Vector3.Normalize(axle) * 15;
+                run.Press(Keys.Enter);
+                for (int i = 0; i < 10; i++) { run.Frames(5); Bullet[] ms = run.Get<Bullet[]>("missiles"); foreach (Bullet m in ms) if (m.alive) output.WriteLine("  missile " + m.Position + " skinalive " + m.theBullet.PhysicsObject.CollisionSkin.alive + " id " + m.theBullet.PhysicsObject.CollisionSkin.ID + " v " + m.theBullet.PhysicsObject.Body.Velocity); output.WriteLine("dmg " + target.theBullet.damage + " alive " + target.theBullet.alive + " tpos " + target.theBullet.Position); }
+                obs = GameRunner.Get<object>(d, "obs");
+                foreach (var f in obs.GetType().GetFields()) output.WriteLine(f.Name + "=" + f.GetValue(obs));
             }
         }
     }

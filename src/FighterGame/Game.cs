@@ -304,7 +304,7 @@ namespace FighterGame
         }
 
         // 3.1 drew additive passes as SourceAlpha/One; BasicEffect output is premultiplied now, so One/One.
-        static readonly BlendState AdditiveOneOne = new BlendState { ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One, ColorDestinationBlend = Blend.One, AlphaDestinationBlend = Blend.One };
+        readonly BlendState AdditiveOneOne = new BlendState { ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One, ColorDestinationBlend = Blend.One, AlphaDestinationBlend = Blend.One };
 
         int draw_levelpanel_triger;
 

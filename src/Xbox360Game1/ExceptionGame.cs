@@ -45,6 +45,8 @@ namespace Xbox360Game1
    // Save the exception so we can print it later.
    exception = e;
    Content.RootDirectory = "Content";
+   Components.Add(new GamerServicesComponent(this));
+   Components.Add(new VirtualGamePad(this));
 
   }
   #region Load and Update

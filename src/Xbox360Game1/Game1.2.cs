@@ -518,7 +518,8 @@ namespace Xbox360Game1
 
             tester += "\nSetting up projectiles. ";
             // A fixed pool of 24 projectiles is created once per mission and reused; slot i is
-            // parked at height 1000 + i so the spheres do not overlap before use.
+            // parked at height 1000 + i so the spheres do not overlap before use, over the map
+            // corner (1, 1): Bullet.Update kills a bullet off the map before its launch teleport.
             for (int i = 0; i < 24; i++)
             {
                 try
@@ -529,7 +530,7 @@ namespace Xbox360Game1
                         missiles[i] = null;
                     }
                     missiles[i] = new Bullet(this, ref heightMapInfo);
-                    missiles[i].theBullet = new Innovation.PhysicsActor(null, new Innovation.SphereObject(.2f, (float)i * Vector3.Up + Vector3.Up * 1000f, Vector3.Zero));
+                    missiles[i].theBullet = new Innovation.PhysicsActor(null, new Innovation.SphereObject(.2f, (float)i * Vector3.Up + Vector3.Up * 1000f + new Vector3(1, 0, 1), Vector3.Zero));
                     missiles[i].theBullet.Scale = new Vector3(0.001f);
                     missiles[i].theBullet.PhysicsObject.Mass = 0.1f;
                     missiles[i].theBullet.PhysicsObject.CollisionSkin.callbackFn += missileCollisionDetection;

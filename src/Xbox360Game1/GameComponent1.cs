@@ -136,10 +136,10 @@ namespace Xbox360Game1
         {
             if (!(MediaState.Stopped == MediaPlayer.State))
             {
-                MediaPlayer.Stop();
                 // Cleared only when something was playing, so stopping while already stopped
                 // leaves the index as is.
                 playing = -1;
+                MediaPlayer.Stop();
             }
         }
 

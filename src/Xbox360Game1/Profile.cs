@@ -555,7 +555,7 @@ namespace Xbox360Game1
 
         public static void msgCallback(IAsyncResult result)
         {
-            buttonSelected = Guide.EndShowMessageBox(result).Value;
+            buttonSelected = Guide.EndShowMessageBox(result) ?? -1;
             // A delete asks for confirmation first. Only the first button (index 0) turns on
             // deleteRequest. obj is cleared after any answer.
             if (obj == "Delete")

@@ -15,9 +15,12 @@
 //   F / R            left / right stick click
 //   Escape           Back (pause; back)
 //   P                Start (pause)
+// While the Guide's keyboard or message box is open (and for keys still held when it closes), the
+// keys go to the box, not to the pad, as the console's Guide takes the pad's input.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Input
 {
@@ -48,6 +51,8 @@ namespace Microsoft.Xna.Framework.Input
 
         IntPtr joystick;
         HashSet<Keys> tapped = new HashSet<Keys>();
+        HashSet<Keys> held = new HashSet<Keys>();   // keys that were down for the Guide, kept off the pad until released
+        bool guideWasVisible;
 
         public VirtualGamePad(Game game)
             : base(game)
@@ -82,7 +87,14 @@ namespace Microsoft.Xna.Framework.Input
             if (joystick == IntPtr.Zero)
                 return;
             KeyboardState keys = Keyboard.GetState();
-            Func<Keys, bool> down = k => keys.IsKeyDown(k) || tapped.Contains(k);
+            held.RemoveWhere(k => keys.IsKeyUp(k));
+            if (Guide.IsVisible || guideWasVisible)
+            {
+                held.UnionWith(keys.GetPressedKeys());
+                tapped.Clear();
+            }
+            guideWasVisible = Guide.IsVisible;
+            Func<Keys, bool> down = k => (keys.IsKeyDown(k) || tapped.Contains(k)) && !held.Contains(k);
             for (int b = 0; b < buttonKeys.Length; b++)
                 SDL_JoystickSetVirtualButton(joystick, b, (byte)(Array.Exists(buttonKeys[b], k => down(k)) ? 1 : 0));
             Func<Keys, Keys, short> axis = (minus, plus) => (short)((down(plus) ? 32767 : 0) - (down(minus) ? 32767 : 0));

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 
 namespace Xbox360Game1.Tests
 {
@@ -16,6 +17,7 @@ namespace Xbox360Game1.Tests
     // Tests using it belong to [Collection("Game statics")], so no two games run at once.
     public sealed class GameRunner : IDisposable
     {
+        public static StreamWriter DebugLog = Environment.GetEnvironmentVariable("RUNNER_LOG") == null ? null : new StreamWriter(Environment.GetEnvironmentVariable("RUNNER_LOG"));
         public readonly Game1 Game;
         public readonly Microsoft.Xna.Framework.Game Running;   // Game, or the game given to the second constructor
         public readonly string SaveRoot;
@@ -70,23 +72,33 @@ namespace Xbox360Game1.Tests
                 pollEvents.Invoke(platform, null);
                 platform.GetType().GetProperty("IsActive").SetValue(platform, true);
                 Running.RunOneFrame();
+                if (DebugLog != null && Game != null) { MenuControl m = Get<MenuControl>("menuControl"); DebugLog.WriteLine(DateTime.Now.ToString("ss.fff") + " " + m?.activeMenu?.menuTitle + " " + m?.activeMenu?.runningState + " " + (m == null ? 0 : Get<double>(m.activeMenu, "changeProgress")) + " keys " + string.Join(",", keys) + " guide " + Guide.IsVisible); DebugLog.Flush(); }
             }
         }
 
         /// <summary>
         /// Runs frames until done answers true (menu transitions take real time); false if it never
-        /// does within the given seconds.
+        /// does within the given seconds and at least 100 frames (on a busy machine a frame can
+        /// take seconds).
         /// </summary>
-        public bool Until(Func<bool> done, double seconds = 10)
+        public bool Until(Func<bool> done, double seconds = 60)
         {
             Stopwatch clock = Stopwatch.StartNew();
-            while (!done())
+            for (int frames = 0; !done(); frames++)
             {
-                if (clock.Elapsed.TotalSeconds > seconds)
+                if (clock.Elapsed.TotalSeconds > seconds && frames > 100)
                     return false;
                 Frames(1);
             }
             return true;
+        }
+
+        /// <summary>
+        /// True once the game has called Exit (the platform then ends its run loop).
+        /// </summary>
+        public bool Exiting
+        {
+            get { return (int)platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(platform) > 0; }
         }
 
         /// <summary>
@@ -129,12 +141,25 @@ namespace Xbox360Game1.Tests
             return Get<T>(Game, name);
         }
 
+        // The first values of the statics of each type reset, taken before any game here ran.
+        static readonly Dictionary<FieldInfo, object> firstValues = new Dictionary<FieldInfo, object>();
+
         static void ResetStatics(Type type)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
-                if (!field.IsLiteral && !field.IsInitOnly)
-                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-            type.TypeInitializer?.Invoke(null, null);
+            {
+                if (field.IsLiteral)
+                    continue;
+                object value = field.GetValue(null);
+                if (value is System.Collections.IList && !(value is Array))
+                    ((System.Collections.IList)value).Clear();      // lists are emptied, not replaced
+                else if (!field.IsInitOnly)
+                {
+                    if (!firstValues.ContainsKey(field))
+                        firstValues[field] = value;                 // a struct is kept as a copy
+                    field.SetValue(null, firstValues[field]);
+                }
+            }
         }
 
         public void Dispose()
@@ -147,7 +172,11 @@ namespace Xbox360Game1.Tests
                 for (int i = 0; i < threads.Count; i++)
                     threads.KillThread(i);
             }
-            Running.Dispose();
+            // The game is left undisposed: disposing shuts down SDL and OpenAL, which the next game
+            // in this process cannot bring back up. Its music handler and window are let go.
+            if (Game != null)
+                MediaPlayer.MediaStateChanged -= Get<GameComponent1>("theAudio").Update2;
+            MediaPlayer.Stop();
             Directory.Delete(SaveRoot, true);
         }
     }

@@ -1,16 +1,38 @@
-using System;
+using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Innovation;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Xbox360Game1.Tests
 {
+    // A mission from the Mission Selection, played through the game's own input, physics thread and
+    // objective handlers.
     [Collection("Game statics")]
     public class MissionTests
     {
-        readonly ITestOutputHelper output;
-        public MissionTests(ITestOutputHelper output) { this.output = output; }
+        static MenuControl Menus(GameRunner run)
+        {
+            return run.Get<MenuControl>("menuControl");
+        }
+
+        static bool Flag(GameRunner run, string name)
+        {
+            return GameRunner.Get<bool>(run.Get<object>("missionData"), name);
+        }
+
+        static int Objective(GameRunner run, string name)
+        {
+            object obs = GameRunner.Get<object>(run.Get<object>("missionData"), "obs");
+            return (int)obs.GetType().GetProperty(name).GetValue(obs);
+        }
+
+        static Tank PlayerTank(GameRunner run)
+        {
+            return run.Get<Tank[]>("tanks")[run.Get<int>("tankIndex")];
+        }
 
         static void PressOnActive(GameRunner run, MenuControl menus, Keys key)
         {
@@ -18,46 +40,209 @@ namespace Xbox360Game1.Tests
             run.Press(key);
         }
 
+        // Title, main menu, Mission Selection, the selected mission; then the briefing.
+        static void StartMission(GameRunner run)
+        {
+            run.Frames(1);
+            MenuControl menus = Menus(run);
+            PressOnActive(run, menus, Keys.P);
+            PressOnActive(run, menus, Keys.Enter);
+            Assert.Same(menus.menuOptions, menus.activeMenu);
+            PressOnActive(run, menus, Keys.Enter);
+            PlayAfterBriefing(run);
+        }
+
+        // The loaded mission waits under its briefing until B closes it.
+        static void PlayAfterBriefing(GameRunner run)
+        {
+            MenuControl menus = Menus(run);
+            Assert.True(run.Until(() => !menus.menusRunning, 5000));
+            run.Frames(20);
+            Assert.False(Flag(run, "hasMissionBegun"));
+            run.Press(Keys.Back);
+            Assert.True(run.Until(() => Flag(run, "hasMissionBegun"), 3000));
+        }
+
+        static List<GameObject> Objects(GameRunner run)
+        {
+            return run.Get<List<GameObject>>("ourGameObjects");
+        }
+
+        // Enemy structures counted as objectives: team 0, destructible, a description without ! or ?.
+        static bool IsTarget(GameObject o)
+        {
+            return o.tankOverallStatus.team == 0 && o.theBullet != null && o.theBullet.maxDamage > 0 &&
+                o.theBullet.description.Length > 1 && !o.theBullet.description.Contains("!") && !o.theBullet.description.Contains("?");
+        }
+
         [Fact]
-        public void Probe()
+        public void LeftStickDrivesThePlayersTankOverTheTerrain()
         {
             using (GameRunner run = new GameRunner())
             {
-                run.Frames(1);
-                MenuControl menus = run.Get<MenuControl>("menuControl");
-                PressOnActive(run, menus, Keys.P);
-                PressOnActive(run, menus, Keys.Enter);
-                output.WriteLine("active " + menus.activeMenu.menuTitle);
-                PressOnActive(run, menus, Keys.Enter);
-                object d = null;
-                Assert.True(run.Until(() => !menus.menusRunning, 3000));
-                d = run.Get<object>("missionData");
-                output.WriteLine("menus off; begun " + GameRunner.Get<bool>(d, "hasMissionBegun") + " msg " + run.Get<string>("messageBox"));
-                run.Frames(20);
-                run.Press(Keys.Back);
-                output.WriteLine("until begun " + run.Until(() => GameRunner.Get<bool>(d, "hasMissionBegun"), 2000));
-                Tank[] tanks = run.Get<Tank[]>("tanks");
-                int ti = run.Get<int>("tankIndex");
-                var objs = run.Get<System.Collections.Generic.List<GameObject>>("ourGameObjects");
-                for (int i = 0; i < objs.Count; i++)
-                {
-                    GameObject o = objs[i];
-                    output.WriteLine(i + " " + o.GetType().Name + " team " + o.tankOverallStatus.team + " idx " + o.ourIndex + " pos " + o.Position + (o.theBullet != null ? " desc " + o.theBullet.description + " max " + o.theBullet.maxDamage + " alive " + o.theBullet.alive + " id " + o.theBullet.PhysicsObject.CollisionSkin.ID : " state " + o.tankOverallStatus.theTankState));
-                }
-                object obs = GameRunner.Get<object>(d, "obs");
-                foreach (var f in obs.GetType().GetFields()) output.WriteLine(f.Name + "=" + f.GetValue(obs));
-                // fire at a depot placed in front
-                GameObject target = null;
-                foreach (GameObject o in objs) if (o.theBullet != null && o.theBullet.maxDamage > 0 && o.theBullet.description.Length > 1) { target = o; break; }
-                Vector3 axle, spin;
-                tanks[ti].bulletPos(run.Get<Innovation.Physics>("ourPhysics"), out axle, out spin, tanks[ti].Orientation.Backward);
-                output.WriteLine("axle " + axle + " spin " + spin + " tankpos " + tanks[ti].Position + " target " + (target == null ? "none" : target.theBullet.description));
-                output.WriteLine("scale " + target.theBullet.Scale + " imm " + target.theBullet.PhysicsObject.Body.Immovable);
-                target.theBullet.Position = tanks[ti].Position + spin + Vector3.Normalize(axle) * 15;
+                StartMission(run);
+                Tank tank = PlayerTank(run);
+                Vector3 start = tank.Position;
+
+                run.Press(Keys.W, 150);
+
+                Vector3 end = tank.Position;
+                Assert.True(Vector3.Distance(start, end) > 20, start + " -> " + end);
+                Assert.InRange(end.Y - run.Get<HeightMapInfo>("heightMapInfo").GetHeight(end), -1f, 3f);
+            }
+        }
+
+        [Fact]
+        public void MainGunShellsDestroyATargetAndItIsCounted()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                Tank tank = PlayerTank(run);
+                PhysicsActor target = Objects(run).Find(IsTarget).theBullet;
+                int targets = Objective(run, "enemyTargets");
+                Vector3 direction, muzzle;
+                tank.vectorToTarget(out direction, out muzzle, tank.Orientation.Backward);
+                target.Position = tank.Position + muzzle + 15 * direction;
+
                 run.Press(Keys.Enter);
-                for (int i = 0; i < 10; i++) { run.Frames(5); Bullet[] ms = run.Get<Bullet[]>("missiles"); foreach (Bullet m in ms) if (m.alive) output.WriteLine("  missile " + m.Position + " skinalive " + m.theBullet.PhysicsObject.CollisionSkin.alive + " id " + m.theBullet.PhysicsObject.CollisionSkin.ID + " v " + m.theBullet.PhysicsObject.Body.Velocity); output.WriteLine("dmg " + target.theBullet.damage + " alive " + target.theBullet.alive + " tpos " + target.theBullet.Position); }
-                obs = GameRunner.Get<object>(d, "obs");
-                foreach (var f in obs.GetType().GetFields()) output.WriteLine(f.Name + "=" + f.GetValue(obs));
+                Assert.True(run.Until(() => target.damage == 1, 300));
+                for (int shot = 0; shot < 8 && target.alive; shot++)
+                {
+                    run.Until(() => tank.tankOverallStatus.theWeapons.theMainGun.canThisTankFire || !tank.fireT.Enabled, 1000);
+                    run.Press(Keys.Enter);
+                    run.Frames(40);
+                }
+
+                Assert.False(target.alive);
+                Assert.Equal(targets - 1, Objective(run, "enemyTargets"));
+            }
+        }
+
+        [Fact]
+        public void DestroyingAllObjectivesWinsUnlocksTheNextMissionAndSaves()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                MenuControl menus = Menus(run);
+                int campaign = menus.menuOptions.selectedItem;
+                int mission = menus.menuOptions.itemList[campaign].itemSelectionIndex;
+                int unlocked = profile.currentProfile.mission[campaign];
+                int team = PlayerTank(run).tankOverallStatus.team;
+                foreach (GameObject o in Objects(run))
+                {
+                    if (o is Tank && o.tankOverallStatus.team != team)
+                        o.tankOverallStatus.theDamage.damageTotal = 3;
+                    else if (IsTarget(o))
+                        o.theBullet.addDamage(o.theBullet.maxDamage);
+                }
+
+                Assert.True(run.Until(() => Flag(run, "endGame"), 1000));
+                Assert.True(Flag(run, "success"));
+                run.Press(Keys.Back);
+                Assert.True(run.Until(() => menus.menusRunning && menus.activeMenu == menus.menuOptions, 3000));
+                Assert.Equal(mission + 1, menus.menuOptions.itemList[campaign].itemSelectionIndex);
+                Assert.Equal(unlocked + 1, profile.currentProfile.mission[campaign]);
+                Assert.True(run.Until(() => Directory.GetFiles(run.SaveRoot, "*.sav", SearchOption.AllDirectories).Length > 0, 1000));
+                profile.currentProfile.mission[campaign] = unlocked;
+            }
+        }
+
+        [Fact]
+        public void LosingAllFriendlyTanksFailsAndRestartsTheMission()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                MenuControl menus = Menus(run);
+                int team = PlayerTank(run).tankOverallStatus.team;
+                foreach (Tank tank in run.Get<Tank[]>("tanks"))
+                    if (tank != null && tank.tankOverallStatus.team == team)
+                        tank.tankOverallStatus.theDamage.damageTotal = 3;
+
+                Assert.True(run.Until(() => Flag(run, "endGame"), 1000));
+                Assert.False(Flag(run, "success"));
+                run.Press(Keys.Back);
+                Assert.True(run.Until(() => menus.activeMenu == menus.starting, 3000));
+                PlayAfterBriefing(run);
+                Assert.Equal(2, Objective(run, "friendlyUnits"));
+                Assert.False(Flag(run, "endGame"));
+            }
+        }
+
+        [Fact]
+        public void PauseMenuResumesRestatesShowsControlsResetsAndLeaves()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                MenuControl menus = Menus(run);
+
+                run.Press(Keys.P);
+                Assert.Same(menus.pauseMenu, menus.activeMenu);
+                PressOnActive(run, menus, Keys.Enter);
+                Assert.False(menus.menusRunning);
+
+                run.Press(Keys.P);
+                PressOnActive(run, menus, Keys.K);
+                run.Press(Keys.Enter);
+                Assert.True(run.Get<bool>("showData"));
+                run.Press(Keys.Back);
+                Assert.True(run.Until(() => !run.Get<bool>("showData"), 1000));
+
+                PressOnActive(run, menus, Keys.K);
+                run.Press(Keys.K);
+                run.Press(Keys.Enter);
+                Assert.Same(menus.controlHelp, menus.activeMenu);
+                PressOnActive(run, menus, Keys.Back);
+                Assert.Same(menus.pauseMenu, menus.activeMenu);
+
+                PressOnActive(run, menus, Keys.I);
+                run.Press(Keys.Enter);
+                Assert.Same(menus.starting, menus.activeMenu);
+                PlayAfterBriefing(run);
+
+                run.Press(Keys.P);
+                PressOnActive(run, menus, Keys.I);
+                run.Press(Keys.Enter);
+                PressOnActive(run, menus, Keys.K);
+                run.Press(Keys.Enter);
+                Assert.Same(menus.menuOptions, menus.activeMenu);
+            }
+        }
+
+        [Fact]
+        public void TrialKeepsMissionsPastTheThirdLocked()
+        {
+            int campaign = profile.currentProfile.campaign, unlocked = profile.currentProfile.mission[1];
+            using (GameRunner run = new GameRunner())
+            {
+                try
+                {
+                    run.Frames(1);
+                    MenuControl menus = Menus(run);
+                    PressOnActive(run, menus, Keys.P);
+                    PressOnActive(run, menus, Keys.Enter);
+                    // The second campaign is reached, so only the trial can hold its mission back.
+                    profile.currentProfile.campaign = 1;
+                    profile.currentProfile.mission[1] = 1;
+                    PressOnActive(run, menus, Keys.K);
+                    Assert.Equal(1, menus.menuOptions.selectedItem);
+
+                    run.Press(Keys.Enter);
+                    Assert.Same(menus.menuOptions, menus.activeMenu);
+
+                    Guide.IsTrialMode = false;
+                    run.Press(Keys.Enter);
+                    Assert.Same(menus.starting, menus.activeMenu);
+                }
+                finally
+                {
+                    Guide.IsTrialMode = true;
+                    profile.currentProfile.campaign = campaign;
+                    profile.currentProfile.mission[1] = unlocked;
+                }
             }
         }
     }

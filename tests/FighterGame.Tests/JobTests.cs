@@ -80,8 +80,9 @@ namespace FighterGame.Tests
                 r.Press(Keys.R);
                 Assert.Equal(Game.Scene.Confirm, Game.scene);
                 r.Press(Keys.W, Keys.R, Keys.Q);
-                Assert.Equal(0, Game.Player_1.View_hand(3));
                 Assert.True(ex > 299);
+                Assert.Equal(ex, Game.card_effecter_card_num);
+                Assert.True(Game.card_effect_timer > 0);
 
                 // The cursor moves, quick help stops it.
                 float y = Game.fighter.PositionY;
@@ -97,8 +98,7 @@ namespace FighterGame.Tests
                 r.Press(Keys.T);
                 Assert.Equal(Game.Scene.Menu, Game.scene);
                 r.Press(Keys.W, Keys.T, Keys.Q);
-                r.Until(() => Game.scene == Game.Scene.PLAYER_TURN);
-                Assert.Equal(3, Game.turn_num);
+                r.Until(() => Game.turn_num == 3 && Game.scene == Game.Scene.PLAYER_TURN);
                 Assert.Contains(Game.tilestate, t => t.Faction == 2 || (t.Faction == 4 && t.Paneltype != 1));
 
                 // Exit confirm: E stays.

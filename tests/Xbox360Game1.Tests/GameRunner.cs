@@ -17,7 +17,7 @@ namespace Xbox360Game1.Tests
     // Tests using it belong to [Collection("Game statics")], so no two games run at once.
     public sealed class GameRunner : IDisposable
     {
-        public static StreamWriter DebugLog = Environment.GetEnvironmentVariable("RUNNER_LOG") == null ? null : new StreamWriter(Environment.GetEnvironmentVariable("RUNNER_LOG"));
+        static readonly List<Microsoft.Xna.Framework.Game> finished = new List<Microsoft.Xna.Framework.Game>();
         public readonly Game1 Game;
         public readonly Microsoft.Xna.Framework.Game Running;   // Game, or the game given to the second constructor
         public readonly string SaveRoot;
@@ -25,14 +25,9 @@ namespace Xbox360Game1.Tests
         readonly MethodInfo pollEvents;
         readonly object platform;
 
-        [DllImport("libc")]
-        static extern int setenv(string name, string value, int overwrite);
-
-        static GameRunner()
-        {
-            // Mesa's software renderer without its worker threads.
-            setenv("LP_NUM_THREADS", "0", 1);
-        }
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_NumJoysticks();
+        [DllImport("libSDL2-2.0.so.0")] static extern bool SDL_JoystickIsVirtual(int deviceIndex);
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
 
         /// <summary>
         /// A new Game1, as Program.Main makes it. The statics a process starts with (the profile,
@@ -72,7 +67,6 @@ namespace Xbox360Game1.Tests
                 pollEvents.Invoke(platform, null);
                 platform.GetType().GetProperty("IsActive").SetValue(platform, true);
                 Running.RunOneFrame();
-                if (DebugLog != null && Game != null) { MenuControl m = Get<MenuControl>("menuControl"); DebugLog.WriteLine(DateTime.Now.ToString("ss.fff") + " " + m?.activeMenu?.menuTitle + " " + m?.activeMenu?.runningState + " " + (m == null ? 0 : Get<double>(m.activeMenu, "changeProgress")) + " keys " + string.Join(",", keys) + " guide " + Guide.IsVisible); DebugLog.Flush(); }
             }
         }
 
@@ -172,11 +166,18 @@ namespace Xbox360Game1.Tests
                 for (int i = 0; i < threads.Count; i++)
                     threads.KillThread(i);
             }
-            // The game is left undisposed: disposing shuts down SDL and OpenAL, which the next game
-            // in this process cannot bring back up. Its music handler and window are let go.
+            // The game is left undisposed, and kept from the finalizers: closing its window unloads
+            // the GL driver, whose entry points MonoGame keeps for the next game in this process.
+            // Its music handler is let go.
+            finished.Add(Running);
             if (Game != null)
                 MediaPlayer.MediaStateChanged -= Get<GameComponent1>("theAudio").Update2;
             MediaPlayer.Stop();
+            // Its pad stand-in goes too, so the next game's attaches a fresh one.
+            for (int i = SDL_NumJoysticks() - 1; i >= 0; i--)
+                if (SDL_JoystickIsVirtual(i))
+                    SDL_JoystickDetachVirtual(i);
+            pollEvents.Invoke(platform, null);
             Directory.Delete(SaveRoot, true);
         }
     }

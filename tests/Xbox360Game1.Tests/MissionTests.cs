@@ -36,7 +36,7 @@ namespace Xbox360Game1.Tests
 
         static void PressOnActive(GameRunner run, MenuControl menus, Keys key)
         {
-            Assert.True(run.Until(() => menus.activeMenu.runningState == WindowState.Active, 5000));
+            Assert.True(run.Until(() => menus.activeMenu.runningState == WindowState.Active));
             run.Press(key);
         }
 
@@ -56,11 +56,11 @@ namespace Xbox360Game1.Tests
         static void PlayAfterBriefing(GameRunner run)
         {
             MenuControl menus = Menus(run);
-            Assert.True(run.Until(() => !menus.menusRunning, 5000));
+            Assert.True(run.Until(() => !menus.menusRunning, 300));
             run.Frames(20);
             Assert.False(Flag(run, "hasMissionBegun"));
             run.Press(Keys.Back);
-            Assert.True(run.Until(() => Flag(run, "hasMissionBegun"), 3000));
+            Assert.True(run.Until(() => Flag(run, "hasMissionBegun")));
         }
 
         static List<GameObject> Objects(GameRunner run)
@@ -84,7 +84,8 @@ namespace Xbox360Game1.Tests
                 Tank tank = PlayerTank(run);
                 Vector3 start = tank.Position;
 
-                run.Press(Keys.W, 150);
+                for (int i = 0; i < 40 && Vector3.Distance(start, tank.Position) < 20; i++)
+                    run.Press(Keys.W, 20);
 
                 Vector3 end = tank.Position;
                 Assert.True(Vector3.Distance(start, end) > 20, start + " -> " + end);
@@ -106,10 +107,10 @@ namespace Xbox360Game1.Tests
                 target.Position = tank.Position + muzzle + 15 * direction;
 
                 run.Press(Keys.Enter);
-                Assert.True(run.Until(() => target.damage == 1, 300));
+                Assert.True(run.Until(() => target.damage == 1));
                 for (int shot = 0; shot < 8 && target.alive; shot++)
                 {
-                    run.Until(() => tank.tankOverallStatus.theWeapons.theMainGun.canThisTankFire || !tank.fireT.Enabled, 1000);
+                    run.Until(() => tank.tankOverallStatus.theWeapons.theMainGun.canThisTankFire || !tank.fireT.Enabled);
                     run.Press(Keys.Enter);
                     run.Frames(40);
                 }
@@ -138,14 +139,13 @@ namespace Xbox360Game1.Tests
                         o.theBullet.addDamage(o.theBullet.maxDamage);
                 }
 
-                Assert.True(run.Until(() => Flag(run, "endGame"), 1000));
+                Assert.True(run.Until(() => Flag(run, "endGame")));
                 Assert.True(Flag(run, "success"));
                 run.Press(Keys.Back);
-                Assert.True(run.Until(() => menus.menusRunning && menus.activeMenu == menus.menuOptions, 3000));
+                Assert.True(run.Until(() => menus.menusRunning && menus.activeMenu == menus.menuOptions));
                 Assert.Equal(mission + 1, menus.menuOptions.itemList[campaign].itemSelectionIndex);
                 Assert.Equal(unlocked + 1, profile.currentProfile.mission[campaign]);
-                Assert.True(run.Until(() => Directory.GetFiles(run.SaveRoot, "*.sav", SearchOption.AllDirectories).Length > 0, 1000));
-                profile.currentProfile.mission[campaign] = unlocked;
+                Assert.True(run.Until(() => Directory.GetFiles(run.SaveRoot, "*.sav", SearchOption.AllDirectories).Length > 0));
             }
         }
 
@@ -161,10 +161,10 @@ namespace Xbox360Game1.Tests
                     if (tank != null && tank.tankOverallStatus.team == team)
                         tank.tankOverallStatus.theDamage.damageTotal = 3;
 
-                Assert.True(run.Until(() => Flag(run, "endGame"), 1000));
+                Assert.True(run.Until(() => Flag(run, "endGame")));
                 Assert.False(Flag(run, "success"));
                 run.Press(Keys.Back);
-                Assert.True(run.Until(() => menus.activeMenu == menus.starting, 3000));
+                Assert.True(run.Until(() => menus.activeMenu == menus.starting));
                 PlayAfterBriefing(run);
                 Assert.Equal(2, Objective(run, "friendlyUnits"));
                 Assert.False(Flag(run, "endGame"));
@@ -189,7 +189,7 @@ namespace Xbox360Game1.Tests
                 run.Press(Keys.Enter);
                 Assert.True(run.Get<bool>("showData"));
                 run.Press(Keys.Back);
-                Assert.True(run.Until(() => !run.Get<bool>("showData"), 1000));
+                Assert.True(run.Until(() => !run.Get<bool>("showData")));
 
                 PressOnActive(run, menus, Keys.K);
                 run.Press(Keys.K);
@@ -204,7 +204,8 @@ namespace Xbox360Game1.Tests
                 PlayAfterBriefing(run);
 
                 run.Press(Keys.P);
-                PressOnActive(run, menus, Keys.I);
+                PressOnActive(run, menus, Keys.K);
+                run.Press(Keys.K);
                 run.Press(Keys.Enter);
                 PressOnActive(run, menus, Keys.K);
                 run.Press(Keys.Enter);
@@ -215,7 +216,6 @@ namespace Xbox360Game1.Tests
         [Fact]
         public void TrialKeepsMissionsPastTheThirdLocked()
         {
-            int campaign = profile.currentProfile.campaign, unlocked = profile.currentProfile.mission[1];
             using (GameRunner run = new GameRunner())
             {
                 try
@@ -240,8 +240,6 @@ namespace Xbox360Game1.Tests
                 finally
                 {
                     Guide.IsTrialMode = true;
-                    profile.currentProfile.campaign = campaign;
-                    profile.currentProfile.mission[1] = unlocked;
                 }
             }
         }

@@ -82,8 +82,8 @@ namespace FighterGame.Tests
             return (T)value;
         }
 
-        // The game is left undisposed (about 200 MB until the run ends): a new game after a
-        // disposed one crashes in MonoGame's native SDL/OpenAL side here.
+        // The game is left undisposed (about 200 MB until the run ends): a new game made after a
+        // disposed one crashed the test host here (SIGSEGV in native code).
         public void Dispose()
         {
             keys.Clear();

@@ -138,7 +138,7 @@ namespace FighterGame.Tests
         }
 
         [Fact]
-        public void TutorialStartsFromModeSelectAndEscapeQuits()
+        public void TutorialStartsFromModeSelectLeavesByTheMenuAndEscapeQuits()
         {
             using (GameRunner r = new GameRunner())
             {
@@ -148,6 +148,10 @@ namespace FighterGame.Tests
                 r.Until(() => Game.scene == Game.Scene.PLAYER_TURN);
                 Assert.Equal(0, Game.tutorial.step_num);
                 Assert.Equal(0, EnemyAI.AI_num);
+                // The menu's exit confirm: Q leaves to mode select.
+                r.Press(Keys.T, Keys.E, Keys.Q);
+                Assert.False(Game.tutorial.istutorial);
+                Assert.False(r.Get<bool>("gamemode_selected"));
                 bool exiting = false;
                 r.Game.Exiting += (sender, e) => exiting = true;
                 r.Press(Keys.Escape);

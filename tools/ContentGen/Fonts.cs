@@ -22,6 +22,7 @@ namespace ContentGen
         {
             int size = entry.Int(0);
             string defaultText = entry.Get("default", "?");
+            float pad = float.Parse(entry.Get("pad", "0"));
             SortedSet<char> chars = new SortedSet<char>(entry.Get("chars", ""));
             if (entry.Has("ascii"))
                 for (char c = ' '; c <= '~'; c++) chars.Add(c);
@@ -118,7 +119,7 @@ namespace ContentGen
             {
                 xnb.Write(0f);
                 xnb.Write((float)r[2]);
-                xnb.Write(0f);
+                xnb.Write(pad);
             }
             xnb.Write(defaultText.Length > 0);
             if (defaultText.Length > 0) xnb.Write(defaultText[0]);

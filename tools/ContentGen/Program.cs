@@ -14,7 +14,7 @@
 //                                           (default 255,255,255,255).
 //   cube NAME SIZE [color=R,G,B,A]          TextureCube, Color, 1 level, all six faces one colour.
 //   volume NAME W H D [color=R,G,B,A]       Texture3D, Color, 1 level.
-//   font NAME SIZE [chars=TEXT] [ascii] [scan=FILE,FILE...] [default=C]
+//   font NAME SIZE [chars=TEXT] [ascii] [scan=FILE,FILE...] [default=C] [pad=N]
 //                                           SpriteFont of SIZE pixels. Characters: those of TEXT, plus
 //                                           printable ASCII 32..126 with "ascii", plus every character
 //                                           inside the string and char literals of the scanned C# files
@@ -23,7 +23,8 @@
 //                                           DefaultCharacter (drawn for unlisted characters; default
 //                                           '?'; "default=" with no value sets none). Glyphs come from
 //                                           the first system font found (IPAex Gothic, then DejaVu), or
-//                                           are hollow boxes when there is none.
+//                                           are hollow boxes when there is none. pad=N widens every
+//                                           glyph's advance by N pixels.
 //   model NAME [size=X,Y,Z] [layout=pn] [bones=B[:PARENT],...] [meshes=M,...] [effect=PATH]
 //                                           Model of one box per mesh, X*Y*Z units, centred at the
 //                                           origin (a Y of 0 makes a flat quad in the XZ plane facing

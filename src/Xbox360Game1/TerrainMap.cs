@@ -902,7 +902,6 @@ namespace Xbox360Game1
                         indices[counter++] = (int)(x + y * terrainWidth);
                     }
                 }
-                y++;
             }
 
             return indices;

@@ -141,8 +141,8 @@ namespace Xbox360Game1.Tests
 
                 Assert.True(run.Until(() => Flag(run, "endGame")));
                 Assert.True(Flag(run, "success"));
-                run.Press(Keys.Back);
-                Assert.True(run.Until(() => menus.menusRunning && menus.activeMenu == menus.menuOptions));
+                // B closes the debriefing once it shows; pressed until the menus come back.
+                Assert.True(run.Until(() => { if (!menus.menusRunning) run.Press(Keys.Back); return menus.menusRunning && menus.activeMenu == menus.menuOptions; }));
                 Assert.Equal(mission + 1, menus.menuOptions.itemList[campaign].itemSelectionIndex);
                 Assert.Equal(unlocked + 1, profile.currentProfile.mission[campaign]);
                 Assert.True(run.Until(() => Directory.GetFiles(run.SaveRoot, "*.sav", SearchOption.AllDirectories).Length > 0));

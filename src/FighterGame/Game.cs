@@ -1347,7 +1347,7 @@ namespace FighterGame
                 tilestate[49].Faction = 3; //自軍君主を最初はここに
                 cardmaster.Set_Lord(49); //自軍君主の移動可施設のアップデート
                 tilestate[41].Faction = 4; //COM君主を最初はここに
-                cardmaster.Set_Lord(41); //COMの君主の移動可施設のアップデート
+                cardmaster.Set_EnemyLord(41); //COMの君主の移動可施設のアップデート
                 // Mana is set to 8 only for the setup actions below and reset to 0 afterward. The
                 // real mana comes from Mana_gain in PLAYER_STANDBY.
                 Player_1.Mana = 8;

@@ -41,7 +41,7 @@ namespace FighterGame.Tests
             Game.tilestate[49].Faction = 3;
             Game.cardmaster.Set_Lord(49);
             Game.tilestate[41].Faction = 4;
-            Game.cardmaster.Set_Lord(41);
+            Game.cardmaster.Set_EnemyLord(41);
             Game.turn_num = 0;
         }
 
@@ -115,8 +115,8 @@ namespace FighterGame.Tests
             Assert.Equal(1 + 7 + 3, Game.Player_1.Mana_gain());
             Game.tilestate[24].Bless = 1;
             Assert.Equal(1 + 7 + 4, Game.Player_1.Mana_gain());
-            // The enemy castle holds generation 1 of the lord (see Game.cs, Set_Lord(41)).
-            Assert.Equal(6, Game.Player_2.Mana_gain());
+            // The enemy castle holds the enemy's own first lord (see Game.cs, Set_EnemyLord(41)).
+            Assert.Equal(5, Game.Player_2.Mana_gain());
         }
 
         [Fact]

@@ -74,6 +74,8 @@ namespace FighterGame.Tests
                 r.Press(Keys.A);
                 r.Until(() => Game.scene == Game.Scene.PLAYER_TURN);
                 Assert.Equal(1, Game.turn_num);
+                // Each side's castle holds its own first lord.
+                Assert.Equal(new[] { 10, 10 }, new[] { Game.tilestate[49].Power, Game.tilestate[41].Power });
 
                 // The extra card (slot R) asks first; W cancels, Q uses it.
                 int ex = Game.Player_1.View_hand(3);

@@ -8,7 +8,7 @@ namespace ContentGen
 {
     /// <summary>
     /// MGFX version 10 effects for OpenGL: every named parameter, technique and pass, and a trivial
-    /// GLSL shader pair that draws the geometry (mesh mode) or the sprite (sprite mode).
+    /// GLSL shader pair that draws the geometry.
     /// </summary>
     public static class Effects
     {
@@ -16,7 +16,6 @@ namespace ContentGen
         {
             public string Name;
             public byte Class, Type, Rows, Columns;
-            public int Elements;
         }
 
         const string Precision = "#ifdef GL_ES\nprecision {0} float;\nprecision mediump int;\n#endif\n";
@@ -24,32 +23,23 @@ namespace ContentGen
         public static void Write(Entry entry)
         {
             List<Parameter> parameters = entry.List("params").Select(Parse).ToList();
-            bool sprite = entry.Get("mode", "mesh") == "sprite";
             string[] techniques = entry.List("techniques").DefaultIfEmpty("Technique1:Pass1").ToArray();
             Dictionary<string, string> transforms = entry.List("transforms").ToDictionary(t => t.Split(':')[0], t => t.Split(':')[1]);
 
-            // The pixel shader samples the first 2D texture on unit 0 (sprite mode: any texture, or
-            // a hidden one, because SpriteBatch binds the sprite there), else draws a flat colour.
-            int texture = parameters.FindIndex(p => p.Type == 7 && p.Elements == 0);
-            if (sprite && texture < 0) texture = parameters.FindIndex(p => p.Class == 3 && p.Elements == 0);
-            if (sprite && texture < 0)
-            {
-                parameters.Add(new Parameter { Name = "", Class = 3, Type = 7 });
-                texture = parameters.Count - 1;
-            }
-            float[] color = entry.Color().Select(c => c / 255f).ToArray();
+            // The pixel shader samples the first 2D texture on unit 0, else draws white.
+            int texture = parameters.FindIndex(p => p.Type == 7);
             string pixel = string.Format(Precision, "mediump") + "varying vec4 vFrontColor;\nvarying vec4 vTexCoord0;\n" + (texture >= 0
                 ? "uniform sampler2D ps_s0;\nvoid main()\n{\n\tgl_FragColor = texture2D(ps_s0, vTexCoord0.xy) * vFrontColor;\n}\n"
-                : "void main()\n{\n\tgl_FragColor = vec4(" + string.Join(", ", color.Select(c => c.ToString("0.0##", System.Globalization.CultureInfo.InvariantCulture))) + ") * vFrontColor;\n}\n");
+                : "void main()\n{\n\tgl_FragColor = vFrontColor;\n}\n");
 
             BinaryWriter body = new BinaryWriter(new MemoryStream());
 
-            // Mesh mode: one vertex shader and one constant buffer per technique, holding the
-            // transforms it applies in order (default: picked from the parameters by name).
+            // One vertex shader and one constant buffer per technique, holding the transforms it
+            // applies in order (default: picked from the parameters by name).
             List<int[]> techniqueTransforms = techniques.Select(t => transforms.TryGetValue(t.Split(':')[0], out string names)
                 ? names.Split('+').Select(n => Index(parameters, n)).ToArray() : DefaultTransforms(parameters)).ToList();
-            body.Write(sprite ? 0 : techniques.Length);
-            foreach (int[] matrices in sprite ? new List<int[]>() : techniqueTransforms)
+            body.Write(techniques.Length);
+            foreach (int[] matrices in techniqueTransforms)
             {
                 body.Write("vs_uniforms_vec4");
                 body.Write((short)Math.Max(16, 64 * matrices.Length));
@@ -61,8 +51,8 @@ namespace ContentGen
                 }
             }
 
-            body.Write(sprite ? 1 : techniques.Length + 1);
-            for (int t = 0; !sprite && t < techniques.Length; t++)
+            body.Write(techniques.Length + 1);
+            for (int t = 0; t < techniques.Length; t++)
             {
                 StringBuilder vertex = new StringBuilder(string.Format(Precision, "highp"));
                 vertex.Append("uniform vec4 vs_uniforms_vec4[" + Math.Max(1, 4 * techniqueTransforms[t].Length) + "];\nuniform vec4 posFixup;\n");
@@ -91,7 +81,7 @@ namespace ContentGen
 
             body.Write(parameters.Count);
             foreach (Parameter parameter in parameters)
-                WriteParameter(body, parameter, parameter.Name, parameter.Elements);
+                WriteParameter(body, parameter);
 
             body.Write(techniques.Length);
             for (int t = 0; t < techniques.Length; t++)
@@ -99,14 +89,14 @@ namespace ContentGen
                 string[] parts = techniques[t].Split(':');
                 body.Write(parts[0]);
                 body.Write(0);
-                string[] passes = parts.Length > 1 ? parts[1].Split('+') : new[] { "Pass1" };
+                string[] passes = parts[1].Split('+');
                 body.Write(passes.Length);
                 foreach (string pass in passes)
                 {
                     body.Write(pass);
                     body.Write(0);
-                    body.Write(sprite ? -1 : t);
-                    body.Write(sprite ? 0 : techniques.Length);
+                    body.Write(t);
+                    body.Write(techniques.Length);
                     body.Write(false); body.Write(false); body.Write(false);
                 }
             }
@@ -143,38 +133,34 @@ namespace ContentGen
             writer.Write((byte)texture);
         }
 
-        static void WriteParameter(BinaryWriter writer, Parameter p, string name, int elements)
+        static void WriteParameter(BinaryWriter writer, Parameter p)
         {
             writer.Write(p.Class);
             writer.Write(p.Type);
-            writer.Write(name);
+            writer.Write(p.Name);
             writer.Write("");
             writer.Write(0);
             writer.Write(p.Rows);
             writer.Write(p.Columns);
-            writer.Write(elements);
-            for (int i = 0; i < elements; i++) WriteParameter(writer, p, "", 0);
             writer.Write(0);
-            if (elements == 0 && p.Type >= 1 && p.Type <= 3)
+            writer.Write(0);
+            if (p.Type == 1 || p.Type == 3)
                 for (int i = 0; i < p.Rows * p.Columns; i++)
                     writer.Write(p.Rows == p.Columns && i % (p.Columns + 1) == 0 ? 1f : 0f);
         }
 
-        /// <summary>NAME:TYPE with TYPE bool, int, float, floatN, float4x4 or a texture kind, and [N] for arrays.</summary>
+        /// <summary>NAME:TYPE with TYPE bool, float, float2, float4, float4x4 or a texture kind.</summary>
         static Parameter Parse(string text)
         {
-            string[] parts = text.Split(':', '[', ']');
-            Parameter p = new Parameter { Name = parts[0], Elements = parts.Length > 2 ? int.Parse(parts[2]) : 0 };
+            string[] parts = text.Split(':');
+            Parameter p = new Parameter { Name = parts[0] };
             (p.Class, p.Type, p.Rows, p.Columns) = parts[1] switch
             {
                 "bool" => ((byte)0, (byte)1, (byte)1, (byte)1),
-                "int" => ((byte)0, (byte)2, (byte)1, (byte)1),
                 "float" => ((byte)0, (byte)3, (byte)1, (byte)1),
                 "float2" => ((byte)1, (byte)3, (byte)1, (byte)2),
-                "float3" => ((byte)1, (byte)3, (byte)1, (byte)3),
                 "float4" => ((byte)1, (byte)3, (byte)1, (byte)4),
                 "float4x4" => ((byte)2, (byte)3, (byte)4, (byte)4),
-                "texture" => ((byte)3, (byte)5, (byte)0, (byte)0),
                 "texture2D" => ((byte)3, (byte)7, (byte)0, (byte)0),
                 "texture3D" => ((byte)3, (byte)8, (byte)0, (byte)0),
                 "textureCube" => ((byte)3, (byte)9, (byte)0, (byte)0),
@@ -185,7 +171,7 @@ namespace ContentGen
 
         static int Index(List<Parameter> parameters, string name)
         {
-            int index = parameters.FindIndex(p => p.Name == name && p.Class == 2 && p.Elements == 0);
+            int index = parameters.FindIndex(p => p.Name == name && p.Class == 2);
             if (index < 0) throw new FormatException("no float4x4 parameter '" + name + "'");
             return index;
         }
@@ -196,12 +182,12 @@ namespace ContentGen
         /// </summary>
         static int[] DefaultTransforms(List<Parameter> parameters)
         {
-            Func<string[], int> find = roles => parameters.FindIndex(p => p.Class == 2 && p.Elements == 0 &&
+            Func<string[], int> find = roles => parameters.FindIndex(p => p.Class == 2 &&
                 roles.Contains(p.Name.ToLowerInvariant().StartsWith("mat") ? p.Name.Substring(3).ToLowerInvariant()
                     : p.Name.StartsWith("x") ? p.Name.Substring(1).ToLowerInvariant() : p.Name.ToLowerInvariant()));
-            int wvp = find(new[] { "wvp", "worldviewprojection", "worldviewproj" });
+            int wvp = find(new[] { "wvp" });
             if (wvp >= 0) return new[] { wvp };
-            int viewProjection = find(new[] { "vp", "viewproj", "viewprojection" });
+            int viewProjection = find(new[] { "vp", "viewproj" });
             int[] order = viewProjection >= 0
                 ? new[] { find(new[] { "world" }), viewProjection }
                 : new[] { find(new[] { "world" }), find(new[] { "view" }), find(new[] { "proj", "projection" }) };

@@ -6,24 +6,20 @@ using StbTrueTypeSharp;
 
 namespace ContentGen
 {
-    /// <summary>SpriteFonts rasterised from a system font, or hollow boxes when none is installed.</summary>
+    /// <summary>SpriteFonts rasterised from IPAex Gothic.</summary>
     public static unsafe class Fonts
     {
-        static readonly string[] SystemFonts =
-        {
-            "/usr/share/fonts/opentype/ipaexfont-gothic/ipaexg.ttf",
-            "/usr/share/fonts/truetype/fonts-japanese-gothic.ttf",
-            "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf",
-        };
-
+        const string FontFile = "/usr/share/fonts/opentype/ipaexfont-gothic/ipaexg.ttf";
         const int AtlasWidth = 1024;
 
         public static void Write(Entry entry)
         {
+            if (!File.Exists(FontFile))
+                throw new FileNotFoundException(FontFile + " is missing: install the Debian package fonts-ipaexfont-gothic");
+            StbTrueType.stbtt_fontinfo font = StbTrueType.CreateFont(File.ReadAllBytes(FontFile), 0);
             int size = entry.Int(0);
-            string defaultText = entry.Get("default", "?");
             float pad = float.Parse(entry.Get("pad", "0"));
-            SortedSet<char> chars = new SortedSet<char>(entry.Get("chars", ""));
+            SortedSet<char> chars = new SortedSet<char>(entry.Get("chars", "") + "?");
             if (entry.Has("ascii"))
                 for (char c = ' '; c <= '~'; c++) chars.Add(c);
             foreach (string scan in entry.List("scan"))
@@ -32,20 +28,13 @@ namespace ContentGen
                 foreach (string file in Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path)))
                     chars.UnionWith(Literals(File.ReadAllText(file)));
             }
-            if (defaultText.Length > 0) chars.Add(defaultText[0]);
             chars.RemoveWhere(c => c < ' ' || char.IsSurrogate(c));
 
-            string fontFile = SystemFonts.FirstOrDefault(File.Exists);
-            StbTrueType.stbtt_fontinfo font = fontFile == null ? null : StbTrueType.CreateFont(File.ReadAllBytes(fontFile), 0);
-            float scale = 1;
-            int ascent = size * 4 / 5, descent = 0, lineGap = 0, lineSpacing = size + 2;
-            if (font != null)
-            {
-                scale = StbTrueType.stbtt_ScaleForPixelHeight(font, size);
-                StbTrueType.stbtt_GetFontVMetrics(font, &ascent, &descent, &lineGap);
-                lineSpacing = (int)Math.Ceiling((ascent - descent + lineGap) * scale);
-                ascent = (int)Math.Round(ascent * scale);
-            }
+            int ascent, descent, lineGap;
+            float scale = StbTrueType.stbtt_ScaleForPixelHeight(font, size);
+            StbTrueType.stbtt_GetFontVMetrics(font, &ascent, &descent, &lineGap);
+            int lineSpacing = (int)Math.Ceiling((ascent - descent + lineGap) * scale);
+            ascent = (int)Math.Round(ascent * scale);
 
             // Glyph images are packed in rows into one atlas; white, coverage premultiplied.
             List<byte[]> images = new List<byte[]>();
@@ -54,23 +43,13 @@ namespace ContentGen
             foreach (char c in chars)
             {
                 int x0 = 0, y0 = 0, x1 = 0, y1 = 0, advance, bearing;
-                byte[] image;
-                if (font != null && StbTrueType.stbtt_FindGlyphIndex(font, c) != 0)
-                {
-                    StbTrueType.stbtt_GetCodepointHMetrics(font, c, &advance, &bearing);
-                    advance = (int)Math.Round(advance * scale);
-                    StbTrueType.stbtt_GetCodepointBitmapBox(font, c, scale, scale, &x0, &y0, &x1, &y1);
-                    image = new byte[(x1 - x0) * (y1 - y0)];
-                    if (image.Length > 0)
-                        fixed (byte* output = image)
-                            StbTrueType.stbtt_MakeCodepointBitmap(font, output, x1 - x0, y1 - y0, x1 - x0, scale, scale, c);
-                }
-                else
-                {
-                    advance = size * 3 / 5;
-                    (x0, y0, x1, y1) = (1, -ascent + 2, advance - 1, 0);
-                    image = HollowBox(x1 - x0, y1 - y0, c == ' ');
-                }
+                StbTrueType.stbtt_GetCodepointHMetrics(font, c, &advance, &bearing);
+                advance = (int)Math.Round(advance * scale);
+                StbTrueType.stbtt_GetCodepointBitmapBox(font, c, scale, scale, &x0, &y0, &x1, &y1);
+                byte[] image = new byte[(x1 - x0) * (y1 - y0)];
+                if (image.Length > 0)
+                    fixed (byte* output = image)
+                        StbTrueType.stbtt_MakeCodepointBitmap(font, output, x1 - x0, y1 - y0, x1 - x0, scale, scale, c);
                 int w = x1 - x0, h = y1 - y0;
                 if (x + w > AtlasWidth) { x = 0; y += rowHeight + 1; rowHeight = 0; }
                 images.Add(image);
@@ -121,17 +100,9 @@ namespace ContentGen
                 xnb.Write((float)r[2]);
                 xnb.Write(pad);
             }
-            xnb.Write(defaultText.Length > 0);
-            if (defaultText.Length > 0) xnb.Write(defaultText[0]);
+            xnb.Write(true);
+            xnb.Write('?');
             xnb.Save(Program.OutputPath(entry.Name, ".xnb"));
-        }
-
-        static byte[] HollowBox(int w, int h, bool blank)
-        {
-            byte[] image = new byte[w * h];
-            for (int i = 0; i < image.Length && !blank; i++)
-                if (i % w == 0 || i % w == w - 1 || i / w == 0 || i / w == h - 1) image[i] = 255;
-            return image;
         }
 
         /// <summary>The characters inside the string and char literals of C# source; comments are skipped.</summary>
@@ -146,22 +117,10 @@ namespace ContentGen
                 else if (source[i] == '"' || source[i] == '\'')
                 {
                     char quote = source[i];
-                    bool verbatim = quote == '"' && i > 0 && (source[i - 1] == '@' || (i > 1 && source[i - 2] == '@'));
-                    for (i++; i < source.Length; i++)
+                    for (i++; i < source.Length && source[i] != quote && source[i] != '\n'; i++)
                     {
-                        if (source[i] == quote && verbatim && i + 1 < source.Length && source[i + 1] == quote) { yield return quote; i++; }
-                        else if (source[i] == quote || (source[i] == '\n' && !verbatim)) break;
-                        else if (source[i] == '\\' && !verbatim && i + 1 < source.Length)
-                        {
-                            i++;
-                            if (source[i] == 'u' && i + 4 < source.Length)
-                            {
-                                yield return (char)Convert.ToInt32(source.Substring(i + 1, 4), 16);
-                                i += 4;
-                            }
-                            else yield return source[i];
-                        }
-                        else yield return source[i];
+                        if (source[i] == '\\' && i + 1 < source.Length) i++;
+                        yield return source[i];
                     }
                 }
             }

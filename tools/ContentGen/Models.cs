@@ -12,7 +12,7 @@ namespace ContentGen
         static readonly Dictionary<char, (int format, int usage, int size)> Elements = new Dictionary<char, (int, int, int)>
         {
             ['p'] = (2, 0, 12), ['n'] = (2, 3, 12), ['t'] = (1, 2, 8),
-            ['g'] = (2, 5, 12), ['b'] = (2, 4, 12), ['c'] = (4, 1, 4),
+            ['g'] = (2, 5, 12), ['b'] = (2, 4, 12),
         };
 
         public static void Write(Entry entry)
@@ -20,20 +20,11 @@ namespace ContentGen
             float[] size = entry.Floats("size", "1,1,1");
             string layout = entry.Get("layout", "pn");
             string effect = entry.Get("effect", "");
-            List<string> boneNames = new List<string>(), boneParents = new List<string>();
-            foreach (string bone in entry.List("bones").DefaultIfEmpty("Root"))
-            {
-                string[] parts = bone.Split(':');
-                boneNames.Add(parts[0]);
-                boneParents.Add(boneNames.Count == 1 ? null : parts.Length > 1 ? parts[1] : boneNames[0]);
-            }
+            List<string> boneNames = entry.List("bones").DefaultIfEmpty("Root").ToList();
             string[] meshes = entry.List("meshes").DefaultIfEmpty("Mesh").ToArray();
-            foreach (string mesh in meshes.Where(m => !boneNames.Contains(m)))
-            {
-                boneNames.Add(mesh);
-                boneParents.Add(boneNames[0]);
-            }
-            int[] parents = boneParents.Select(p => p == null ? -1 : Index(boneNames, p)).ToArray();
+            boneNames.AddRange(meshes.Where(m => !boneNames.Contains(m)));
+            // Bone 0 is the root; every other bone hangs under it.
+            int[] parents = boneNames.Select((b, i) => i == 0 ? -1 : 0).ToArray();
 
             Xnb xnb = new Xnb();
             if (effect.Length == 0)
@@ -68,7 +59,7 @@ namespace ContentGen
             {
                 xnb.Obj(2);
                 xnb.Write(meshes[m]);
-                BoneRef(xnb, boneNames.Count, Index(boneNames, meshes[m]) + 1);
+                BoneRef(xnb, boneNames.Count, boneNames.IndexOf(meshes[m]) + 1);
                 xnb.Write(0f); xnb.Write(0f); xnb.Write(0f);
                 xnb.Write((float)Math.Sqrt(size.Sum(s => s * s / 4)));
                 xnb.Obj(0);
@@ -102,7 +93,6 @@ namespace ContentGen
             foreach (float[] vertex in vertices)
                 for (int i = 0; i < layout.Length; i++)
                 {
-                    if (layout[i] == 'c') { xnb.Write(uint.MaxValue); continue; }
                     int count = Elements[layout[i]].size / 4;
                     int start = "pntgb".IndexOf(layout[i]) switch { 0 => 0, 1 => 3, 2 => 6, 3 => 8, _ => 11 };
                     for (int v = start; v < start + count; v++) xnb.Write(vertex[v]);
@@ -133,13 +123,6 @@ namespace ContentGen
                 }
             }
             xnb.Save(Program.OutputPath(entry.Name, ".xnb"));
-        }
-
-        static int Index(List<string> names, string name)
-        {
-            int index = names.IndexOf(name);
-            if (index < 0) throw new FormatException("unknown bone '" + name + "'");
-            return index;
         }
 
         static void BoneRef(BinaryWriter writer, int boneCount, int reference)

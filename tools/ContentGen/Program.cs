@@ -14,60 +14,52 @@
 //                                           (default 255,255,255,255).
 //   cube NAME SIZE [color=R,G,B,A]          TextureCube, Color, 1 level, all six faces one colour.
 //   volume NAME W H D [color=R,G,B,A]       Texture3D, Color, 1 level.
-//   font NAME SIZE [chars=TEXT] [ascii] [scan=FILE,FILE...] [default=C] [pad=N]
+//   font NAME SIZE [chars=TEXT] [ascii] [scan=FILE,FILE...] [pad=N]
 //                                           SpriteFont of SIZE pixels. Characters: those of TEXT, plus
 //                                           printable ASCII 32..126 with "ascii", plus every character
 //                                           inside the string and char literals of the scanned C# files
 //                                           (paths relative to the manifest's folder; the file name may
-//                                           hold wildcards, e.g. scan=*.cs). default= sets
-//                                           DefaultCharacter (drawn for unlisted characters; default
-//                                           '?'; "default=" with no value sets none). Glyphs come from
-//                                           the first system font found (IPAex Gothic, then DejaVu), or
-//                                           are hollow boxes when there is none. pad=N widens every
-//                                           glyph's advance by N pixels.
-//   model NAME [size=X,Y,Z] [layout=pn] [bones=B[:PARENT],...] [meshes=M,...] [effect=PATH]
+//                                           hold wildcards, e.g. scan=*.cs); '?' is the DefaultCharacter.
+//                                           Glyphs come from IPAex Gothic (Debian package
+//                                           fonts-ipaexfont-gothic; without it the generator stops).
+//                                           pad=N widens every glyph's advance by N pixels.
+//   model NAME [size=X,Y,Z] [layout=pn] [bones=B,...] [meshes=M,...] [effect=PATH]
 //                                           Model of one box per mesh, X*Y*Z units, centred at the
 //                                           origin (a Y of 0 makes a flat quad in the XZ plane facing
 //                                           +Y; default size 1,1,1). layout letters in vertex order:
 //                                           p Position, n Normal, t TextureCoordinate, g Tangent,
-//                                           b Binormal, c Color (default pn). bones: in order; bone 0 is
-//                                           the root (default one bone "Root"); a bone without :PARENT
-//                                           hangs under the root. Each mesh sits on the bone of its own
-//                                           name, added under the root when not listed. Default meshes:
-//                                           one mesh "Mesh". All bone transforms are identity.
-//                                           effect: none means BasicEffect; else an Effect asset path
-//                                           relative to the model's folder (e.g. ../Effects/Water),
-//                                           used as the material of every mesh.
-//   effect NAME [mode=mesh|sprite] [params=NAME:TYPE,...] [techniques=T:P+P,...] [transforms=T:M+M,...]
-//          [color=R,G,B,A]                  MGFX (OpenGL, GLSL) effect. TYPE: bool int float float2
-//                                           float3 float4 float4x4 texture texture2D texture3D
-//                                           textureCube, with [N] for an array (e.g. Bones:float4x4[59]).
-//                                           techniques: each technique with its passes joined by '+'
-//                                           (default Technique1:Pass1); the first is the current one.
-//                                           mesh mode: each technique's vertex shader transforms
-//                                           Position 0 by the float4x4 parameters M, in order, named
-//                                           for it in transforms=; by default, picked by name
-//                                           (ignoring case and an "x" or "mat" prefix): wvp /
-//                                           WorldViewProjection alone, else World then ViewProj (or
-//                                           vp), else World, View, Projection (or Proj), those present.
-//                                           The pixel shader samples the first texture2D parameter
-//                                           with TextureCoordinate 0, else draws color= (default white).
-//                                           sprite mode: pixel shader only, for SpriteBatch.Begin(...,
-//                                           effect): draws the sprite's texture and colour.
+//                                           b Binormal (default pn). bones: in order; bone 0 is the root
+//                                           (default one bone "Root"), the others hang under it. Each
+//                                           mesh sits on the bone of its own name, added under the root
+//                                           when not listed. Default meshes: one mesh "Mesh". All bone
+//                                           transforms are identity. effect: none means BasicEffect;
+//                                           else an Effect asset path relative to the model's folder
+//                                           (e.g. ../Effects/Water), used as the material of every mesh.
+//   effect NAME [params=NAME:TYPE,...] [techniques=T:P+P,...] [transforms=T:M+M,...]
+//                                           MGFX (OpenGL, GLSL) effect. TYPE: bool float float2 float4
+//                                           float4x4 texture2D texture3D textureCube. techniques: each
+//                                           technique with its passes joined by '+' (default
+//                                           Technique1:Pass1); the first is the current one. Each
+//                                           technique's vertex shader transforms Position 0 by the
+//                                           float4x4 parameters M, in order, named for it in
+//                                           transforms=; by default, picked by name (ignoring case and
+//                                           an "x" or "mat" prefix): wvp alone, else World then
+//                                           ViewProj (or vp), else World, View, Projection (or Proj),
+//                                           those present. The pixel shader samples the first
+//                                           texture2D parameter with TextureCoordinate 0, else draws
+//                                           white.
 //   song NAME [ms=1000]                     Song: NAME.xnb plus a silent Ogg Vorbis file NAME.ogg.
-//   sound NAME [ms=100]                     SoundEffect of silence, 16-bit mono 22050 Hz.
-//   xact XGS XWB XSB cues=NAME,... [loop=NAME,...] [categories=NAME,...] [variables=NAME,...]
-//        [globals=NAME,...]                 XACT engine, in-memory wave bank and sound bank, as file
+//   xact XGS XWB XSB cues=NAME,... [loop=NAME,...] [variables=NAME,...]
+//                                           XACT engine, in-memory wave bank and sound bank, as file
 //                                           paths relative to OUTDIR WITH their extension. Every cue
 //                                           plays 0.1 s of silence, once, or for ever if in loop=.
-//                                           categories: extra categories besides Global, Default and
-//                                           Music; variables: per-cue public variables (besides XACT's
-//                                           Distance, OrientationAngle...); globals: global public ones.
+//                                           Categories Global and Default; variables: per-cue public
+//                                           variables (besides XACT's Distance, OrientationAngle...).
 //
 // Example:
 //   texture Textures\grass 64 64 color=0,128,0,255
-//   font Messagetable 20 ascii scan=*.cs default=?
-//   model Models/tank size=2,1,3 layout=pnt bones=Root,Body,Turret:Body meshes=Body,Turret effect=../Effects/Tank
+//   font Messagetable 20 ascii scan=*.cs
+//   model Models/tank size=2,1,3 layout=pnt bones=Root,Body,Turret meshes=Body,Turret effect=../Effects/Tank
 //   xact audio.xgs "Wave Bank.xwb" "Sound Bank.xsb" cues=select,beep loop=bgm
 
 using System;
@@ -111,7 +103,6 @@ namespace ContentGen
                         case "model": Models.Write(entry); break;
                         case "effect": Effects.Write(entry); break;
                         case "song": Sounds.WriteSong(entry); break;
-                        case "sound": Sounds.WriteSoundEffect(entry); break;
                         case "xact": Xact.Write(entry); break;
                         default: throw new FormatException("unknown kind '" + entry.Kind + "'");
                     }

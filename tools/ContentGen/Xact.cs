@@ -17,15 +17,13 @@ namespace ContentGen
         {
             if (entry.Args.Count != 2)
                 throw new System.FormatException("xact needs XGS XWB XSB");
-            List<string> categories = new List<string> { "Global", "Default", "Music" };
-            categories.AddRange(entry.List("categories").Except(categories));
-            WriteSettings(entry.Name, categories, entry.List("variables"), entry.List("globals"));
+            WriteSettings(entry.Name, new[] { "Global", "Default" }, entry.List("variables"));
             string bankName = Path.GetFileNameWithoutExtension(entry.Args[0]);
             WriteWaveBank(entry.Args[0], bankName);
             WriteSoundBank(entry.Args[1], bankName, entry.List("cues"), entry.List("loop"));
         }
 
-        static void WriteSettings(string file, List<string> categories, string[] cueVariables, string[] globals)
+        static void WriteSettings(string file, string[] categories, string[] cueVariables)
         {
             // XACT's own variables (name, flags: 1 public, 2 read-only, 4 per cue; initial, min, max).
             List<(string name, byte flags, float initial, float min, float max)> variables = new List<(string, byte, float, float, float)>
@@ -35,29 +33,28 @@ namespace ContentGen
                 ("OrientationAngle", 5, 0, -180, 180),
             };
             variables.AddRange(cueVariables.Select(v => (v, (byte)5, 0f, -1e6f, 1e6f)));
-            variables.AddRange(globals.Select(v => (v, (byte)1, 0f, -1e6f, 1e6f)));
 
             BinaryWriter w = new BinaryWriter(new MemoryStream());
             w.Write(Encoding.ASCII.GetBytes("XGSF"));
             foreach (ushort v in new ushort[] { 46, 42, 0 }) w.Write(v);
             w.Write(0); w.Write(0);
             w.Write((byte)1);
-            foreach (int v in new[] { categories.Count, variables.Count, 0, 0, 0, 0, 0 }) w.Write((ushort)v);
-            int categoryOffset = 77, variableOffset = categoryOffset + 10 * categories.Count;
+            foreach (int v in new[] { categories.Length, variables.Count, 0, 0, 0, 0, 0 }) w.Write((ushort)v);
+            int categoryOffset = 77, variableOffset = categoryOffset + 10 * categories.Length;
             byte[] categoryNames = Names(categories), variableNames = Names(variables.Select(v => v.name));
             int categoryNamesOffset = variableOffset + 13 * variables.Count;
             int variableNamesOffset = categoryNamesOffset + categoryNames.Length;
             int end = variableNamesOffset + variableNames.Length;
             foreach (int v in new[] { categoryOffset, variableOffset, 0, 0, 0, 0, categoryNamesOffset, variableNamesOffset, end, 0, end })
                 w.Write(v);
-            for (int i = 0; i < categories.Count; i++)
+            for (int i = 0; i < categories.Length; i++)
             {
                 w.Write((byte)255);
                 w.Write((ushort)0); w.Write((ushort)0);
                 w.Write((byte)0);
                 w.Write((ushort)(i == 0 ? 0xFFFF : 0));
                 w.Write((byte)0xB4);
-                w.Write((byte)(categories[i] == "Music" ? 3 : 2));
+                w.Write((byte)2);
             }
             foreach (var v in variables)
             {

@@ -1,43 +1,6 @@
 // Stand-in for the JigLibX physics library: JigLibX.Physics.PhysicsSystem, the world and its step.
 // Own code, written from the calls the game and its engine layer make; a small impulse-based
 // rigid-body simulation, not the library's algorithms.
-//
-// API summary (what callers use)
-// ------------------------------
-// World:   new PhysicsSystem() becomes PhysicsSystem.CurrentPhysicsSystem (static, settable) and owns a
-//          new CollisionSystem (.CollisionSystem). Gravity is (0, -9.81, 0).
-//          Integrate(dt) runs the step (below). AddController(c), RemoveBody(b) : bool.
-// Bodies:  var body = new Body(); var skin = new CollisionSkin(body); body.CollisionSkin = skin;
-//          skin.AddPrimitive(prim) (GetPrimitiveLocal(i) returns the i-th added, live);
-//          body.MoveTo(position, orientation); body.Mass = m (also sets the inertia of a solid box
-//          holding the skin's shapes); body.EnableBody() puts body AND skin into CurrentPhysicsSystem
-//          (needed for every body, immovable ones such as the ground too); DisableBody() takes it out of
-//          the step and the collisions. Position, Orientation (pure rotation, body to world),
-//          Velocity (setting a non-zero one wakes), AngularVelocity (world frame), Immovable, IsActive,
-//          SetActive(), SetInactive() (sleeps, zeroes velocities), AddWorldForce(f[, worldPoint]),
-//          AddBodyForce(f[, bodyPoint]) and AddBodyTorque(t) (body frame), ApplyWorldImpulse(i, worldPoint),
-//          ClearForces().
-// Shapes:  (JigLibX.Geometry; given in the owner body's frame, whose origin is the centre of mass)
-//          new Sphere(localCentre, radius)                           .Position settable (tank suspension)
-//          new Box(localCentre, localOrientation, sideLengths)       full edge lengths
-//          new Capsule(localCentre, localOrientation, radius, length) axis along localOrientation.Up,
-//                                                                     length between the end centres
-//          new Heightmap(float[,] heights, x0, z0, dx, dz)  world space: heights[i, j] at X = x0 + i*dx,
-//                Z = z0 + j*dz, bilinear, read live (craters count); the game's map: (heightData, 0, 0, 1, 1).
-//                Put it on the skin of an immovable, enabled body; the game expects that skin's ID to be 2.
-// Skins:   CollisionSkin.alive (default true), ID, missile, Owner, event callbackFn
-//          (CollisionCallbackFn: bool (owner, collidee)), RemoveAllPrimitives().
-//          CollisionSystem: RemoveCollisionSkin(skin), SegmentIntersect(out frac, out skin, out pos,
-//          out normal, new Segment(origin, delta), predicate): closest hit, frac in [0, 1] along delta;
-//          ImmovableSkinPredicate takes every skin with an owner body.
-// Step:    Integrate(dt) cuts dt into sub-steps of at most 1/240 s (at most 16 of them). Each sub-step:
-//          enabled controllers' UpdateController(h); gravity, forces and torques to the velocities of
-//          active movable bodies; contacts (shapes against shapes and against heightmaps); for each
-//          touching skin pair both skins' callbacks run (once per pair per Integrate call, the answer
-//          is kept for the later sub-steps) and a false from either cancels the response; impulses
-//          with restitution and friction; positions and orientations. Forces a controller adds last
-//          one sub-step; forces added before the call act through all of it; all are cleared after it.
-//          Inactive bodies stay put until something moving touches them; bodies still for 1 s sleep.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;

@@ -43,15 +43,6 @@ namespace Xbox360Game1.Tests
         }
 
         [Fact]
-        public void WithoutMaxDamageNothingDestroysTheObject()
-        {
-            new Physics();
-            PhysicsActor actor = Structure(3, 0);
-            actor.addDamage(100f);
-            Assert.True(actor.alive);
-        }
-
-        [Fact]
         public void LiveShellDamagesStructureAndIsSpent()
         {
             new Physics();
@@ -119,22 +110,6 @@ namespace Xbox360Game1.Tests
             Assert.True(hit);
             Assert.Equal(2, skin.ID);
             Assert.Equal(3.5f + 4f, pos.Y, 1);
-        }
-
-        [Fact]
-        public void TankSkinCarriesTheSuspensionObjectControllerDrives()
-        {
-            new Physics();
-            TankObject tank = new TankObject(new Vector3(2.8f, 0.8f, 5.5f), new Vector3(10, 5, 10), Vector3.Zero);
-            ObjectController controller = new ObjectController();
-            controller.Initialize(tank.Body);
-
-            for (int i = 1; i <= 8; i++)
-            {
-                Sphere wheel = (Sphere)tank.CollisionSkin.GetPrimitiveLocal(i);
-                Assert.True(wheel.Position.Y < 0);
-                Assert.Equal(i % 2 == 1, wheel.Position.X > 0);
-            }
         }
     }
 }

@@ -2031,11 +2031,11 @@ namespace FighterGame
                                     UseCard_for_reading = (Player_actions_for_Reading - Action_for_reading - Selecting_tile_for_reading * 100) / 10000;
                                 }
 
-                                // A received card must exist in the texture table, and the tile
-                                // field must be 1..91 (0 means none). Otherwise the card is
-                                // dropped before it can index tile or Card.
+                                // A received card must exist in the texture table or be 1000 (a
+                                // supply draw), and the tile field must be 1..91 (0 means none).
+                                // Otherwise the card is dropped before it can index tile or Card.
                                 if (UseCard_for_reading != 0
-                                    && (UseCard_for_reading < 0 || UseCard_for_reading >= Card.Length
+                                    && (UseCard_for_reading < 0 || UseCard_for_reading >= Card.Length && UseCard_for_reading != 1000
                                         || Selecting_tile_for_reading < 1 || Selecting_tile_for_reading > tile.Length))
                                 {
                                     UseCard_for_reading = 0;

@@ -159,10 +159,11 @@ namespace FighterGame.Tests
             }
         }
 
-        [Fact]
-        public void SystemLinkHostsAndWaitsWhenTrialIsOff()
+        // Trial off by the test's own call; sessions listed in a folder of this test's own.
+        static void NetworkPlay(System.Action<GameRunner> play)
         {
             Guide.IsTrialMode = false;
+            System.Environment.SetEnvironmentVariable("XNA_SYSTEMLINK_DIR", Path.Combine(Path.GetTempPath(), "fighter-tests", System.Guid.NewGuid().ToString("N")));
             try
             {
                 using (GameRunner r = new GameRunner())
@@ -170,24 +171,124 @@ namespace FighterGame.Tests
                     r.ToModeSelect();
                     r.Press(Keys.B, Keys.A);
                     Assert.True(r.Get<bool>("Network_mode"));
-                    // No session is found, so A hosts one.
-                    r.Press(Keys.A);
-                    Assert.NotNull(r.Get<NetworkSession>("networkSession"));
-                    Assert.True(r.Get<bool>("isHost"));
-                    r.Frames(3);
-                    // The waiting message (message 120).
-                    Assert.Equal(typeof(Game).Assembly.GetType("FighterGame.MessageTable").GetMethod("Messages").Invoke(null, new object[] { 120 }), Game.mes_string);
-                    r.Press(Keys.X);
-                    Assert.False(r.Get<bool>("gamemode_selected"));
-                    // Y hosts a private session.
-                    r.Press(Keys.B, Keys.A, Keys.Y);
-                    Assert.NotNull(r.Get<NetworkSession>("networkSession"));
+                    play(r);
                 }
             }
             finally
             {
                 Guide.IsTrialMode = true;
             }
+        }
+
+        [Fact]
+        public void SystemLinkGameHostsAndAnotherConsoleJoinsAndPlaysACard()
+        {
+            NetworkPlay(r =>
+            {
+                // No session is found, so A hosts one and waits (message 120).
+                r.Press(Keys.A);
+                Assert.True(r.Get<bool>("isHost"));
+                r.Frames(3);
+                Assert.Equal(typeof(Game).Assembly.GetType("FighterGame.MessageTable").GetMethod("Messages").Invoke(null, new object[] { 120 }), Game.mes_string);
+
+                // The other console finds the game's session and joins.
+                NetworkSession other;
+                using (AvailableNetworkSessionCollection found = NetworkSession.Find(NetworkSessionType.SystemLink, 1, null))
+                    other = NetworkSession.Join(Assert.Single(found));
+                using (other)
+                {
+                    LocalNetworkGamer me = other.LocalGamers[0];
+                    PacketReader reader = new PacketReader();
+                    NetworkGamer sender;
+                    // The game's start packet: who moves first (1: the host).
+                    r.Until(() => me.IsDataAvailable);
+                    other.Update();
+                    Assert.Equal(4, me.ReceiveData(reader, out sender));
+                    int atacker = reader.ReadInt32();
+                    Assert.Same(other.RemoteGamers[0], sender);
+                    Assert.False(sender.IsLocal);
+                    Assert.Equal(r.Get<int>("atacker"), atacker);
+                    Assert.Equal(me.Gamertag, r.Get<NetworkSession>("networkSession").RemoteGamers[0].Gamertag);
+                    if (atacker == 1)
+                    {
+                        r.Until(() => Game.scene == Game.Scene.PLAYER_TURN);
+                        r.Press(Keys.T, Keys.Q);
+                    }
+                    r.Until(() => Game.scene == Game.Scene.ENEMY_TURN);
+
+                    // The other's turn, as the game packs it: action + 100 * mirrored tile + 10000 * card.
+                    int turn = Game.turn_num;
+                    PacketWriter writer = new PacketWriter();
+                    void Send(int actions)
+                    {
+                        writer.Write(Microsoft.Xna.Framework.Vector3.Zero);
+                        writer.Write(actions);
+                        me.SendData(writer, SendDataOptions.ReliableInOrder);
+                    }
+                    // A supply draw (1000) from its trade tile 71 (odd column: sent as 91 - 71) uses
+                    // up the game's trade tile 19.
+                    Assert.True(Game.tilestate[19].Istrade);
+                    Send(turn - 1 + 100 * 20 + 10000 * 1000);
+                    r.Until(() => !Game.tilestate[19].Istrade);
+                    // A card dropped on its own tile 36 (even column: sent as 90 - 36) lands on tile
+                    // 53; then its turn ends and the game takes its own.
+                    Assert.Equal(0, Game.tilestate[53].Paneltype);
+                    Send(turn - 1 + 100 * 54 + 10000 * 101);
+                    Send(turn);
+                    r.Until(() => Game.scene == Game.Scene.PLAYER_TURN);
+                    Assert.Equal(1, Game.tilestate[53].Paneltype);
+                    Assert.Equal(turn + 1, Game.turn_num);
+                }
+                // The other console has left: the game goes back to mode select.
+                r.Until(() => !r.Get<bool>("gamemode_selected"));
+
+                // Y hosts a private session: its one free seat is for an invite, so it is not listed.
+                r.Press(Keys.B, Keys.A, Keys.Y);
+                Assert.NotNull(r.Get<NetworkSession>("networkSession"));
+                Assert.Empty(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null));
+            });
+        }
+
+        [Fact]
+        public void SystemLinkGameFindsAndJoinsAnotherConsolesSession()
+        {
+            NetworkPlay(r =>
+            {
+                using (NetworkSession other = NetworkSession.Create(NetworkSessionType.SystemLink, 1, 2))
+                {
+                    // The other console runs on its own: when the game joins, it says the game moves
+                    // first (2). The game waits for that inside the frame that sees the host.
+                    System.Threading.Tasks.Task host = System.Threading.Tasks.Task.Run(() =>
+                    {
+                        for (int i = 0; i < 3000 && other.RemoteGamers.Count == 0; i++)
+                        {
+                            other.Update();
+                            System.Threading.Thread.Sleep(10);
+                        }
+                        PacketWriter start = new PacketWriter();
+                        start.Write(2);
+                        other.LocalGamers[0].SendData(start, SendDataOptions.ReliableInOrder);
+                    });
+                    r.Press(Keys.A);
+                    host.Wait();
+                    NetworkSession joined = r.Get<NetworkSession>("networkSession");
+                    Assert.False(joined.IsHost);
+                    Assert.Equal(other.LocalGamers[0].Gamertag, joined.RemoteGamers[0].Gamertag);
+                    r.Until(() => Game.scene == Game.Scene.PLAYER_TURN);
+
+                    // The game's turn packets reach the host from the game's gamer.
+                    LocalNetworkGamer me = other.LocalGamers[0];
+                    r.Until(() => me.IsDataAvailable);
+                    PacketReader reader = new PacketReader();
+                    NetworkGamer sender;
+                    Assert.Equal(16, me.ReceiveData(reader, out sender));
+                    Assert.Same(other.RemoteGamers[0], sender);
+                    reader.ReadVector3();
+                    Assert.Equal(Game.turn_num - 1, reader.ReadInt32() % 100);
+                }
+                // The host has gone: the session ends and the game goes back to mode select.
+                r.Until(() => !r.Get<bool>("gamemode_selected"));
+            });
         }
     }
 }

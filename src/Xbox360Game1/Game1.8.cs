@@ -47,7 +47,11 @@ namespace Xbox360Game1
             {
                 // Runs only if Game1 fails during construction or Run. By this point the using
                 // block has already disposed the failed game, and a separate ExceptionGame shows
-                // the error.
+                // the error. MonoGame deletes the GL contexts of disposed devices only in its run loop,
+                // so the failed game's context is still queued after SDL has quit; dropped here (with
+                // SDL down this deletes nothing), it is not deleted on the next game's new display.
+                typeof(GraphicsDevice).GetMethod("DisposeContexts", System.Reflection.BindingFlags.NonPublic
+                    | System.Reflection.BindingFlags.Static).Invoke(null, null);
                 using (ExceptionGame exceptGame = new ExceptionGame(ex))
                 {
                     exceptGame.Run();

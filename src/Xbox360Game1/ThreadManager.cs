@@ -94,5 +94,15 @@ namespace Xbox360Game1
             if (pair.thread != Thread.CurrentThread)
                 pair.thread.Join();
         }
+
+        /// <summary>
+        /// The game is gone (it may have failed before its exit menu killed the threads): so are its threads.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            for (int i = 0; i < Count; i++)
+                KillThread(i);
+            base.Dispose(disposing);
+        }
     }
 }

@@ -1,7 +1,7 @@
 // Stands in for XNA's Microsoft.Xna.Framework.GamerServices.Guide and GamerServicesComponent: the
 // console's own overlay UI. The keyboard box collects what is typed into the game window until Enter
-// (Esc cancels); the message box prints to standard output and takes the button from keys 1..N (Esc:
-// none). Both are read each frame by GamerServicesComponent.Update, which also runs the callbacks of
+// (Esc cancels); the message box prints to standard output and takes the button from keys 1..N (Esc,
+// or Backspace, the virtual pad's B, as B cancels the console's box: none). Both are read each frame by GamerServicesComponent.Update, which also runs the callbacks of
 // finished requests. IsTrialMode answers true: nothing is ever bought here.
 using System;
 using System.Collections.Generic;
@@ -79,12 +79,12 @@ namespace Microsoft.Xna.Framework.GamerServices
             Console.WriteLine(title + "\n" + text);
             for (int i = 0; i < openButtons.Length; i++)
                 Console.WriteLine("  " + (i + 1) + ": " + openButtons[i]);
-            Console.WriteLine("  Esc: none");
+            Console.WriteLine("  Esc or Backspace: none");
             return open;
         }
 
         /// <summary>
-        /// The index of the button picked, or null when the box was dismissed with Esc.
+        /// The index of the button picked, or null when the box was dismissed with Esc or Backspace.
         /// </summary>
         public static int? EndShowMessageBox(IAsyncResult result)
         {
@@ -127,7 +127,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             if (open != null)
             {
-                if (Pressed(Keys.Escape, now, before))
+                if (Pressed(Keys.Escape, now, before) || (openButtons != null && Pressed(Keys.Back, now, before)))
                     Close(null);
                 else if (openButtons == null)
                 {

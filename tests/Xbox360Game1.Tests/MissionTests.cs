@@ -121,6 +121,29 @@ namespace Xbox360Game1.Tests
         }
 
         [Fact]
+        public void MissilesPickupGivesMissilesAndYFiresOne()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                Tank tank = PlayerTank(run);
+                run.Press(Keys.Y);
+                Assert.Equal(0, tank.tankOverallStatus.theWeapons.theMissiles);
+
+                PhysicsActor pickup = Objects(run).Find(o => o.theBullet != null && o.theBullet.description == "Missiles!").theBullet;
+                pickup.Position = tank.Position;
+                Assert.True(run.Until(() => tank.tankOverallStatus.theWeapons.theMissiles == 3));
+
+                Bullet missile = run.Get<Bullet[]>("missiles")[0];
+                Vector3 parked = missile.theBullet.Position;
+                run.Press(Keys.Y);
+                Assert.Equal(2, tank.tankOverallStatus.theWeapons.theMissiles);
+                Assert.True(missile.theBullet.PhysicsObject.CollisionSkin.alive);
+                Assert.True(run.Until(() => Vector3.Distance(missile.theBullet.Position, parked) > 100), parked + " -> " + missile.theBullet.Position);
+            }
+        }
+
+        [Fact]
         public void DestroyingAllObjectivesWinsUnlocksTheNextMissionAndSaves()
         {
             using (GameRunner run = new GameRunner())

@@ -39,6 +39,8 @@ namespace JigLibX.Geometry
         /// <summary>Half extents of the box about Position, in the primitive's own axes, that holds the shape.</summary>
         internal abstract Vector3 HalfExtents { get; }
 
+        public abstract float GetVolume();
+
         /// <summary>Closest hit of a world segment with this shape posed at (centre, orient) in world space.</summary>
         internal abstract bool SegmentHit(Segment seg, Vector3 centre, Matrix orient, out float frac, out Vector3 normal);
 
@@ -73,6 +75,7 @@ namespace JigLibX.Geometry
 
         internal override float BoundRadius { get { return Radius; } }
         internal override Vector3 HalfExtents { get { return new Vector3(Radius); } }
+        public override float GetVolume() { return 4f / 3f * MathHelper.Pi * Radius * Radius * Radius; }
 
         internal override bool SegmentHit(Segment seg, Vector3 centre, Matrix orient, out float frac, out Vector3 normal)
         {
@@ -94,6 +97,7 @@ namespace JigLibX.Geometry
 
         internal override float BoundRadius { get { return SideLengths.Length() * 0.5f; } }
         internal override Vector3 HalfExtents { get { return SideLengths * 0.5f; } }
+        public override float GetVolume() { return SideLengths.X * SideLengths.Y * SideLengths.Z; }
 
         internal override bool SegmentHit(Segment seg, Vector3 centre, Matrix orient, out float frac, out Vector3 normal)
         {
@@ -146,6 +150,7 @@ namespace JigLibX.Geometry
 
         internal override float BoundRadius { get { return Radius + Length * 0.5f; } }
         internal override Vector3 HalfExtents { get { return new Vector3(Radius, Radius + Length * 0.5f, Radius); } }
+        public override float GetVolume() { return MathHelper.Pi * Radius * Radius * (Length + 4f / 3f * Radius); }
 
         internal override bool SegmentHit(Segment seg, Vector3 centre, Matrix orient, out float frac, out Vector3 normal)
         {
@@ -197,6 +202,7 @@ namespace JigLibX.Geometry
 
         internal override float BoundRadius { get { return float.MaxValue; } }
         internal override Vector3 HalfExtents { get { return new Vector3(float.MaxValue); } }
+        public override float GetVolume() { return 0; }
 
         /// <summary>Height and upward unit normal of the ground under world (x, z).</summary>
         internal float GetHeight(float x, float z, out Vector3 normal)

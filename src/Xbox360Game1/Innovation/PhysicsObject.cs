@@ -15,12 +15,20 @@ namespace Innovation
         public CollisionSkin CollisionSkin { get; set; }
 
         /// <summary>
-        /// Setting the mass also sets the inertia from the shapes.
+        /// The value set is a density: the body's mass is it times the volume of the shapes (a
+        /// tank set to 500 weighs about 7 t, the weight the game's drive, suspension, lift and
+        /// shell impulse forces are sized for). Setting it also sets the inertia from the shapes.
         /// </summary>
         public float Mass
         {
             get { return Body.Mass; }
-            set { Body.Mass = value; }
+            set
+            {
+                float volume = 0;
+                foreach (Primitive shape in shapes)
+                    volume += shape.GetVolume();
+                Body.Mass = value * volume;
+            }
         }
 
         public Vector3 Velocity
@@ -29,8 +37,11 @@ namespace Innovation
             set { Body.Velocity = value; }
         }
 
+        Primitive[] shapes;
+
         protected void InitializeBody(Vector3 position, Vector3 rotation, params Primitive[] shapes)
         {
+            this.shapes = shapes;
             Body = new Body();
             CollisionSkin = new CollisionSkin(Body);
             Body.CollisionSkin = CollisionSkin;

@@ -2981,6 +2981,10 @@ namespace Xbox360Game1
                     // follows the hitter, copies its target list and camo, and then powers up.
                     if (tankOverallStatus.thePowerState == PowerState.MasterBattery && tankOverallStatus.theDamage.damageTotal < 3.0f)
                     {
+                        // A defence unit (team 47 and above) leaves the defence count before it
+                        // changes sides, as notifyActive counts units by their current team.
+                        if (tankOverallStatus.team >= 47 && notifyActive != null)
+                            notifyActive(ourIndex, MachineState.Inactive);
                         tankOverallStatus.team = ourGameObjects[collidee.ID % 100].tankOverallStatus.team;
                         for (int i = ourGameObjects.Count - 1; i >= 0; i--)
                             if (ourGameObjects[i].tankOverallStatus.team == tankOverallStatus.team)

@@ -63,6 +63,14 @@ namespace Xbox360Game1.Tests
             Assert.True(run.Until(() => Flag(run, "hasMissionBegun")));
         }
 
+        // B, held two frames so the menus that follow do not take it too, once the debriefing's
+        // window is open (pressed again if the physics thread was still building it).
+        static void CloseDebriefing(GameRunner run)
+        {
+            MenuControl menus = Menus(run);
+            Assert.True(run.Until(() => { if (Flag(run, "runInterface")) run.Press(Keys.Back, 2); return menus.menusRunning; }));
+        }
+
         static List<GameObject> Objects(GameRunner run)
         {
             return run.Get<List<GameObject>>("ourGameObjects");
@@ -115,7 +123,7 @@ namespace Xbox360Game1.Tests
                     run.Frames(40);
                 }
 
-                Assert.False(target.alive);
+                Assert.True(run.Until(() => !target.alive));
                 Assert.Equal(targets - 1, Objective(run, "enemyTargets"));
             }
         }
@@ -154,6 +162,12 @@ namespace Xbox360Game1.Tests
                 int mission = menus.menuOptions.itemList[campaign].itemSelectionIndex;
                 int unlocked = profile.currentProfile.mission[campaign];
                 int team = PlayerTank(run).tankOverallStatus.team;
+                // An enemy tank that touches the idle defence unit takes it to its side; the win
+                // still follows.
+                Tank[] tanks = run.Get<Tank[]>("tanks");
+                Tank defence = System.Array.Find(tanks, t => t != null && t.tankOverallStatus.team == 47);
+                Tank enemy = System.Array.Find(tanks, t => t != null && t.tankOverallStatus.team != team && t.tankOverallStatus.team < 47);
+                Assert.True(run.Until(() => { enemy.Position = defence.Position + new Vector3(2, 0.5f, 0); return defence.tankOverallStatus.team == enemy.tankOverallStatus.team; }));
                 foreach (GameObject o in Objects(run))
                 {
                     if (o is Tank && o.tankOverallStatus.team != team)
@@ -164,8 +178,8 @@ namespace Xbox360Game1.Tests
 
                 Assert.True(run.Until(() => Flag(run, "endGame")));
                 Assert.True(Flag(run, "success"));
-                // B closes the debriefing once it shows; pressed until the menus come back.
-                Assert.True(run.Until(() => { if (!menus.menusRunning) run.Press(Keys.Back); return menus.menusRunning && menus.activeMenu == menus.menuOptions; }));
+                CloseDebriefing(run);
+                Assert.True(run.Until(() => menus.menusRunning && menus.activeMenu == menus.menuOptions));
                 Assert.Equal(mission + 1, menus.menuOptions.itemList[campaign].itemSelectionIndex);
                 Assert.Equal(unlocked + 1, profile.currentProfile.mission[campaign]);
                 Assert.True(run.Until(() => Directory.GetFiles(run.SaveRoot, "*.sav", SearchOption.AllDirectories).Length > 0));
@@ -186,8 +200,8 @@ namespace Xbox360Game1.Tests
 
                 Assert.True(run.Until(() => Flag(run, "endGame")));
                 Assert.False(Flag(run, "success"));
-                run.Press(Keys.Back);
-                Assert.True(run.Until(() => menus.activeMenu == menus.starting));
+                CloseDebriefing(run);
+                Assert.True(run.Until(() => menus.menusRunning && menus.activeMenu == menus.starting));
                 PlayAfterBriefing(run);
                 Assert.Equal(2, Objective(run, "friendlyUnits"));
                 Assert.False(Flag(run, "endGame"));

@@ -492,7 +492,7 @@ namespace Xbox360Game1
                         oActor.theBullet.ourEffect = bumpmapEffect.Clone();
                         oActor.theBullet.Scale = ourScale;
                         // The mass uses the full brick scale, not the halved cap scale, so a cap
-                        // weighs the same as a brick.
+                        // has a brick's density (PhysicsObject.Mass is a density).
                         oActor.theBullet.PhysicsObject.Mass = 10 * ourscale.X * ourscale.Y * ourscale.Z + 1000;
                         oActor.theBullet.sunDirection = lensFlare.LightDirection;
                         oActor.theBullet.description = "Column Segment!";

@@ -155,11 +155,11 @@ public class Camera
     }
     private void Ltreble_updater()
     {
-        // Rand(10) gives 0 to 9, so the offset 1 - rx*0.2 runs from +1.0 to -0.8; position and
-        // look move together so the view direction is kept.
+        // Rand(10) gives 0 to 9, so the offset 0.9 - rx*0.2 runs from +0.9 to -0.9 and averages
+        // 0; position and look move together so the view direction is kept.
         this.rx = this.Rand(10);
-        look.X += (1-this.rx*0.2f);
-        position.X += (1 - this.rx * 0.2f);
+        look.X += (0.9f-this.rx*0.2f);
+        position.X += (0.9f - this.rx * 0.2f);
         this.Look = look;
         L_treble_timer--;
     }
@@ -169,10 +169,10 @@ public class Camera
     }
     private void Mtreble_updater()
     {
-        // Offset 0.3 - ry*0.06 runs from +0.3 to -0.24 on both position and look.
+        // Offset 0.27 - ry*0.06 runs from +0.27 to -0.27 on both position and look.
         this.ry = this.Rand(10);
-        position.Y += (0.3f - this.ry * 0.06f);
-        look.Y += (0.3f - this.ry * 0.06f);
+        position.Y += (0.27f - this.ry * 0.06f);
+        look.Y += (0.27f - this.ry * 0.06f);
         this.Look = look;
         M_treble_timer--;
     }
@@ -182,8 +182,8 @@ public class Camera
     }
     private void Streble_updater()
     {
-        // Only the look point moves, by +0.03 to -0.024, so the camera tilts rather than slides.
-        look.Z += 0.03f - this.Rand(10) * 0.006f;
+        // Only the look point moves, by +0.027 to -0.027, so the camera tilts rather than slides.
+        look.Z += 0.027f - this.Rand(10) * 0.006f;
         this.Look = look;
         S_treble_timer--;
     }

@@ -18,8 +18,8 @@ namespace FighterGame
 
         public void set_cursor_aim(int tile_num)
         {
-            cursor_aim_x = Game.tile[0].PositionX;
-            cursor_aim_y = Game.tile[0].PositionY;
+            cursor_aim_x = Game.tile[tile_num].PositionX;
+            cursor_aim_y = Game.tile[tile_num].PositionY;
             is_move_end = false;
         }
 

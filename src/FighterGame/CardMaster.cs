@@ -40,6 +40,9 @@ namespace FighterGame
             //カードとパネルの情報の取得
             card = Game.Player_1.View_hand(hand_num);
             panel = Game.tilestate[tile_num].Paneltype;
+            // drawcard is reset to -1 here, so the 1 that a supply or fort draw below sets is
+            // what the call leaves.
+            drawcard = -1;
 
             //補給パネルを引く特殊カード
             if (!Game.tilestate[tile_num].is_drawed & Game.tilestate[tile_num].Faction == 1 & card == 0)
@@ -295,9 +298,6 @@ namespace FighterGame
                     }                
                 }
                 //タイル未所有時の砦と自分タイルの交換カード
-                drawcard = -1;
-                // drawcard is reset to -1 on every call that reaches this point. The supply draw
-                // above set it to 1, so it does not survive a full call.
                 if (!Game.tilestate[tile_num].IsFort & !Game.tilestate[tile_num].Istrash & Game.tilestate[tile_num].Paneltype == 0 & Game.tilestate[tile_num].Faction == 1 & card != 0 & Game.Player_1.Mana==0)
                 {
                     Game.System_messenger(MessageTable.Messages(274), 500);
@@ -546,13 +546,11 @@ namespace FighterGame
             // fresh.
             Game.tilestate[tile_num].Damage = 0;
             Game.tilestate[tile_num].Paneltype = card;
-            // Set_Lord overwrites Paneltype, Power and the gains, but the three lines below write
-            // them again from Unit_card[1]. The Lord_Generation bonus is lost, while the
-            // generation counter still advances.
-            if (card == 1) { Set_Lord(tile_num); }
             Game.tilestate[tile_num].Power = Unit_card[card].power;
             Game.tilestate[tile_num].Morale_gain = Unit_card[card].morale;
             Game.tilestate[tile_num].Mana_gain = Unit_card[card].mana;
+            // Set_Lord comes after the Unit_card stats so that its Lord_Generation bonus stays.
+            if (card == 1) { Set_Lord(tile_num); }
             // Messages are indexed as 13 + card; card 4, for example, uses message 17.
             Game.System_messenger(MessageTable.Messages( 13 + card) + MessageTable.Messages( 70), 500);
             Game.Player_1.Actioned = true;

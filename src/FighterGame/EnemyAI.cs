@@ -632,7 +632,7 @@ namespace FighterGame
             {
                 return 201;
             }
-            if ((Game.tilestate[43].Faction != 2 && Game.tilestate[43].Faction != 4) && Game.tilestate[43].Damage != 0)
+            if ((Game.tilestate[43].Faction != 2 && Game.tilestate[43].Faction != 4))
             {
                 return 4;
             }
@@ -654,7 +654,7 @@ namespace FighterGame
             {
                 return 201;
             }
-            if ((Game.tilestate[45].Faction != 2 && Game.tilestate[45].Faction != 4) && Game.tilestate[45].Damage != 0)
+            if ((Game.tilestate[45].Faction != 2 && Game.tilestate[45].Faction != 4))
             {
                 return 4;
             }
@@ -676,7 +676,7 @@ namespace FighterGame
             {
                 return 201;
             }
-            if ((Game.tilestate[47].Faction != 2 && Game.tilestate[47].Faction != 4) && Game.tilestate[47].Damage != 0)
+            if ((Game.tilestate[47].Faction != 2 && Game.tilestate[47].Faction != 4))
             {
                 return 4;
             }
@@ -868,9 +868,8 @@ namespace FighterGame
             {
                 return 4;
             }
-            // Returns 40 on this fallback, while Tile_for_action3's fallback also returns 40 as a
-            // tile index.
-            return 40;
+            // The fallback's ordinary action 4, for Tile_for_action3's fallback tile 40.
+            return 4;
         }
 
         /// <summary>
@@ -914,7 +913,7 @@ namespace FighterGame
             {
                 return 4;
             }
-            if ((Game.tilestate[43].Faction != 2 && Game.tilestate[43].Faction != 4))
+            if ((Game.tilestate[43].Faction != 2 && Game.tilestate[43].Faction != 4) || ((Game.tilestate[43].Faction == 2 || Game.tilestate[43].Faction == 4) && Game.tilestate[43].Damage != 0))
             {
                 return 4;
             }

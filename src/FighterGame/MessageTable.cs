@@ -622,7 +622,7 @@ namespace FighterGame
             "■LongBow\nInitiative+1 (Only at war)",
             "■Ballista\nPower+7 Initiative-1 (Only at war)",
             "■Bomber\nPower+5 (Only at war)",
-            "■Assassin\nPower+2 Initiative-1 (Only at war)",
+            "■Assassin\nPower+2 Initiative+1 (Only at war)",
             "nes16",
             "nes17",
             "nes18",

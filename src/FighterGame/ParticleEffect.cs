@@ -221,14 +221,14 @@ namespace FighterGame
             // When called while the effect is still running, it only resets the timer to 0.3. This
             // leaves 30 frames before isdead becomes true, and the existing particles are kept.
             this.position = position;
-            // particle_num is assigned before the early return above, so it is already 10 either
-            // way.
-            this.particle_num = 10; lifetime = -1;
             if (!this.isdead)
             {
                 this.timer = 0.3f;
                 return;
             }
+            // particle_num and lifetime are set only past the early return, so a running effect
+            // keeps its own.
+            this.particle_num = 10; lifetime = -1;
             this.timer = this.lifetime;
             target = 0;
 
@@ -583,6 +583,7 @@ namespace FighterGame
                 particle[i + particle_num / 2].Scale = particle[i].Scale / 2;
             }
             this.effecttype = 3;
+            use_magic = false;
 
 
         }

@@ -1232,10 +1232,17 @@ namespace FighterGame
                     else
                     {
                         // The joining side spins inside this frame until the host's packet
-                        // arrives. Rendering and input stop during the wait, and a packet that
-                        // never comes holds the frame forever.
+                        // arrives. Rendering and input stop during the wait; the session's Update
+                        // brings the packet in, and a host that leaves ends the session and the
+                        // wait, as in the check above.
                         while (atacker == 0)
                         {
+                            networkSession.Update();
+                            if (networkSession == null)
+                            {
+                                gamemode_selected = Network_mode = Local_match = false;
+                                return;
+                            }
                             foreach (LocalNetworkGamer gamer in networkSession.LocalGamers)
                             {
                                 while (gamer.IsDataAvailable)
@@ -3224,7 +3231,7 @@ namespace FighterGame
             // The alpha starts at 60 / 80 and falls to 0 as the timer runs down.
             Color temp = new Color(1, 1, 1, (float)turn_effect_timer / 80);
             spriteBatch.Begin();
-            for (int i = renderTarget.Length; i == 0; i--)
+            for (int i = renderTarget.Length - 1; i >= 0; i--)
             {
                 if (i == 0)
                 {
@@ -4512,14 +4519,15 @@ namespace FighterGame
 
 
                 //ゲームデータファイルを開く
-                FileStream stream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Read);
+                using (FileStream stream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Read))
+                {
+                    //XMLシリアライザ
+                    XmlSerializer serializer = new XmlSerializer(typeof(GameData));
 
-                //XMLシリアライザ
-                XmlSerializer serializer = new XmlSerializer(typeof(GameData));
-
-                //ゲームデータの復元
-                gamedate = (GameData)serializer.Deserialize(stream);
-                stream.Close();
+                    //ゲームデータの復元
+                    gamedate = (GameData)serializer.Deserialize(stream);
+                    stream.Close();
+                }
 
 
             }
@@ -4546,15 +4554,15 @@ namespace FighterGame
                 string filePath = Path.Combine(container.Path, "saveData.xml");
 
                 //ファイル
-                FileStream stream = File.Open(filePath, FileMode.Create);
+                using (FileStream stream = File.Open(filePath, FileMode.Create))
+                {
+                    //XMLシリアライザ
+                    XmlSerializer serializer = new XmlSerializer(typeof(GameData));
 
-
-                //XMLシリアライザ
-                XmlSerializer serializer = new XmlSerializer(typeof(GameData));
-
-                //ゲームデータ
-                serializer.Serialize(stream, gamedate);
-                stream.Close();
+                    //ゲームデータ
+                    serializer.Serialize(stream, gamedate);
+                    stream.Close();
+                }
             }
         }
 
@@ -4635,6 +4643,9 @@ namespace FighterGame
                     }
                     else
                     {
+                        // The invite is used once, as in JoinSession, so the menu takes input
+                        // again afterwards.
+                        invited = false;
                         isHost = false;
                         Room_selected = false;
                         init = Scene.ENEMY_TURN_TRANS;

@@ -292,5 +292,42 @@ namespace FighterGame.Tests
                 r.Until(() => !r.Get<bool>("gamemode_selected"));
             });
         }
+
+        [Fact]
+        public void SystemLinkGameWaitingForTheFirstMoverSeesTheHostLeave()
+        {
+            NetworkPlay(r =>
+            {
+                bool rescued = false;
+                using (System.Threading.ManualResetEventSlim pressed = new System.Threading.ManualResetEventSlim())
+                using (NetworkSession other = NetworkSession.Create(NetworkSessionType.SystemLink, 1, 2))
+                {
+                    // The other console leaves once the game, having seen it, waits for its start
+                    // packet; a game that never heard of it would wait for good, so after 20 s the
+                    // test ends the wait itself.
+                    System.Threading.Tasks.Task host = System.Threading.Tasks.Task.Run(() =>
+                    {
+                        for (int i = 0; i < 3000; i++)
+                        {
+                            other.Update();
+                            NetworkSession game = r.Get<NetworkSession>("networkSession");
+                            if (game != null && game.RemoteGamers.Count > 0) break;
+                            System.Threading.Thread.Sleep(10);
+                        }
+                        other.Dispose();
+                        if (!pressed.Wait(20000))
+                        {
+                            rescued = true;
+                            typeof(Game).GetField("atacker", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(r.Game, 1);
+                        }
+                    });
+                    r.Press(Keys.A);
+                    pressed.Set();
+                    host.Wait();
+                }
+                Assert.False(rescued);
+                Assert.False(r.Get<bool>("gamemode_selected"));
+            });
+        }
     }
 }

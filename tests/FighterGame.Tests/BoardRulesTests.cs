@@ -99,6 +99,33 @@ namespace FighterGame.Tests
         }
 
         [Fact]
+        public void TheRadioControllerTakesTheCursorToTheTileItIsGiven()
+        {
+            NewMatch();
+            radio_controller radio = new radio_controller();
+            radio.set_cursor_aim(45);
+            for (int i = 0; i < 1000 && !radio.is_move_end; i++) radio.update();
+            Assert.True(radio.is_move_end);
+            Assert.InRange(Game.fighter.PositionX, Game.tile[45].PositionX - 0.1f, Game.tile[45].PositionX + 0.1f);
+            Assert.InRange(Game.fighter.PositionY, Game.tile[45].PositionY - 0.1f, Game.tile[45].PositionY + 0.1f);
+        }
+
+        [Fact]
+        public void CameraShakesEndAboutWhereTheyBegan()
+        {
+            Camera camera = new Camera(16f / 9f);
+            camera.treble_effect_large(10000);
+            camera.treble_effect_middle(10000);
+            camera.treble_effect_small(10000);
+            for (int i = 0; i < 10000; i++) camera.effect_update();
+            // Offsets that average 0 wander a few dozen units (seven spreads inside these bounds);
+            // a drift of 0.1, 0.03 and 0.003 a frame would carry them 1000, 300 and 30.
+            Assert.InRange(camera.Position.X, -400f, 400f);
+            Assert.InRange(camera.Position.Y, -120f, 120f);
+            Assert.InRange(camera.Look.Z, 2f - 12f, 2f + 12f);
+        }
+
+        [Fact]
         public void YieldsCountHeldBasesLevelsAndAdjacentInfantry()
         {
             NewMatch();
@@ -199,6 +226,44 @@ namespace FighterGame.Tests
             Assert.Equal(4, Game.tilestate[43].Paneltype);
             Assert.Equal(3, Game.tilestate[43].Faction);
             Assert.False(Game.tilestate[43].isProtected);
+        }
+
+        [Fact]
+        public void ALordCardOnTheCastleTakesTheNextGenerationsStats()
+        {
+            NewMatch();
+            Game.Player_1.Mana = 20;
+            Game.Player_1.Add_hand(0, 1);
+            Play(0, 49);
+            Assert.Equal(new[] { 11, 6, 6 }, new[] { Game.tilestate[49].Power, Game.tilestate[49].Mana_gain, Game.tilestate[49].Morale_gain });
+            Assert.Equal(2, Game.Player_1.Lord_Generation);
+        }
+
+        [Fact]
+        public void TheCpusActionIsTheOneForTheTileItPicks()
+        {
+            NewMatch();
+            foreach (int i in new[] { 27, 53, 40 }) Game.tilestate[i].Paneltype = 1;
+            Game.tilestate[14].Paneltype = 2;
+            Game.tilestate[66].Paneltype = 3;
+            // Strategy 4: its own damaged base 43 is set up again (4), whatever 45 would ask.
+            EnemyAI.AI_num = 4;
+            Game.tilestate[43].Faction = 4;
+            Game.tilestate[43].Paneltype = 4;
+            Game.tilestate[43].Damage = 1;
+            Game.tilestate[45].Faction = 4;
+            Game.tilestate[45].Paneltype = 4;
+            Assert.Equal(43, EnemyAI.Tile_for_action());
+            Assert.Equal(4, EnemyAI.Enemy_action());
+            // Strategy 3 with none of its cases (49 left to the area, as morale 40 does): tile 40
+            // gets the ordinary action.
+            EnemyAI.AI_num = 3;
+            Game.tilestate[43].Faction = 0;
+            Game.tilestate[45].Faction = 1;
+            Game.tilestate[47].Faction = 4;
+            Game.tilestate[49].Faction = 1;
+            Assert.Equal(40, EnemyAI.Tile_for_action());
+            Assert.Equal(4, EnemyAI.Enemy_action());
         }
     }
 }

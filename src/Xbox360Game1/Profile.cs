@@ -816,8 +816,8 @@ namespace Xbox360Game1
             // The total milliseconds the stopwatch has run. Pause keeps this total, and Stop sets
             // it back to zero.
             ElapsedEventArgs e = new ElapsedEventArgs(stopwatch.ElapsedMilliseconds);
-            Elapsed(sender2, e);
-            sender2 = null;
+            // The tick is taken and cleared at once, so one arriving meanwhile is kept for the next call.
+            Elapsed(Interlocked.Exchange(ref sender2, null), e);
         }
 
         public class ElapsedEventArgs : EventArgs

@@ -16,10 +16,10 @@ namespace Xbox360Game1
 
         public static Exception exc = null;
 
-        private static bool get = false;
-        private static bool pause = false;
-        private static bool resume = false;
-        private static bool kill = false;
+        private static volatile bool get = false;
+        private static volatile bool pause = false;
+        private static volatile bool resume = false;
+        private static volatile bool kill = false;
         private static int theTime = 0;
 
         public static Timer3 ourTimer;
@@ -40,7 +40,7 @@ namespace Xbox360Game1
             }
         }
 
-        public static bool threadSwitch = false;
+        public static volatile bool threadSwitch = false;
 
         private static Timer3 theTimer;
 
@@ -48,46 +48,46 @@ namespace Xbox360Game1
         {
             try
             {
+                threadSwitch = true;
                 for (int i = 0; i < ourTimers.Count; i++)
                 {
-                    threadSwitch = true;
-                    // List timers are skipped while the profile is paused. ourTimer ignores the
-                    // pause, is checked once per list entry each frame, and never runs while the
-                    // list is empty.
+                    // List timers are skipped while the profile is paused.
                     if (ourTimers[i].theTimer.Enabled && ourTimers[i].theTimer.sender2 != null && profile.isPaused == false)
                         ourTimers[i].theTimer.doStuff(gameTime);
-                    if (ourTimer.Enabled && ourTimer.sender2 != null)
-                        ourTimer.doStuff(gameTime);
-                    threadSwitch = false;
+                }
+                // ourTimer ignores the pause and is checked once each pass, with or without list
+                // timers.
+                if (ourTimer != null && ourTimer.Enabled && ourTimer.sender2 != null)
+                    ourTimer.doStuff(gameTime);
+                threadSwitch = false;
 
-                    // Requests are serviced only inside this loop, so none are handled while the
-                    // list is empty.
-                    if (get == true)
-                    {
-                        theTimer = TimerGet2(theTime);
-                        get = false;
-                    }
-                    if (pause == true)
-                    {
-                        TimerPause2();
-                        pause = false;
-                    }
-                    if (resume == true)
-                    {
-                        TimerResume2();
-                        resume = false;
-                    }
-                    if (kill == true)
-                    {
-                        TimerKill2();
-                        kill = false;
-                    }
-
+                // Requests made through the blocking methods on other threads are carried out here,
+                // on this thread, by the plain methods.
+                if (get == true)
+                {
+                    theTimer = TimerGet(theTime);
+                    get = false;
+                }
+                if (pause == true)
+                {
+                    TimerPause();
+                    pause = false;
+                }
+                if (resume == true)
+                {
+                    TimerResume();
+                    resume = false;
+                }
+                if (kill == true)
+                {
+                    TimerKill();
+                    kill = false;
                 }
             }
-            catch
+            catch (Exception e)
             {
-
+                // The error is kept in exc; the timers not reached run on the next pass.
+                exc = e;
             }
         }
 

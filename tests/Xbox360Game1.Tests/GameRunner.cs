@@ -138,7 +138,7 @@ namespace Xbox360Game1.Tests
         // The first values of the statics of each type reset, taken before any game here ran.
         static readonly Dictionary<FieldInfo, object> firstValues = new Dictionary<FieldInfo, object>();
 
-        static void ResetStatics(Type type)
+        internal static void ResetStatics(Type type)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
             {

@@ -207,8 +207,8 @@ namespace Xbox360Game1
         public static bool signedIn = false;                                // signed in managed by game1 (this game)
 
         /// <summary>
-        /// Every Begin call adds one and its callback takes one away after its try/catch.
-        /// killRequests sets this back to 0.
+        /// Every Begin call adds one before it starts (its callback may finish first), and its
+        /// callback takes one away after its try/catch, unless killRequests has set it back to 0.
         /// </summary>
         public static int devicePending = 0;                                // number of pending requests to the device (should really only be 1 at a time)
 
@@ -311,8 +311,8 @@ namespace Xbox360Game1
                 // Deletes the file named by the static field delete, not this parameter.
                 if (noStorage == false && device != null && device.IsConnected)
                 {
-                    device.BeginOpenContainer("Delta Energy", new AsyncCallback(containerDeleteCallBack), null);
                     devicePending++;
+                    device.BeginOpenContainer("Delta Energy", new AsyncCallback(containerDeleteCallBack), null);
                 }
                 else
                 {
@@ -342,11 +342,11 @@ namespace Xbox360Game1
             {
                 if (noStorage == false && device != null && device.IsConnected)
                 {
-                    device.BeginOpenContainer("Delta Energy", new AsyncCallback(containerLoadCallBack), null);
                     // Cleared before the read, so nothing counts as loaded until the callback
                     // finishes.
                     profileLoaded = false;
                     devicePending++;
+                    device.BeginOpenContainer("Delta Energy", new AsyncCallback(containerLoadCallBack), null);
                     loadRequest = false;
                 }
                 else
@@ -388,8 +388,8 @@ namespace Xbox360Game1
                 {
                     if (device != null && device.IsConnected)
                     {
-                        device.BeginOpenContainer("Delta Energy", new AsyncCallback(containerSaveCallBack), null);
                         devicePending++;
+                        device.BeginOpenContainer("Delta Energy", new AsyncCallback(containerSaveCallBack), null);
                         saveRequest = false;
                     }
                     else
@@ -424,8 +424,8 @@ namespace Xbox360Game1
             {
                 if (noStorage == false && device != null && device.IsConnected)
                 {
-                    device.BeginOpenContainer("Delta Energy", new AsyncCallback(containerFilesCallBack), null);
                     devicePending++;
+                    device.BeginOpenContainer("Delta Energy", new AsyncCallback(containerFilesCallBack), null);
                 }
                 else
                 {
@@ -606,14 +606,14 @@ namespace Xbox360Game1
                     if (temps != null)
                     {
                         // Cuts each entry down to the profile name: "dir\\Tank1.sav" becomes
-                        // "Tank1". Everything after the first dot is dropped, so "a.b.sav" becomes
-                        // "a".
+                        // "Tank1". Only the ending after the last dot is dropped, so "a.b.sav"
+                        // becomes "a.b".
                         for (int i = 0; i < temps.Length; i++)
                         {
                             name = temps[i].Split(theC);
                             temps[i] = name[name.Length - 1];
                             name = temps[i].Split(theP);
-                            temps[i] = name[0];
+                            temps[i] = string.Join(".", name, 0, name.Length - 1);
                         }
                     }
                     container.Dispose();
@@ -630,7 +630,7 @@ namespace Xbox360Game1
             }
              
             // Done outside the try, so it runs on both success and failure.
-            devicePending--;
+            if (devicePending > 0) devicePending--;
 
         } // end containerFilesCallBack()
 
@@ -659,21 +659,21 @@ namespace Xbox360Game1
                 notifyActive(2);
             }
 
-            devicePending--;
+            if (devicePending > 0) devicePending--;
         }
 
         public static void containerLoadCallBack(IAsyncResult result)
         {
             try
             {
-                StorageContainer container = device.EndOpenContainer(result);
+                using StorageContainer container = device.EndOpenContainer(result);
                 if (container != null)
                 {
                     // When no file exists, the profile stays unloaded and a save is queued, so the
                     // file gets created on the next loop.
                     if (container.FileExists(currentProfile.filename + ".sav"))
                     {
-                        Stream stream = container.OpenFile(currentProfile.filename + ".sav", FileMode.Open, FileAccess.Read);
+                        using Stream stream = container.OpenFile(currentProfile.filename + ".sav", FileMode.Open, FileAccess.Read);
                         XmlSerializer serializer = new XmlSerializer(typeof(playerProfile));
                         currentProfile = (playerProfile)serializer.Deserialize(stream);
                         stream.Close();
@@ -704,19 +704,19 @@ namespace Xbox360Game1
                 notifyActive(3);
                 notifyActive(1);
             }
-            devicePending--;
+            if (devicePending > 0) devicePending--;
         } // end containerLoadCallBack()
 
         public static void containerSaveCallBack(IAsyncResult result)
         {
             try
             {
-                StorageContainer container = device.EndOpenContainer(result);
+                using StorageContainer container = device.EndOpenContainer(result);
                 // The old file is removed before FileMode.Create writes the new one.
                 if (container.FileExists(currentProfile.filename + ".sav"))
                     container.DeleteFile(currentProfile.filename + ".sav");
 
-                Stream stream = container.OpenFile(currentProfile.filename + ".sav", FileMode.Create, FileAccess.Write);
+                using Stream stream = container.OpenFile(currentProfile.filename + ".sav", FileMode.Create, FileAccess.Write);
                 XmlSerializer serializer = new XmlSerializer(typeof(playerProfile));
                 serializer.Serialize(stream, currentProfile);
                 stream.Close();
@@ -732,7 +732,7 @@ namespace Xbox360Game1
                 messageBox2(e.Message);
                 notifyActive(1);
             }
-            devicePending--;
+            if (devicePending > 0) devicePending--;
         } // end containerSaveCallBack()
 
 
@@ -873,8 +873,8 @@ namespace Xbox360Game1
         public virtual void Pause()
         {
             this.stopwatch.Stop();
-            // A due time of 0 with no period fires one tick right away, and then no more.
-            this.timer.Change(0, -1);        // pause
+            // Start goes on from here: the stopwatch keeps its total and the timer waits.
+            this.timer.Change(-1, -1);       // pause
         }
         public virtual void Stop()
         {

@@ -746,8 +746,6 @@ namespace Xbox360Game1
 
             bumpmapEffect = Content.Load<Effect>(@"Effects\Shader");
             baseEffect = Content.Load<Effect>(@"Effects\NormalMapping");
-            baseEffect.Parameters["NormalizeCubeTexture"].SetValue((Texture)skyboxTextures2);
-            baseEffect.Parameters["reflectionCubeTexture"].SetValue((Texture)skyboxTexture);
 
             OurContent.LoadObjects();
 
@@ -784,6 +782,8 @@ namespace Xbox360Game1
             #endregion
 
             skyboxTexture = Content.Load<TextureCube>(@"Skybox/SkyCubeMap");
+            baseEffect.Parameters["NormalizeCubeTexture"].SetValue((Texture)skyboxTextures2);
+            baseEffect.Parameters["reflectionCubeTexture"].SetValue((Texture)skyboxTexture);
 
             tankModel = LoadTank("Models\\carewm1", out skyboxTextures, Content.Load<Effect>(@"Effects\Shader"));
             sixlinks = Content.Load<Model>(@"Models\link");

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -70,6 +71,18 @@ namespace Xbox360Game1.Tests
             }
         }
     
+        [Fact]
+        public void NormalMappingEffectHasItsCubeMapsFromTheStart()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.Frames(1);
+                Effect effect = run.Get<Effect>("baseEffect");
+                Assert.NotNull(effect.Parameters["NormalizeCubeTexture"].GetValueTextureCube());
+                Assert.NotNull(effect.Parameters["reflectionCubeTexture"].GetValueTextureCube());
+            }
+        }
+
         [Fact]
         public void ProfileCreateLoadAndDeleteKeepSavFiles()
         {

@@ -475,7 +475,7 @@ namespace Xbox360Game1
         if (team != tanks[tankIndex].tankOverallStatus.team)
           {
             // animal 1 counts as a helo and animal 2 as a mech.
-            if (missionData.obs.EheloUnits + missionData.obs.EmechUnits > 0)
+            if ((animal == 1 && missionData.obs.EheloUnits > 0) || (animal == 2 && missionData.obs.EmechUnits > 0))
             {
               if (animal == 1 && missionData.obs.EheloUnits > 0) missionData.obs.EheloUnits--;
               if (animal == 2 && missionData.obs.EmechUnits > 0) missionData.obs.EmechUnits--;

@@ -109,14 +109,12 @@ namespace Xbox360Game1
                 if (tanks[i].tankOverallStatus.tankID / 100 == ourTankID / 100)
                     tanks[i].tankOverallStatus.tankID = baseTankId + tanks[i].tankOverallStatus.tankID % 100;
 
-                // This uses tankOverallStatus.team before line 96 sets it from the new ID, so the
-                // recorded team is whatever value the tank already held.
-                OurContent.add(tanks[i].tankOverallStatus.tankType, "Patrol unit", tanks[i].tankOverallStatus.team);
+                OurContent.add(tanks[i].tankOverallStatus.tankType, "Patrol unit", tanks[i].tankOverallStatus.tankID / 100);
             }
             else
             {
                 tanks[i].tankOverallStatus.tankID = i % numUnitsPerColumn + ourTankID;
-                OurContent.add(tanks[i].tankOverallStatus.tankType, "Friendly unit", tanks[i].tankOverallStatus.team);
+                OurContent.add(tanks[i].tankOverallStatus.tankType, "Friendly unit", tanks[i].tankOverallStatus.tankID / 100);
             }
 
             // The team is always derived as tankID / 100. For example, ID 305 gives team 3.

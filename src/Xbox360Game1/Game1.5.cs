@@ -128,7 +128,7 @@ namespace Xbox360Game1
                     if (theBoxObject.theBullet.technique == "BasicEffect")
                     {
                         theBoxObject.theBullet.model = ourTerrain.ourStructures[-ourTerrain.floorPlan[z, y] - 1].ourModels;
-                        if (theBoxObject.theBullet.description.Contains("Radar facility"))
+                        if (ourTerrain.ourStructures[-ourTerrain.floorPlan[z, y] - 1].target != null && ourTerrain.ourStructures[-ourTerrain.floorPlan[z, y] - 1].target.Contains("Radar facility"))
                         {
                             if (youi == 0)
                                 theBoxObject.theBullet.model.Bones["Cylinder01"].Transform *= Matrix.CreateRotationZ(45 * ((float)Math.PI / 180f));

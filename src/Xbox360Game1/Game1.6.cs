@@ -157,10 +157,7 @@ namespace Xbox360Game1
                         {
                             startTime = System.DateTime.Now;
 
-                            // TimeSpan.Milliseconds is only the milliseconds part (0 to 999) and
-                            // not the total elapsed time. For example, 1.2 s gives 200, so gaps of
-                            // a second or more can fail this check.
-                            if ((startTime - stopTime).Milliseconds > numTreads)
+                            if ((startTime - stopTime).TotalMilliseconds > numTreads)
                             {
                                 stopTime = startTime;
                                 missionData.interfaceT_Elapsed();

@@ -210,11 +210,8 @@ namespace Xbox360Game1
             }
           }
         }
-
-        // The previous state is only saved on this branch, while the player's tank is active and
-        // the game has not ended.
-        lastGamePadState = currentGamePadState;
       }
+      lastGamePadState = currentGamePadState;
     }
 
     void collisionAlertT(GameTime gameTime)

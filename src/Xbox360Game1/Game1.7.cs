@@ -284,10 +284,10 @@ namespace Xbox360Game1
                       heightMapInfo.GetTerrainHeight(tanks[x].Position + 0.5f * Vector3.Up + t * j / 25.0f))
                   visable = false;
 
-              // Only the player's tank decides what is shown as visible; every other observer sets
-              // the flag false.
+              // Only the player's tank decides what is shown as visible; the other observers set
+              // the flag false only while the player's tank is not active to decide it.
               if (x == tankIndex) tanks[y].tankOverallStatus.isVisible = visable;
-              else tanks[y].tankOverallStatus.isVisible = false;
+              else if (tanks[tankIndex].tankOverallStatus.theTankState != Tank.MachineState.Active) tanks[y].tankOverallStatus.isVisible = false;
 
 
               if (visable && dist < tanks[x].maxAttackDistance && tanks[y].tankOverallStatus.theTankState == Tank.MachineState.Active)

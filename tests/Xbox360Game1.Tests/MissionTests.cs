@@ -129,6 +129,26 @@ namespace Xbox360Game1.Tests
         }
 
         [Fact]
+        public void AnEnemyInThePlayersSightStaysVisible()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                Tank tank = PlayerTank(run);
+                Tank enemy = System.Array.Find(run.Get<Tank[]>("tanks"), t => t != null && t.tankOverallStatus.team != tank.tankOverallStatus.team && t.tankOverallStatus.team < 47);
+                // Held above the player's tank, so no ground is between them; the tanks after the
+                // player's in the list look at it too.
+                int seen = 0;
+                Assert.True(run.Until(() =>
+                {
+                    enemy.Position = tank.Position + 6 * Vector3.Up;
+                    seen = enemy.tankOverallStatus.isVisible ? seen + 1 : 0;
+                    return seen == 20;
+                }));
+            }
+        }
+
+        [Fact]
         public void MissilesPickupGivesMissilesAndYFiresOne()
         {
             using (GameRunner run = new GameRunner())

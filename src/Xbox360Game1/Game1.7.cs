@@ -130,7 +130,7 @@ namespace Xbox360Game1
             {
               if (ourGameObjects[i].tankOverallStatus.team == tanks[tankIndex].tankOverallStatus.team)
               {
-                tanks[tankIndex].tankOverallStatus.theWeapons.theMainGun.targetSecondaryClosest =
+                ourGameObjects[i].tankOverallStatus.theWeapons.theMainGun.targetSecondaryClosest =
             tanks[tankIndex].commandTarget;
               }
             }

@@ -149,6 +149,23 @@ namespace Xbox360Game1.Tests
         }
 
         [Fact]
+        public void BGivesTheCommandedTargetToTheWholeTeam()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                Tank tank = PlayerTank(run);
+                Tank mate = System.Array.Find(run.Get<Tank[]>("tanks"), t => t != null && t != tank && t.tankOverallStatus.team == tank.tankOverallStatus.team);
+                GameObject target = Objects(run).Find(IsTarget);
+                target.theBullet.Position = mate.Position + 6 * Vector3.Up;      // in the teammate's sight
+                tank.commandTarget = Objects(run).IndexOf(target);
+
+                run.Press(Keys.Back, 1);
+                Assert.Equal(Objects(run).IndexOf(target), mate.tankOverallStatus.theWeapons.theMainGun.targetSecondaryClosest);
+            }
+        }
+
+        [Fact]
         public void MissilesPickupGivesMissilesAndYFiresOne()
         {
             using (GameRunner run = new GameRunner())

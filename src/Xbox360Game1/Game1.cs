@@ -430,7 +430,8 @@ namespace Xbox360Game1
             int index = numTanks;
             tanks[index] = new Tank(0, tankModel, bumpmapEffect3, ref ourGameObjects, "M1A1 Abrams tank", this, Content2);
             tanks[index].initialPosition = tankPosition;
-            for (int j = index - 1; j >= 0; j--)
+            // The first tank (index 0) meets only itself, whose team 0 never matches, so it leads.
+            for (int j = Math.Max(index - 1, 0); j >= 0; j--)
             {
                 if (tanks[j].tankOverallStatus.team == (int)(ID / 100))
                 {

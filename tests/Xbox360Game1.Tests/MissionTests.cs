@@ -40,14 +40,21 @@ namespace Xbox360Game1.Tests
             run.Press(key);
         }
 
-        // Title, main menu, Mission Selection, the selected mission; then the briefing.
-        static void StartMission(GameRunner run)
+        // Title, main menu, Mission Selection, the selected mission (its level record given to
+        // level first, when given); then the briefing.
+        static void StartMission(GameRunner run, System.Func<MenuControl.missionLevel, MenuControl.missionLevel> level = null)
         {
             run.Frames(1);
             MenuControl menus = Menus(run);
             PressOnActive(run, menus, Keys.P);
             PressOnActive(run, menus, Keys.Enter);
             Assert.Same(menus.menuOptions, menus.activeMenu);
+            if (level != null)
+            {
+                List<MenuControl.missionLevel> levels = menus.ourLevels[menus.menuOptions.selectedItem];
+                int mission = menus.menuOptions.itemList[menus.menuOptions.selectedItem].itemSelectionIndex;
+                levels[mission] = level(levels[mission]);
+            }
             PressOnActive(run, menus, Keys.Enter);
             PlayAfterBriefing(run);
         }
@@ -162,6 +169,20 @@ namespace Xbox360Game1.Tests
 
                 run.Press(Keys.Back, 1);
                 Assert.Equal(Objects(run).IndexOf(target), mate.tankOverallStatus.theWeapons.theMainGun.targetSecondaryClosest);
+            }
+        }
+
+        [Fact]
+        public void AMissionWithoutTankColumnsGivesTheFirstFloorPlanTankItsTeam()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run, level => { level.num.X = 0; return level; });
+                Tank first = run.Get<Tank[]>("tanks")[0];
+                Assert.Same(first, PlayerTank(run));
+                Assert.Equal(first.tankOverallStatus.tankID / 100, first.tankOverallStatus.team);
+                Assert.NotEqual(0, first.tankOverallStatus.team);
+                Assert.Equal(-1, first.leadIndex);
             }
         }
 

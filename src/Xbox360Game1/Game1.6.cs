@@ -594,6 +594,9 @@ namespace Xbox360Game1
             }
             catch
             {
+                // A throw between Begin and End leaves the batch begun, and every later Begin
+                // would throw: it is ended here (End throws when no batch is begun).
+                try { spriteBatch.End(); } catch { }
             }
 
            

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Innovation;
 using Xunit;
@@ -183,6 +184,26 @@ namespace Xbox360Game1.Tests
                 Assert.Equal(first.tankOverallStatus.tankID / 100, first.tankOverallStatus.team);
                 Assert.NotEqual(0, first.tankOverallStatus.team);
                 Assert.Equal(-1, first.leadIndex);
+            }
+        }
+
+        [Fact]
+        public void AFailedDrawLeavesTheSpriteBatchFreeForTheNextFrames()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                // Without its texture the targeting reticle's draw throws between Begin and End.
+                System.Reflection.FieldInfo reticle = typeof(Game1).GetField("target1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                object texture = reticle.GetValue(run.Game);
+                reticle.SetValue(run.Game, null);
+                run.Frames(1);
+                reticle.SetValue(run.Game, texture);
+                run.Frames(1);
+
+                SpriteBatch batch = run.Get<SpriteBatch>("spriteBatch");
+                batch.Begin();
+                batch.End();
             }
         }
 

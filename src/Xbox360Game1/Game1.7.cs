@@ -130,7 +130,7 @@ namespace Xbox360Game1
             {
               if (ourGameObjects[i].tankOverallStatus.team == tanks[tankIndex].tankOverallStatus.team)
               {
-                tanks[tankIndex].tankOverallStatus.theWeapons.theMainGun.targetSecondaryClosest =
+                ourGameObjects[i].tankOverallStatus.theWeapons.theMainGun.targetSecondaryClosest =
             tanks[tankIndex].commandTarget;
               }
             }
@@ -210,11 +210,8 @@ namespace Xbox360Game1
             }
           }
         }
-
-        // The previous state is only saved on this branch, while the player's tank is active and
-        // the game has not ended.
-        lastGamePadState = currentGamePadState;
       }
+      lastGamePadState = currentGamePadState;
     }
 
     void collisionAlertT(GameTime gameTime)
@@ -287,10 +284,10 @@ namespace Xbox360Game1
                       heightMapInfo.GetTerrainHeight(tanks[x].Position + 0.5f * Vector3.Up + t * j / 25.0f))
                   visable = false;
 
-              // Only the player's tank decides what is shown as visible; every other observer sets
-              // the flag false.
+              // Only the player's tank decides what is shown as visible; the other observers set
+              // the flag false only while the player's tank is not active to decide it.
               if (x == tankIndex) tanks[y].tankOverallStatus.isVisible = visable;
-              else tanks[y].tankOverallStatus.isVisible = false;
+              else if (tanks[tankIndex].tankOverallStatus.theTankState != Tank.MachineState.Active) tanks[y].tankOverallStatus.isVisible = false;
 
 
               if (visable && dist < tanks[x].maxAttackDistance && tanks[y].tankOverallStatus.theTankState == Tank.MachineState.Active)
@@ -475,7 +472,7 @@ namespace Xbox360Game1
         if (team != tanks[tankIndex].tankOverallStatus.team)
           {
             // animal 1 counts as a helo and animal 2 as a mech.
-            if (missionData.obs.EheloUnits + missionData.obs.EmechUnits > 0)
+            if ((animal == 1 && missionData.obs.EheloUnits > 0) || (animal == 2 && missionData.obs.EmechUnits > 0))
             {
               if (animal == 1 && missionData.obs.EheloUnits > 0) missionData.obs.EheloUnits--;
               if (animal == 2 && missionData.obs.EmechUnits > 0) missionData.obs.EmechUnits--;

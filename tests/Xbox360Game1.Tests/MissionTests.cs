@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Innovation;
 using Xunit;
@@ -40,14 +41,21 @@ namespace Xbox360Game1.Tests
             run.Press(key);
         }
 
-        // Title, main menu, Mission Selection, the selected mission; then the briefing.
-        static void StartMission(GameRunner run)
+        // Title, main menu, Mission Selection, the selected mission (its level record given to
+        // level first, when given); then the briefing.
+        static void StartMission(GameRunner run, System.Func<MenuControl.missionLevel, MenuControl.missionLevel> level = null)
         {
             run.Frames(1);
             MenuControl menus = Menus(run);
             PressOnActive(run, menus, Keys.P);
             PressOnActive(run, menus, Keys.Enter);
             Assert.Same(menus.menuOptions, menus.activeMenu);
+            if (level != null)
+            {
+                List<MenuControl.missionLevel> levels = menus.ourLevels[menus.menuOptions.selectedItem];
+                int mission = menus.menuOptions.itemList[menus.menuOptions.selectedItem].itemSelectionIndex;
+                levels[mission] = level(levels[mission]);
+            }
             PressOnActive(run, menus, Keys.Enter);
             PlayAfterBriefing(run);
         }
@@ -125,6 +133,77 @@ namespace Xbox360Game1.Tests
 
                 Assert.True(run.Until(() => !target.alive));
                 Assert.Equal(targets - 1, Objective(run, "enemyTargets"));
+            }
+        }
+
+        [Fact]
+        public void AnEnemyInThePlayersSightStaysVisible()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                Tank tank = PlayerTank(run);
+                Tank enemy = System.Array.Find(run.Get<Tank[]>("tanks"), t => t != null && t.tankOverallStatus.team != tank.tankOverallStatus.team && t.tankOverallStatus.team < 47);
+                // Held above the player's tank, so no ground is between them; the tanks after the
+                // player's in the list look at it too.
+                int seen = 0;
+                Assert.True(run.Until(() =>
+                {
+                    enemy.Position = tank.Position + 6 * Vector3.Up;
+                    seen = enemy.tankOverallStatus.isVisible ? seen + 1 : 0;
+                    return seen == 20;
+                }));
+            }
+        }
+
+        [Fact]
+        public void BGivesTheCommandedTargetToTheWholeTeam()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                Tank tank = PlayerTank(run);
+                Tank mate = System.Array.Find(run.Get<Tank[]>("tanks"), t => t != null && t != tank && t.tankOverallStatus.team == tank.tankOverallStatus.team);
+                GameObject target = Objects(run).Find(IsTarget);
+                target.theBullet.Position = mate.Position + 6 * Vector3.Up;      // in the teammate's sight
+                tank.commandTarget = Objects(run).IndexOf(target);
+
+                run.Press(Keys.Back, 1);
+                Assert.Equal(Objects(run).IndexOf(target), mate.tankOverallStatus.theWeapons.theMainGun.targetSecondaryClosest);
+            }
+        }
+
+        [Fact]
+        public void AMissionWithoutTankColumnsGivesTheFirstFloorPlanTankItsTeam()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run, level => { level.num.X = 0; return level; });
+                Tank first = run.Get<Tank[]>("tanks")[0];
+                Assert.Same(first, PlayerTank(run));
+                Assert.Equal(first.tankOverallStatus.tankID / 100, first.tankOverallStatus.team);
+                Assert.NotEqual(0, first.tankOverallStatus.team);
+                Assert.Equal(-1, first.leadIndex);
+            }
+        }
+
+        [Fact]
+        public void AFailedDrawLeavesTheSpriteBatchFreeForTheNextFrames()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                // Without its texture the targeting reticle's draw throws between Begin and End.
+                System.Reflection.FieldInfo reticle = typeof(Game1).GetField("target1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                object texture = reticle.GetValue(run.Game);
+                reticle.SetValue(run.Game, null);
+                run.Frames(1);
+                reticle.SetValue(run.Game, texture);
+                run.Frames(1);
+
+                SpriteBatch batch = run.Get<SpriteBatch>("spriteBatch");
+                batch.Begin();
+                batch.End();
             }
         }
 

@@ -168,7 +168,7 @@ namespace Xbox360Game1
             int[,] treeData = new int[treeMap.Width, treeMap.Height];
             for (int x = 0; x < treeMap.Width; x++)
                 for (int y = 0; y < treeMap.Height; y++)
-                    treeData[x, y] = treeMapColors[y + x * treeMap.Height].R;
+                    treeData[x, y] = treeMapColors[x + y * treeMap.Width].R;
 
             List<posnorm> treeList = new List<posnorm>(); // Where we store the positions to grow trees
 
@@ -181,9 +181,7 @@ namespace Xbox360Game1
                     // Basic probability (controlled by 'strength') of generating a tree at this location
                     float y = heightData[x, z];
 
-                    // && binds tighter than ||, so column x == 0 skips both the height test and
-                    // the 5-cell border test.
-                    if (x == 0 || y > min && y < max && x > 5 && x < terrainWidth - 5 && z > 5 && z < terrainLength - 5)
+                    if (y > min && y < max && x > 5 && x < terrainWidth - 5 && z > 5 && z < terrainLength - 5)
                     {
                         // Angle of terrain for varying effects
                         float angle = (float)Math.Acos(Vector3.Dot(terrainVertices[x + z * terrainWidth].Normal, new Vector3(0, 1, 0)));
@@ -302,7 +300,7 @@ namespace Xbox360Game1
         }
 
         /// <summary>
-        /// Only drops references and disposes nothing. Afterwards the buffers are null, so
+        /// Disposes the vertex buffers and drops references. Afterwards the buffers are null, so
         /// DrawBillboards returns before touching the other cleared fields.
         /// </summary>
         public void Unload()
@@ -310,6 +308,12 @@ namespace Xbox360Game1
             ourTerrain = null;
             device = null;
             content = null;
+            if (treeVertexBuffer != null)
+                treeVertexBuffer.Dispose();
+            if (treeVertexBuffer2 != null)
+                treeVertexBuffer2.Dispose();
+            if (treeVertexBuffer3 != null)
+                treeVertexBuffer3.Dispose();
             treeVertexBuffer = null;
             treeVertexBuffer2 = null;
             treeVertexBuffer3 = null;

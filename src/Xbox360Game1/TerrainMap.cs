@@ -307,7 +307,7 @@ namespace Xbox360Game1
         public int sizeCounter = 7;
         int dirCounter = 1;   // Should be 1 or -1
 
-        float cosMin = 1f - (float)Math.Cos(15f / 180f * (float)Math.PI);
+        float cosMin = (float)Math.Cos(15f / 180f * (float)Math.PI);
         #endregion
 
         #region Constructors
@@ -986,21 +986,18 @@ namespace Xbox360Game1
                                 if (ourGameObjects[closestObjectIndex].tankOverallStatus.team == tanks[tankIndex].tankOverallStatus.team ||
                                     ourGameObjects[closestObjectIndex].tankOverallStatus.team == 42)
                                 {
-                                    tanks[tankIndex].description2 += "\nFriendly unit";
+                                    tanks[tankIndex].description2 = "\nFriendly unit";
                                     colorFriend.A = tanks[tankIndex].menuAlpha.A;
                                     tanks[tankIndex].menuAlpha = colorFriend;
                                 }
                                 else
                                 {
-                                    tanks[tankIndex].description2 += "\nEnemy unit";
+                                    tanks[tankIndex].description2 = "\nEnemy unit";
                                     colorEnemy.A = tanks[tankIndex].menuAlpha.A;
                                     tanks[tankIndex].menuAlpha = colorEnemy;
                                 }
 
-                                // This assignment replaces description2, so the friendly or enemy
-                                // line added just above is lost. Only the colour set there
-                                // remains.
-                                tanks[tankIndex].description2 = ourGameObjects[closestObjectIndex].tankOverallStatus.tankType;
+                                tanks[tankIndex].description2 = ourGameObjects[closestObjectIndex].tankOverallStatus.tankType + tanks[tankIndex].description2;
                                 tanks[tankIndex].description2 += "\nUnit#: " + ourGameObjects[closestObjectIndex].tankOverallStatus.tankID;
                                 tanks[tankIndex].description2 += "\nStatus: " + ourGameObjects[closestObjectIndex].tankOverallStatus.thePowerState;
                                 // Integrity is -33 * (damageTotal - 3), so a damage total of 0
@@ -1175,7 +1172,7 @@ namespace Xbox360Game1
         public void DrawTerrain(Matrix currentViewMatrix)
         {
             #region Terrain
-            device.RasterizerState = RasterizerState.CullCounterClockwise;
+            device.RasterizerState = RasterizerState.CullClockwise;
             Matrix worldMatrix = Matrix.CreateScale(absoluteWorldScale);
             terrainEffect.CurrentTechnique = terrainEffect.Techniques["MultiTextured"];
             terrainEffect.Parameters["xTexture0"].SetValue(sandTexture);
@@ -1195,10 +1192,10 @@ namespace Xbox360Game1
                 device.SetVertexBuffer(terrainVertexBuffer);
                 device.Indices = terrainIndexBuffer;
 
-                int trianglecount = terrainVertexBuffer.VertexDeclaration.VertexStride / VertexMultitextured.SizeInBytes;
-                int numTriangles = (int)terrainIndexBuffer.IndexElementSize / 4 / 3;
+                int trianglecount = terrainVertexBuffer.VertexCount;
+                int numTriangles = terrainIndexBuffer.IndexCount - 2;
 
-                device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, trianglecount, 0, numTriangles);
+                device.DrawIndexedPrimitives(PrimitiveType.TriangleStrip, 0, 0, trianglecount, 0, numTriangles);
             }
             device.RasterizerState = RasterizerState.CullCounterClockwise;
             #endregion
@@ -1559,7 +1556,7 @@ namespace Xbox360Game1
                         {
                             t = floorPlan[i, j];
                             if (ourObjects[k].position.X == i && ourObjects[k].position.Z == j)
-                                if (t < 0 && ourLevels[-t - 1].model == ourObjects[k].model)
+                                if (t < 0 && ourLevels[Math.Min(-t - 1, ourLevels.Count - 1)].model == ourObjects[k].model)
                                     existC = true;
                         }
                     }
@@ -1701,9 +1698,11 @@ namespace Xbox360Game1
                     if (commanderTarget == oldCommanderTarget)
                     {
                         // targetCount counts consecutive checks that hit the same target. Any miss
-                        // resets it to zero.
+                        // or other target resets it to zero.
                         targetCount++;
                     }
+                    else
+                        targetCount = 0;
                 }
                 else
                 {
@@ -1843,6 +1842,9 @@ namespace Xbox360Game1
 
                 heightData = null;
                 heightMap = null;
+                if (revMap != null)
+                    revMap.Dispose();
+                revMap = null;
                 surfaceNormals = null;
 
 

@@ -1,7 +1,10 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Innovation;
 using Xunit;
@@ -247,6 +250,23 @@ namespace Xbox360Game1.Tests
                 PressOnActive(run, menus, Keys.K);
                 run.Press(Keys.Enter);
                 Assert.Same(menus.menuOptions, menus.activeMenu);
+            }
+        }
+
+        // DrawTerrain sends the whole strip the terrain's index buffer holds.
+        [Fact]
+        public void DrawTerrainDrawsTheWholeTerrainStrip()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                StartMission(run);
+                TerrainMap terrain = run.Get<TerrainMap>("ourTerrain");
+                GraphicsDevice device = run.Game.GraphicsDevice;
+                long drawn = device.Metrics.PrimitiveCount;
+
+                terrain.DrawTerrain(Matrix.Identity);
+
+                Assert.Equal(GameRunner.Get<IndexBuffer>(terrain, "terrainIndexBuffer").IndexCount - 2, device.Metrics.PrimitiveCount - drawn);
             }
         }
 

@@ -46,5 +46,39 @@ namespace Xbox360Game1.Tests
                 Assert.All(positions, p => Assert.True(p.X > 28 && p.Z < 10, p.ToString()));
             }
         }
+
+        // A 3 x 4 height map: the strip snakes over the three row pairs, right to left on the
+        // second.
+        [Fact]
+        public void TerrainStripCoversEveryRowPair()
+        {
+            TerrainMap terrain = (TerrainMap)RuntimeHelpers.GetUninitializedObject(typeof(TerrainMap));
+            typeof(TerrainMap).GetField("terrainWidth", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(terrain, 3);
+            typeof(TerrainMap).GetField("terrainLength", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(terrain, 4);
+
+            int[] indices = (int[])typeof(TerrainMap).GetMethod("SetUpTerrainIndices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(terrain, null);
+
+            Assert.Equal(new[] { 0, 3, 1, 4, 2, 5, 8, 5, 7, 4, 6, 3, 6, 9, 7, 10, 8, 11 }, indices);
+        }
+
+        // A placement file with more objects than the floor plan has structure cells, and a
+        // cell whose code lies past the templates: the last template stands for it.
+        [Fact]
+        public void EditedCityKeepsObjectsOfACellCodedPastTheTemplates()
+        {
+            TerrainMap terrain = (TerrainMap)RuntimeHelpers.GetUninitializedObject(typeof(TerrainMap));
+            terrain.floorPlan = new int[,] { { -1 }, { -9 } };
+            terrain.ourLevels = new List<TerrainMap.missionLevel> { new TerrainMap.missionLevel { model = "a" }, new TerrainMap.missionLevel { model = "b" } };
+            terrain.ourObjects = new List<TerrainMap.missionLevel>
+            {
+                new TerrainMap.missionLevel { model = "a", position = new Vector3(0, 0, 0) },
+                new TerrainMap.missionLevel { model = "b", position = new Vector3(1, 0, 0) },
+                new TerrainMap.missionLevel { model = "a", position = new Vector3(5, 0, 5) },
+            };
+
+            typeof(TerrainMap).GetMethod("SetUpVertices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(terrain, null);
+
+            Assert.Equal(new[] { "a", "b" }, terrain.ourObjects.ConvertAll(o => o.model));
+        }
     }
 }

@@ -11,7 +11,7 @@ using Microsoft.Xna.Framework.GamerServices;
 
 namespace Xbox360Game1
 {
-    class Data : IDisposable
+    public class Data : IDisposable
     {
         public float camRot = .01f;
         public Vector3 camPosition = new Vector3();
@@ -83,6 +83,7 @@ namespace Xbox360Game1
             /// 0 is the current count and column 1 the running total. missionList.index picks a row
             /// by this number, so the order must not change.
             /// </summary>
+            [XmlIgnore]
             public int[,] missionTrack;
             public int friendlyUnits1;
             public int defenceUnits1;
@@ -841,10 +842,10 @@ namespace Xbox360Game1
                     if (success)
                     {
                         score += (obs.numAbandoned * 25);
-                        theList.Add(new missionList(false, "O", (obs.numAbandoned2 - obs.numAbandoned) + " of " + obs.numAbandoned2 + " Abandoned units survived.", (obs.numAbandoned * 25) + " pts.", 0));
+                        theList.Add(new missionList(false, "O", obs.numAbandoned + " of " + obs.numAbandoned2 + " Abandoned units survived.", (obs.numAbandoned * 25) + " pts.", 0));
                     }
                     else
-                        theList.Add(new missionList(false, "O", (obs.numAbandoned2 - obs.numAbandoned) + " of " + obs.numAbandoned2 + " Abandoned units survived.", "", 0));
+                        theList.Add(new missionList(false, "O", obs.numAbandoned + " of " + obs.numAbandoned2 + " Abandoned units survived.", "", 0));
                 }
             }
 
@@ -942,12 +943,10 @@ namespace Xbox360Game1
                     if (success)
                     {
                         score += (obs.numAbandoned * 25);
-                        // The shown points are numAbandoned * 175, while numAbandoned * 25 is what
-                        // was added to score above.
                         if (profile.numHelos + profile.numMechs + profile.numTanks > 0)
-                            theList.Add(new missionList(false, "O", (profile.numHelos + profile.numMechs + profile.numTanks) + " Abandoned units activated.", (obs.numAbandoned * 175) + " pts.", 0));
+                            theList.Add(new missionList(false, "O", (profile.numHelos + profile.numMechs + profile.numTanks) + " Abandoned units activated.", (obs.numAbandoned * 25) + " pts.", 0));
                         else
-                            theList.Add(new missionList(false, "O", "No abandoned units activated.", "0 pts.", 0));
+                            theList.Add(new missionList(false, "O", "No abandoned units activated.", (obs.numAbandoned * 25) + " pts.", 0));
                     }
                     else
                     {
@@ -1423,19 +1422,25 @@ namespace Xbox360Game1
         /// <summary>
         /// Writes the current counters as XML, replacing any earlier record.xml. XmlSerializer
         /// writes the public fields and properties, so a property and its backing field both end up
-        /// in the output.
+        /// in the output; missionTrack, which mirrors them, is left out.
         /// </summary>
         public void Save()
         {
-            if (!Directory.Exists(Content.RootDirectory + @"\DataTest"))
+            if (!Directory.Exists(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + @"\DataTest").Replace('\\', '/'))))
             {
-                Directory.CreateDirectory(Content.RootDirectory + @"\DataTest");
+                Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + @"\DataTest").Replace('\\', '/')));
             }
 
-            FileStream file = File.Open(Content.RootDirectory + @"\DataTest\record.xml", FileMode.Create);
-            XmlSerializer serializer = new XmlSerializer(typeof(missionObjectives));
-            serializer.Serialize(file, obs);
-            file.Close();
+            FileStream file = File.Open(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + @"\DataTest\record.xml").Replace('\\', '/')), FileMode.Create);
+            try
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(missionObjectives));
+                serializer.Serialize(file, obs);
+            }
+            finally
+            {
+                file.Close();
+            }
         }
     }
 }

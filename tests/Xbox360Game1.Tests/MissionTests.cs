@@ -270,6 +270,69 @@ namespace Xbox360Game1.Tests
             }
         }
 
+        // The debriefing of a won mission, with abandoned units a primary objective and then a
+        // secondary one: 1 of 3 survived, and 1 was activated.
+        [Fact]
+        public void DebriefingCountsAbandonedSurvivorsAndItsPointsAddUpToTheTotal()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.Frames(1);
+                object data = run.Get<object>("missionData");
+                FieldInfo obsField = data.GetType().GetField("obs");
+                object obs = obsField.GetValue(data);
+                foreach (KeyValuePair<string, int> count in new Dictionary<string, int> { { "friendlyUnits1", 2 }, { "friendlyUnits2", 2 }, { "numAbandoned1", 1 }, { "numAbandoned2", 3 } })
+                    obs.GetType().GetField(count.Key).SetValue(obs, count.Value);
+                obsField.SetValue(data, obs);
+                profile.numTanks = 1;
+                try
+                {
+                    foreach (string missionType in new[] { "all", "abandoned" })
+                    {
+                        OurContent.missionType = missionType;
+                        data.GetType().GetMethod("EndGame").Invoke(data, new object[] { 0, 0 });
+                        List<string> lines = new List<string>();
+                        int listed = 0;
+                        foreach (object line in GameRunner.Get<IEnumerable>(data, "theList"))
+                        {
+                            string text = GameRunner.Get<string>(line, "text1"), points = GameRunner.Get<string>(line, "text2");
+                            lines.Add(text);
+                            if (points.EndsWith(" pts."))
+                                listed += int.Parse(points.Replace(" pts.", ""));
+                        }
+
+                        Assert.Contains("Total Mission Score: " + listed, lines);
+                        if (missionType == "all")
+                            Assert.Contains("1 of 3 Abandoned units survived.", lines);
+                    }
+                }
+                finally
+                {
+                    OurContent.missionType = "";
+                }
+            }
+        }
+
+        [Fact]
+        public void MissionRecordIsWritten()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.Frames(1);
+                object data = run.Get<object>("missionData");
+                string record = Path.Combine(System.AppContext.BaseDirectory, "Content", "DataTest", "record.xml");
+                try
+                {
+                    data.GetType().GetMethod("Save").Invoke(data, null);
+                    Assert.Contains("<friendlyUnits1>0</friendlyUnits1>", File.ReadAllText(record));
+                }
+                finally
+                {
+                    File.Delete(record);
+                }
+            }
+        }
+
         [Fact]
         public void TrialKeepsMissionsPastTheThirdLocked()
         {

@@ -801,11 +801,9 @@ namespace Xbox360Game1
             for (int i = 0; i < ourFloorPlan.GetLength(0); i++)
             {
                 // Reverses the flip done in GetTerrain, so a load followed by a save leaves the
-                // floor rows in their original order. The mission index is read from campaign item
-                // 0 rather than the selected campaign's item, so the written mission only matches
-                // GetTerrain when the selected campaign is 0.
+                // floor rows in their original order.
                 for (int j = 0; j < ourFloorPlan.GetLength(1); j++)
-                    ourLevels[menuOptions.selectedItem][menuOptions.itemList[0].itemSelectionIndex].floor[i][j] = ourFloorPlan[ourFloorPlan.GetLength(0) - 1 - i, j];
+                    ourLevels[menuOptions.selectedItem][menuOptions.itemList[menuOptions.selectedItem].itemSelectionIndex].floor[i][j] = ourFloorPlan[ourFloorPlan.GetLength(0) - 1 - i, j];
             }
 
             // Save serializes the whole mission list of the selected campaign, not just the edited
@@ -866,16 +864,16 @@ namespace Xbox360Game1
 
         public void Save()
         {
-            if (!Directory.Exists(Content.RootDirectory + "\\DataTest"))
+            if (!Directory.Exists(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + "\\DataTest").Replace('\\', '/'))))
             {
-                Directory.CreateDirectory(Content.RootDirectory + "\\DataTest");
+                Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + "\\DataTest").Replace('\\', '/')));
             }
 
             FileStream fs;
             XmlSerializer serializer;
             // The file name is one-based: campaign index 0 is written to myfile1.xml.
             // FileMode.Create replaces any existing file of that name.
-            fs = File.Open(Content.RootDirectory + "\\DataTest\\myfile" + (menuOptions.selectedItem + 1) + ".xml", FileMode.Create);
+            fs = File.Open(Path.Combine(AppContext.BaseDirectory, (Content.RootDirectory + "\\DataTest\\myfile" + (menuOptions.selectedItem + 1) + ".xml").Replace('\\', '/')), FileMode.Create);
             serializer = new XmlSerializer(typeof(List<missionLevel>));
             serializer.Serialize(fs, ourLevels[menuOptions.selectedItem]);
             fs.Close();

@@ -540,13 +540,13 @@ namespace Xbox360Game1 {
                     }
                 }
 
+                theMessage = "";
                 if(ourTex != null) {
                     spriteBatch.Draw(menuImage, backLoc + new Microsoft.Xna.Framework.Vector2(-18f, 17), null, new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(errors, alpha * 0.75f)), 0,
                         new Microsoft.Xna.Framework.Vector2(0f, 0f), new Microsoft.Xna.Framework.Vector2(0.18f, 0.25f), Microsoft.Xna.Framework.Graphics.SpriteEffects.None, alphaC);
                     spriteBatch.Draw(ourTex, backLoc + new Microsoft.Xna.Framework.Vector2(-7f, 33), null, new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(Microsoft.Xna.Framework.Color.White.ToVector3(), alpha)), 0,
                     new Microsoft.Xna.Framework.Vector2(0, 0), new Microsoft.Xna.Framework.Vector2(1.02f, 0.96f), Microsoft.Xna.Framework.Graphics.SpriteEffects.None, alphaC);
 
-                    theMessage = "";
                     // This is the inverse of the unlock rules applied in ProcessInput, so the hint
                     // appears exactly when pressing A would fail on a mission entry. Keep both
                     // conditions in step when either changes.
@@ -760,6 +760,7 @@ namespace Xbox360Game1 {
             } catch {
                 theProblem = true;
                 spriteBatch.End();
+                spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Deferred, Microsoft.Xna.Framework.Graphics.BlendState.NonPremultiplied);
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.GamerServices;
@@ -179,6 +180,56 @@ namespace Xbox360Game1.Tests
                 Pick(run, menus, 5);
                 Pick(run, menus, 1);                            // Yes
                 Assert.True(run.Until(() => run.Exiting));
+            }
+        }
+
+        // An entry naming a preview image that is not there: its screen fails to draw, and the
+        // menus' sprite batch is still open for the screens after it and for its own end.
+        [Fact]
+        public void MenusStillDrawWhenAScreenFailsToDraw()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                MenuControl menus = ToMainMenu(run);
+                MenuWindow.MenuItem item = menus.menuMain.itemList[0];
+                item.itemTexture = new[] { "missing" };
+                menus.menuMain.itemList[0] = item;
+
+                Assert.Null(Record.Exception(() => menus.Draw()));
+            }
+        }
+
+        // The floor edited for the second campaign's second mission is stored into that mission
+        // and saved to the campaign's file.
+        [Fact]
+        public void SaveTerrainStoresTheFloorInTheSelectedMission()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.Frames(1);
+                MenuControl menus = run.Get<MenuControl>("menuControl");
+                string file = Path.Combine(System.AppContext.BaseDirectory, "Content", "DataTest", "myfile2.xml");
+                byte[] shipped = File.ReadAllBytes(file);
+                try
+                {
+                    menus.menuOptions.selectedItem = 1;
+                    MenuWindow.MenuItem campaign = menus.menuOptions.itemList[1];
+                    campaign.itemSelectionIndex = 1;
+                    menus.menuOptions.itemList[1] = campaign;
+                    menus.GetTerrain();
+                    menus.ourFloorPlan[0, 0] = 99;              // the floor's last row, flipped
+                    menus.SaveTerrain();
+
+                    List<MenuControl.missionLevel> saved;
+                    using (Stream stream = File.OpenRead(file))
+                        saved = (List<MenuControl.missionLevel>)new XmlSerializer(typeof(List<MenuControl.missionLevel>)).Deserialize(stream);
+                    Assert.Equal(99, saved[1].floor[saved[1].floor.Length - 1][0]);
+                    Assert.NotEqual(99, saved[0].floor[saved[0].floor.Length - 1][0]);
+                }
+                finally
+                {
+                    File.WriteAllBytes(file, shipped);
+                }
             }
         }
 

@@ -133,6 +133,8 @@ namespace Xbox360Game1
             // Setting trail below also makes Update add its per-frame trail on top of this
             // emitter.
             trailEmitter = new ParticleEmitter(projectileTrailParticles, trailParticlesPerSecond, pos);
+            position = pos;
+            velocity = vel;
             for (int i = 0; i < 150 / 20.0f; i++)
                 Openfire.AddParticle(position + velocity * 0, ((float)random.NextDouble() * 3 + 1) * velocity + offset);
             for (int i = 0; i < 100 / 20; i++)

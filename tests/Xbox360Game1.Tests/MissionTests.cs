@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -146,6 +148,9 @@ namespace Xbox360Game1.Tests
                 Vector3 parked = missile.theBullet.Position;
                 run.Press(Keys.Y);
                 Assert.Equal(2, tank.tankOverallStatus.theWeapons.theMissiles);
+                // Its muzzle flash is at the launch, not where the missile last stood.
+                Assert.Contains(GameRunner.Get<Array>(GameRunner.Get<ParticleSystem>(missile, "Openfire"), "particles").Cast<object>(),
+                    p => Vector3.Distance((Vector3)p.GetType().GetField("Position").GetValue(p), tank.Position) < 20);
                 Assert.True(missile.theBullet.PhysicsObject.CollisionSkin.alive);
                 Assert.True(run.Until(() => Vector3.Distance(missile.theBullet.Position, parked) > 100), parked + " -> " + missile.theBullet.Position);
             }

@@ -188,19 +188,19 @@ namespace Xbox360Game1
 
             //the distance 
             destinationPosition.Y = Position.Y;
-            // Y was flattened above, so this is a horizontal distance; if it is zero the Normalize
-            // below yields NaN components.
+            // Y was flattened above, so this is a horizontal distance; at zero (directly above
+            // the target) there is no direction, and the heading term below stays 0.
             columnDistance = Vector3.Distance(Position, destinationPosition);
 
             //direction from enemy to target
-            columnVector = Vector3.Normalize(destinationPosition - Position);
+            columnVector = columnDistance > 0 ? Vector3.Normalize(destinationPosition - Position) : Vector3.Zero;
 
             //when a tank hits another tank
             //give it a bonus turn in that direction
             collisionAlert = MathHelper.Lerp(collisionAlert, 0f, 0.1f);
 
             //the dot product ( rotation up or down )
-            preAngle = Vector3.Dot(body0.Orientation.Right, Vector3.Normalize(columnVector + avoidVector));
+            preAngle = columnVector + avoidVector == Vector3.Zero ? 0 : Vector3.Dot(body0.Orientation.Right, Vector3.Normalize(columnVector + avoidVector));
             // These two tilt terms feed torqueStabalize and drive the roll and pitch back toward
             // level.
             preAngle1 = Vector3.Dot(body0.Orientation.Right, Vector3.Up);
@@ -272,10 +272,10 @@ namespace Xbox360Game1
             columnDistance = Vector3.Distance(Position, destinationPosition);
 
             //direction from enemy to target
-            columnVector = Vector3.Normalize(destinationPosition - Position);
+            columnVector = columnDistance > 0 ? Vector3.Normalize(destinationPosition - Position) : Vector3.Zero;
 
-            preAngle = Vector3.Dot(body0.Orientation.Right, Vector3.Normalize(columnVector));
-            proximity = Math.Sign(Vector3.Dot(body0.Orientation.Backward, Vector3.Normalize(columnVector)));
+            preAngle = Vector3.Dot(body0.Orientation.Right, columnVector);
+            proximity = Math.Sign(Vector3.Dot(body0.Orientation.Backward, columnVector));
 
             // Smooths the heading term over calls instead of using the raw dot product, so turns
             // ease in.

@@ -93,6 +93,23 @@ namespace Xbox360Game1.Tests
             Assert.Equal(Vector3.Zero, controller.instantVelocity);
         }
 
+        // A helicopter right at its waypoint (or both still at zero) has no direction to steer by.
+        [Fact]
+        public void HeloControllerAtItsDestinationSteersWithoutNaN()
+        {
+            new Physics();
+            HeloController controller = new HeloController();
+            controller.Initialize(new SphereObject(1, new Vector3(10, 20, 10), Vector3.Zero).Body);
+            controller.Position = controller.destinationPosition = new Vector3(10, 20, 10);
+
+            controller.destination(15);
+            Assert.Equal(Vector3.Zero, controller.torque0);
+
+            controller.destination2(15);
+            Assert.Equal(Vector3.Zero, controller.torque0);
+            Assert.Equal(Vector3.Zero, controller.force0);
+        }
+
         [Fact]
         public void TerrainIsTheGroundAtTheHeightMapHeights()
         {

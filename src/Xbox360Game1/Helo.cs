@@ -408,6 +408,8 @@ namespace Xbox360Game1
             bladeT = false;
             commT.Enabled = false;
             attackRunTimeout.Enabled = false;
+            particlesT.Enabled = false;
+            UpdateStatesT.Enabled = false;
 
             tankModel = null;
             bumpmapEffect = null;

@@ -961,6 +961,9 @@ namespace Xbox360Game1
             gunTimeout.Enabled = false;
             commT.Enabled = false;
             commT2.Enabled = false;
+            afterFireT.Enabled = false;
+            particlesT.Enabled = false;
+            UpdateStatesT.Enabled = false;
             tankModel = null;
             
             bumpmapEffect = null;

@@ -156,6 +156,36 @@ namespace Xbox360Game1.Tests
             }
         }
 
+        // Supply Run, the campaign's second mission, has helicopters.
+        [Fact]
+        public void UnloadedHeloAndTankStopTheirTimers()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.Frames(1);
+                MenuControl menus = Menus(run);
+                PressOnActive(run, menus, Keys.P);
+                PressOnActive(run, menus, Keys.Enter);
+                profile.currentProfile.mission[0] = 2;
+                PressOnActive(run, menus, Keys.L);
+                PressOnActive(run, menus, Keys.Enter);
+                PlayAfterBriefing(run);
+                // The game's threads stop first, so none runs on the units being unloaded.
+                ThreadManager threads = run.Get<ThreadManager>("tmgr2");
+                for (int i = 0; i < threads.Count; i++)
+                    threads.KillThread(i);
+                List<Timer3> timers = new List<Timer3>();
+                foreach (GameObject unit in new GameObject[] { run.Get<Helo[]>("helos")[0], run.Get<Tank[]>("tanks")[0] })
+                {
+                    timers.Add(GameRunner.Get<Timer3>(unit, "particlesT"));
+                    timers.Add(GameRunner.Get<Timer3>(unit, "UpdateStatesT"));
+                    Assert.True(timers[timers.Count - 1].Enabled);
+                    unit.Unload();
+                }
+                Assert.All(timers, t => Assert.False(t.Enabled));
+            }
+        }
+
         [Fact]
         public void DestroyingAllObjectivesWinsUnlocksTheNextMissionAndSaves()
         {

@@ -953,6 +953,7 @@ namespace Xbox360Game1
             if (fireEffect != null)
             {
                 game.Components.Remove(fireEffect);
+                fireEffect.Dispose();
                 fireEffect = null;
             }
             fireT.Enabled = false;
@@ -968,9 +969,6 @@ namespace Xbox360Game1
             
             bumpmapEffect = null;
             content = null;
-
-            if (fireEffect != null)
-                fireEffect.Dispose();
 
             bumpTankTexture = null;
             dustG = null;

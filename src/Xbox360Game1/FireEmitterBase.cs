@@ -287,7 +287,7 @@ namespace Xbox360Game1
             }
 
             //Initialize the index buffer
-            ib = new DynamicIndexBuffer(Game.GraphicsDevice, typeof(short), 6 * partCount, BufferUsage.WriteOnly);
+            ib = new DynamicIndexBuffer(Game.GraphicsDevice, IndexElementSize.SixteenBits, 6 * partCount, BufferUsage.WriteOnly);
             ib.SetData(indices);
 
             #endregion

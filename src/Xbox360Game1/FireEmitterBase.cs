@@ -375,9 +375,8 @@ namespace Xbox360Game1
             ourTime += 0.05f;
             if (ourTime >= 75)
                 ourTime = 0;
-            // Starting from 0.75, the scale reaches 0 after 750 updates and keeps decreasing after
-            // that.
-            myScale -= 0.001f;
+            // Starting from 0.75, the scale reaches 0 after 750 updates and stays there.
+            myScale = MathHelper.Max(myScale - 0.001f, 0);
             effect.Parameters["ticks"].SetValue(ourTime);    // this actual makes the flames "flicker" and make and move flame shapes.
             base.Update(gameTime);
             
@@ -421,8 +420,9 @@ namespace Xbox360Game1
                         Game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, 4 * partCount, 0, partCount * 2); // 2 triangles per particle == 6 indices
                         pass.Apply();
                     }
-                    // The Additive blend and read-only depth stay set for whatever draws next.
-                    GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
+                    // Opaque blend and depth writes are set back for whatever draws next.
+                    GraphicsDevice.BlendState = BlendState.Opaque;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                 }
             }
             catch

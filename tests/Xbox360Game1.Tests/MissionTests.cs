@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Innovation;
 using Xunit;
@@ -183,6 +184,26 @@ namespace Xbox360Game1.Tests
                     unit.Unload();
                 }
                 Assert.All(timers, t => Assert.False(t.Enabled));
+            }
+        }
+
+        // A wreck's fire dies down to nothing, and its draw leaves the device as it found it.
+        [Fact]
+        public void FireEmitterShrinksToNothingAndSetsDrawStatesBack()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.Frames(1);
+                Vector3[] locations = new Vector3[4];
+                FireEmitterBase fire = new FireEmitterBase(run.Game, 4, ref locations, Vector3.Zero, Color.Red);
+                run.Game.Components.Add(fire);
+                for (int i = 0; i < 800; i++)
+                    fire.Update(new GameTime());
+                Assert.Equal(0f, fire.myScale);
+
+                fire.Draw(new GameTime());
+                Assert.Same(BlendState.Opaque, run.Game.GraphicsDevice.BlendState);
+                Assert.Same(DepthStencilState.Default, run.Game.GraphicsDevice.DepthStencilState);
             }
         }
 

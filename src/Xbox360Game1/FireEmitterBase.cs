@@ -320,12 +320,12 @@ namespace Xbox360Game1
 
                 for (int index = 0; index < m_sprites.Length; index += 4)
                 {
+                    // randScale lies in [2,3), and one value is drawn per particle, so its
+                    // four corners share one height.
+                    randScale = 2.0f + (float)(random.NextDouble() * 1.0f);
                     for (int x = 0; x < 4; x++)
                     {
 
-                        // randScale lies in [2,3), and a new value is drawn for each vertex, not
-                        // once per particle.
-                        randScale = 2.0f + (float)(random.NextDouble() * 1.0f);
                         // X stores the particle's first vertex index (0, 4, 8...), Y the width and
                         // Z the height. For example, particleScale 1 and randScale 2.4 give a
                         // height of 2.4.

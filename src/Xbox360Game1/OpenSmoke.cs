@@ -44,7 +44,7 @@ namespace Xbox360Game1
             settings.MinEndSize = 1;
             settings.MaxEndSize = 2.5f;
 
-            settings.BlendState = BlendState.Additive;
+            settings.BlendState = BlendState.NonPremultiplied;
         }
     }
 }

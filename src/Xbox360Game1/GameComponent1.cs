@@ -117,6 +117,8 @@ namespace Xbox360Game1
             }
             catch
             {
+                // A track that failed to start is not left chosen, so the next play() tries again.
+                playing = -1;
             }
         }
 

@@ -1804,7 +1804,7 @@ namespace Xbox360Game1
                     if (tankOverallStatus.theTankState == Tank.MachineState.Active)
                         bladeAcceleration = MathHelper.Lerp(bladeAcceleration, .377f, .01f);
                     else
-                        bladeAcceleration = MathHelper.Lerp(bladeAcceleration, 0, -.01f);
+                        bladeAcceleration = MathHelper.Lerp(bladeAcceleration, 0, .01f);
                     bladeRotation += bladeAcceleration;
                 }
             }

@@ -55,10 +55,14 @@ namespace Xbox360Game1.Tests
             pollEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
+        // MonoGame's queue of graphics work that other threads (the game's timer thread) hand to this one.
+        static readonly MethodInfo runQueued = typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
+
         /// <summary>
         /// Runs n frames; SDL's events (the virtual pad's connection and its state) are taken in
-        /// before each one, as the game's own run loop does. The offscreen window never gets the
-        /// focus, so the game is told it is active (Game1 pauses while it is not).
+        /// before each one, and the graphics work queued by other threads is done after it, as the
+        /// game's own run loop does. The offscreen window never gets the focus, so the game is told
+        /// it is active (Game1 pauses while it is not).
         /// </summary>
         public void Frames(int n)
         {
@@ -67,6 +71,7 @@ namespace Xbox360Game1.Tests
                 pollEvents.Invoke(platform, null);
                 platform.GetType().GetProperty("IsActive").SetValue(platform, true);
                 Running.RunOneFrame();
+                runQueued.Invoke(null, null);
             }
         }
 

@@ -147,11 +147,13 @@ namespace Xbox360Game1.Tests
 
                 Bullet missile = run.Get<Bullet[]>("missiles")[0];
                 Vector3 parked = missile.theBullet.Position;
+                Vector3 eye = run.Get<Camera>("camera").Position;
                 run.Press(Keys.Y);
                 Assert.Equal(2, tank.tankOverallStatus.theWeapons.theMissiles);
-                // Its muzzle flash is at the launch, not where the missile last stood.
+                // The missile leaves from just before the eye, and its muzzle flash starts there too,
+                // not where the missile last stood.
                 Assert.Contains(GameRunner.Get<Array>(GameRunner.Get<ParticleSystem>(missile, "Openfire"), "particles").Cast<object>(),
-                    p => Vector3.Distance((Vector3)p.GetType().GetField("Position").GetValue(p), tank.Position) < 20);
+                    p => Vector3.Distance((Vector3)p.GetType().GetField("Position").GetValue(p), eye) < 10);
                 Assert.True(missile.theBullet.PhysicsObject.CollisionSkin.alive);
                 Assert.True(run.Until(() => Vector3.Distance(missile.theBullet.Position, parked) > 100), parked + " -> " + missile.theBullet.Position);
             }

@@ -287,7 +287,7 @@ namespace Xbox360Game1
             }
 
             //Initialize the index buffer
-            ib = new DynamicIndexBuffer(Game.GraphicsDevice, typeof(short), 6 * partCount, BufferUsage.WriteOnly);
+            ib = new DynamicIndexBuffer(Game.GraphicsDevice, IndexElementSize.SixteenBits, 6 * partCount, BufferUsage.WriteOnly);
             ib.SetData(indices);
 
             #endregion
@@ -320,12 +320,12 @@ namespace Xbox360Game1
 
                 for (int index = 0; index < m_sprites.Length; index += 4)
                 {
+                    // randScale lies in [2,3), and one value is drawn per particle, so its
+                    // four corners share one height.
+                    randScale = 2.0f + (float)(random.NextDouble() * 1.0f);
                     for (int x = 0; x < 4; x++)
                     {
 
-                        // randScale lies in [2,3), and a new value is drawn for each vertex, not
-                        // once per particle.
-                        randScale = 2.0f + (float)(random.NextDouble() * 1.0f);
                         // X stores the particle's first vertex index (0, 4, 8...), Y the width and
                         // Z the height. For example, particleScale 1 and randScale 2.4 give a
                         // height of 2.4.
@@ -375,9 +375,8 @@ namespace Xbox360Game1
             ourTime += 0.05f;
             if (ourTime >= 75)
                 ourTime = 0;
-            // Starting from 0.75, the scale reaches 0 after 750 updates and keeps decreasing after
-            // that.
-            myScale -= 0.001f;
+            // Starting from 0.75, the scale reaches 0 after 750 updates and stays there.
+            myScale = MathHelper.Max(myScale - 0.001f, 0);
             effect.Parameters["ticks"].SetValue(ourTime);    // this actual makes the flames "flicker" and make and move flame shapes.
             base.Update(gameTime);
             
@@ -421,8 +420,9 @@ namespace Xbox360Game1
                         Game.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, 4 * partCount, 0, partCount * 2); // 2 triangles per particle == 6 indices
                         pass.Apply();
                     }
-                    // The Additive blend and read-only depth stay set for whatever draws next.
-                    GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
+                    // Opaque blend and depth writes are set back for whatever draws next.
+                    GraphicsDevice.BlendState = BlendState.Opaque;
+                    GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                 }
             }
             catch

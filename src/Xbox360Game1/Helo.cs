@@ -408,6 +408,8 @@ namespace Xbox360Game1
             bladeT = false;
             commT.Enabled = false;
             attackRunTimeout.Enabled = false;
+            particlesT.Enabled = false;
+            UpdateStatesT.Enabled = false;
 
             tankModel = null;
             bumpmapEffect = null;
@@ -1802,7 +1804,7 @@ namespace Xbox360Game1
                     if (tankOverallStatus.theTankState == Tank.MachineState.Active)
                         bladeAcceleration = MathHelper.Lerp(bladeAcceleration, .377f, .01f);
                     else
-                        bladeAcceleration = MathHelper.Lerp(bladeAcceleration, 0, -.01f);
+                        bladeAcceleration = MathHelper.Lerp(bladeAcceleration, 0, .01f);
                     bladeRotation += bladeAcceleration;
                 }
             }

@@ -953,6 +953,7 @@ namespace Xbox360Game1
             if (fireEffect != null)
             {
                 game.Components.Remove(fireEffect);
+                fireEffect.Dispose();
                 fireEffect = null;
             }
             fireT.Enabled = false;
@@ -961,13 +962,13 @@ namespace Xbox360Game1
             gunTimeout.Enabled = false;
             commT.Enabled = false;
             commT2.Enabled = false;
+            afterFireT.Enabled = false;
+            particlesT.Enabled = false;
+            UpdateStatesT.Enabled = false;
             tankModel = null;
             
             bumpmapEffect = null;
             content = null;
-
-            if (fireEffect != null)
-                fireEffect.Dispose();
 
             bumpTankTexture = null;
             dustG = null;

@@ -1,6 +1,8 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -225,10 +227,65 @@ namespace Xbox360Game1.Tests
 
                 Bullet missile = run.Get<Bullet[]>("missiles")[0];
                 Vector3 parked = missile.theBullet.Position;
+                Vector3 eye = run.Get<Camera>("camera").Position;
                 run.Press(Keys.Y);
                 Assert.Equal(2, tank.tankOverallStatus.theWeapons.theMissiles);
+                // The missile leaves from just before the eye, and its muzzle flash starts there too,
+                // not where the missile last stood.
+                Assert.Contains(GameRunner.Get<Array>(GameRunner.Get<ParticleSystem>(missile, "Openfire"), "particles").Cast<object>(),
+                    p => Vector3.Distance((Vector3)p.GetType().GetField("Position").GetValue(p), eye) < 10);
                 Assert.True(missile.theBullet.PhysicsObject.CollisionSkin.alive);
                 Assert.True(run.Until(() => Vector3.Distance(missile.theBullet.Position, parked) > 100), parked + " -> " + missile.theBullet.Position);
+            }
+        }
+
+        // Supply Run, the campaign's second mission, has helicopters.
+        [Fact]
+        public void UnloadedHeloAndTankStopTheirTimers()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.Frames(1);
+                MenuControl menus = Menus(run);
+                PressOnActive(run, menus, Keys.P);
+                PressOnActive(run, menus, Keys.Enter);
+                profile.currentProfile.mission[0] = 2;
+                PressOnActive(run, menus, Keys.L);
+                PressOnActive(run, menus, Keys.Enter);
+                PlayAfterBriefing(run);
+                // The game's threads stop first, so none runs on the units being unloaded.
+                ThreadManager threads = run.Get<ThreadManager>("tmgr2");
+                for (int i = 0; i < threads.Count; i++)
+                    threads.KillThread(i);
+                List<Timer3> timers = new List<Timer3>();
+                foreach (GameObject unit in new GameObject[] { run.Get<Helo[]>("helos")[0], run.Get<Tank[]>("tanks")[0] })
+                {
+                    timers.Add(GameRunner.Get<Timer3>(unit, "particlesT"));
+                    timers.Add(GameRunner.Get<Timer3>(unit, "UpdateStatesT"));
+                    Assert.True(timers[timers.Count - 1].Enabled);
+                    unit.Unload();
+                }
+                Assert.All(timers, t => Assert.False(t.Enabled));
+            }
+        }
+
+        // A wreck's fire dies down to nothing, and its draw leaves the device as it found it.
+        [Fact]
+        public void FireEmitterShrinksToNothingAndSetsDrawStatesBack()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.Frames(1);
+                Vector3[] locations = new Vector3[4];
+                FireEmitterBase fire = new FireEmitterBase(run.Game, 4, ref locations, Vector3.Zero, Color.Red);
+                run.Game.Components.Add(fire);
+                for (int i = 0; i < 800; i++)
+                    fire.Update(new GameTime());
+                Assert.Equal(0f, fire.myScale);
+
+                fire.Draw(new GameTime());
+                Assert.Same(BlendState.Opaque, run.Game.GraphicsDevice.BlendState);
+                Assert.Same(DepthStencilState.Default, run.Game.GraphicsDevice.DepthStencilState);
             }
         }
 

@@ -30,6 +30,8 @@ public class Camera
     private int L_treble_timer;
     private int M_treble_timer;
     private int S_treble_timer;
+    private float L_offset;
+    private float M_offset;
     private float up_rotationY;
     private float yaw;
     private float pitch;
@@ -155,11 +157,14 @@ public class Camera
     }
     private void Ltreble_updater()
     {
-        // Rand(10) gives 0 to 9, so the offset 0.9 - rx*0.2 runs from +0.9 to -0.9 and averages
-        // 0; position and look move together so the view direction is kept.
+        // Rand(10) gives 0 to 9, so the offset 0.9 - rx*0.2 runs from +0.9 to -0.9; position and
+        // look move together so the view direction is kept. The last frame's offset is taken back
+        // first and the final frame adds none, so the shake ends where it began.
         this.rx = this.Rand(10);
-        look.X += (0.9f-this.rx*0.2f);
-        position.X += (0.9f - this.rx * 0.2f);
+        float offset = (L_treble_timer > 1) ? (0.9f - this.rx * 0.2f) : 0f;
+        look.X += offset - L_offset;
+        position.X += offset - L_offset;
+        L_offset = offset;
         this.Look = look;
         L_treble_timer--;
     }
@@ -169,10 +174,13 @@ public class Camera
     }
     private void Mtreble_updater()
     {
-        // Offset 0.27 - ry*0.06 runs from +0.27 to -0.27 on both position and look.
+        // Offset 0.27 - ry*0.06 runs from +0.27 to -0.27 on both position and look, and is taken
+        // back as the large shake's is.
         this.ry = this.Rand(10);
-        position.Y += (0.27f - this.ry * 0.06f);
-        look.Y += (0.27f - this.ry * 0.06f);
+        float offset = (M_treble_timer > 1) ? (0.27f - this.ry * 0.06f) : 0f;
+        position.Y += offset - M_offset;
+        look.Y += offset - M_offset;
+        M_offset = offset;
         this.Look = look;
         M_treble_timer--;
     }

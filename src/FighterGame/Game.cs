@@ -4496,7 +4496,7 @@ namespace FighterGame
 
         /// <summary>
         /// Loads the save record with XmlSerializer from the "userdata" container. If there is no
-        /// profile or no file, the default record built by Update is kept.
+        /// profile or no file, or the file is corrupt, the default record built by Update is kept.
         /// </summary>
         void LordGameDate(StorageDevice device)
         {
@@ -4525,7 +4525,14 @@ namespace FighterGame
                     XmlSerializer serializer = new XmlSerializer(typeof(GameData));
 
                     //ゲームデータの復元
-                    gamedate = (GameData)serializer.Deserialize(stream);
+                    try
+                    {
+                        gamedate = (GameData)serializer.Deserialize(stream);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // A file that does not read as a record keeps the default record.
+                    }
                     stream.Close();
                 }
 

@@ -118,10 +118,14 @@ namespace FighterGame.Tests
             camera.treble_effect_middle(10000);
             camera.treble_effect_small(10000);
             for (int i = 0; i < 10000; i++) camera.effect_update();
-            // Offsets that average 0 wander a few dozen units (seven spreads inside these bounds);
-            // a drift of 0.1, 0.03 and 0.003 a frame would carry them 1000, 300 and 30.
-            Assert.InRange(camera.Position.X, -400f, 400f);
-            Assert.InRange(camera.Position.Y, -120f, 120f);
+            // The large and middle shakes take each offset back, so they end where they began
+            // (kept offsets would wander some 57 and 17 units). The small one only tilts the look
+            // point, by offsets that average 0 (seven spreads inside these bounds); a drift of
+            // 0.003 a frame would carry it 30.
+            Assert.InRange(camera.Position.X, -0.01f, 0.01f);
+            Assert.InRange(camera.Look.X, -0.01f, 0.01f);
+            Assert.InRange(camera.Position.Y, -0.01f, 0.01f);
+            Assert.InRange(camera.Look.Y, -0.01f, 0.01f);
             Assert.InRange(camera.Look.Z, 2f - 12f, 2f + 12f);
         }
 

@@ -137,6 +137,14 @@ namespace FighterGame.Tests
                 Assert.Equal(1, Game.skillmaster.skill_line[0]);
                 Assert.Equal(50, r.Get<int[]>("gamedate.turns")[0]);
             }
+            // A file cut short keeps the default record instead of ending the game.
+            File.WriteAllText(Path.Combine(root, "userdata", "saveData.xml"), "<?xml version=\"1.0\"?><GameData><set_skill><int>1</int");
+            using (GameRunner r = new GameRunner(root))
+            {
+                r.ToModeSelect();
+                Assert.Equal("lorded", r.Get<string>("dataStatus"));
+                Assert.Equal(0, Game.skillmaster.skill_line[0]);
+            }
         }
 
         [Fact]

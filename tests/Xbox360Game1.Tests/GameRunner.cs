@@ -55,14 +55,20 @@ namespace Xbox360Game1.Tests
             pollEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
+        // MonoGame's glFinish, loaded with the first graphics device.
+        static readonly FieldInfo glFinish = typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("MonoGame.OpenGL.GL").GetField("Finish", BindingFlags.NonPublic | BindingFlags.Static);
+
         // MonoGame's queue of graphics work that other threads (the game's timer thread) hand to this one.
         static readonly MethodInfo runQueued = typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
 
         /// <summary>
         /// Runs n frames; SDL's events (the virtual pad's connection and its state) are taken in
         /// before each one, and the graphics work queued by other threads is done after it, as the
-        /// game's own run loop does. The offscreen window never gets the focus, so the game is told
-        /// it is active (Game1 pauses while it is not).
+        /// game's own run loop does. Each frame's drawing is finished before the next, as a window's
+        /// buffer swap does: offscreen, the software renderer would queue frames and then stall the
+        /// game for a minute at once, while the game's clock takes at most half a second of it. The
+        /// offscreen window never gets the focus, so the game is told it is active (Game1 pauses
+        /// while it is not).
         /// </summary>
         public void Frames(int n)
         {
@@ -71,6 +77,7 @@ namespace Xbox360Game1.Tests
                 pollEvents.Invoke(platform, null);
                 platform.GetType().GetProperty("IsActive").SetValue(platform, true);
                 Running.RunOneFrame();
+                ((Delegate)glFinish.GetValue(null)).DynamicInvoke();
                 runQueued.Invoke(null, null);
             }
         }
@@ -109,6 +116,17 @@ namespace Xbox360Game1.Tests
             Frames(frames);
             keys.Remove(key);
             Frames(frames);
+        }
+
+        /// <summary>
+        /// Holds the key down until done answers true (as Until), then lets it go.
+        /// </summary>
+        public void Hold(Keys key, Func<bool> done)
+        {
+            keys.Add(key);
+            Until(done);
+            keys.Remove(key);
+            Frames(1);
         }
 
         /// <summary>
@@ -173,8 +191,12 @@ namespace Xbox360Game1.Tests
             }
             // The game is left undisposed, and kept from the finalizers: closing its window unloads
             // the GL driver, whose entry points MonoGame keeps for the next game in this process.
+            // Its graphics device goes, and its GL context with it (with every texture it holds,
+            // some 300 MB a game), as MonoGame's run loop deletes the contexts of disposed devices.
             // Its music handler is let go.
             finished.Add(Running);
+            Running.GraphicsDevice.Dispose();
+            typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetMethod("DisposeContexts", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             if (Game != null)
                 MediaPlayer.MediaStateChanged -= Get<GameComponent1>("theAudio").Update2;
             MediaPlayer.Stop();

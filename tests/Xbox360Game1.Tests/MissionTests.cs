@@ -104,8 +104,7 @@ namespace Xbox360Game1.Tests
                 Tank tank = PlayerTank(run);
                 Vector3 start = tank.Position;
 
-                for (int i = 0; i < 40 && Vector3.Distance(start, tank.Position) < 20; i++)
-                    run.Press(Keys.W, 20);
+                run.Hold(Keys.W, () => Vector3.Distance(start, tank.Position) > 20);
 
                 Vector3 end = tank.Position;
                 Assert.True(Vector3.Distance(start, end) > 20, start + " -> " + end);
@@ -223,12 +222,13 @@ namespace Xbox360Game1.Tests
 
                 PhysicsActor pickup = Objects(run).Find(o => o.theBullet != null && o.theBullet.description == "Missiles!").theBullet;
                 pickup.Position = tank.Position;
-                Assert.True(run.Until(() => tank.tankOverallStatus.theWeapons.theMissiles == 3));
+                run.Hold(Keys.W, () => tank.tankOverallStatus.theWeapons.theMissiles == 3);   // driving wakes a tank that has settled
+                Assert.Equal(3, tank.tankOverallStatus.theWeapons.theMissiles);
 
                 Bullet missile = run.Get<Bullet[]>("missiles")[0];
                 Vector3 parked = missile.theBullet.Position;
                 Vector3 eye = run.Get<Camera>("camera").Position;
-                run.Press(Keys.Y);
+                run.Hold(Keys.Y, () => tank.tankOverallStatus.theWeapons.theMissiles < 3);   // the physics threads may set it off soon
                 Assert.Equal(2, tank.tankOverallStatus.theWeapons.theMissiles);
                 // The missile leaves from just before the eye, and its muzzle flash starts there too,
                 // not where the missile last stood.

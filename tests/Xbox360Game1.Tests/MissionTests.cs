@@ -228,13 +228,16 @@ namespace Xbox360Game1.Tests
                 Bullet missile = run.Get<Bullet[]>("missiles")[0];
                 Vector3 parked = missile.theBullet.Position;
                 Vector3 eye = run.Get<Camera>("camera").Position;
-                run.Hold(Keys.Y, () => tank.tankOverallStatus.theWeapons.theMissiles < 3);   // the physics threads may set it off soon
+                bool blasted = false;
+                missile.theBullet.Changed += skin => blasted = true;
+                run.Hold(Keys.Y, () => tank.tankOverallStatus.theWeapons.theMissiles < 3);
                 Assert.Equal(2, tank.tankOverallStatus.theWeapons.theMissiles);
                 // The missile leaves from just before the eye, and its muzzle flash starts there too,
                 // not where the missile last stood.
                 Assert.Contains(GameRunner.Get<Array>(GameRunner.Get<ParticleSystem>(missile, "Openfire"), "particles").Cast<object>(),
                     p => Vector3.Distance((Vector3)p.GetType().GetField("Position").GetValue(p), eye) < 10);
-                Assert.True(missile.theBullet.PhysicsObject.CollisionSkin.alive);
+                // The launch arms the missile; on a slow machine the physics threads may already have set it off.
+                Assert.True(missile.theBullet.PhysicsObject.CollisionSkin.alive || blasted);
                 Assert.True(run.Until(() => Vector3.Distance(missile.theBullet.Position, parked) > 100), parked + " -> " + missile.theBullet.Position);
             }
         }

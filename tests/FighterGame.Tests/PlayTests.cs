@@ -9,10 +9,10 @@ using Game = FighterGame.Game;
 namespace FighterGame.Tests
 {
     /// <summary>
-    /// Each of the player's jobs played with the keyboard on the real game, headless.
+    /// What the player does, played with the keyboard on the real game, headless.
     /// </summary>
     [Collection("Game statics")]
-    public class JobTests
+    public class PlayTests
     {
         [Fact]
         public void TitleClaimsTheKeyboardAndModeSelectKeepsTrialLocks()

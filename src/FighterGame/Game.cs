@@ -436,9 +436,9 @@ namespace FighterGame
             try
             {
                 if (!Local_match) networkSession = NetworkSession.Create(
-                          NetworkSessionType.PlayerMatch, 1, maxGamers);
+                          NetworkSessionType.PlayerMatch, maxLocalGamers, maxGamers);
                 if (Local_match) networkSession = NetworkSession.Create(
-                         NetworkSessionType.SystemLink, 1, maxGamers);
+                         NetworkSessionType.SystemLink, maxLocalGamers, maxGamers);
 
                 HookSessionEvents();
             }
@@ -460,9 +460,9 @@ namespace FighterGame
             try
             {
                 if (!Local_match) networkSession = NetworkSession.Create(
-                          NetworkSessionType.PlayerMatch, 1, maxGamers, 1, null);
+                          NetworkSessionType.PlayerMatch, maxLocalGamers, maxGamers, 1, null);
                 if (Local_match) networkSession = NetworkSession.Create(
-                         NetworkSessionType.SystemLink, 1, maxGamers, 1, null);
+                         NetworkSessionType.SystemLink, maxLocalGamers, maxGamers, 1, null);
 
                 HookSessionEvents();
             }

@@ -1717,7 +1717,7 @@ namespace FighterGame
                     }
 
                     CameraRole(curSpeed, Camera_distance);
-                    camera.Look = new Vector3((float)(fighter.PositionX), (float)(fighter.PositionY), -1.0f);
+                    camera.Look = new Vector3(fighter.PositionX, fighter.PositionY, -1.0f);
 
                 }
 
@@ -3067,7 +3067,7 @@ namespace FighterGame
                     {
                         // Tactics stats are indexed from 0 by card number - 200. A card outside
                         // 200..205 would fall outside that table.
-                        DrawString(MessageTable.Messages(tilestate[selectingTile].Player_tactics - 98) + MessageTable.Messages(98) + cardmaster.Tactics_card[tilestate[selectingTile].Player_tactics - 200].power + MessageTable.Messages(99) + cardmaster.Tactics_card[(int)tilestate[selectingTile].Player_tactics - 200].Inisiative, x + 10, y + 160);
+                        DrawString(MessageTable.Messages(tilestate[selectingTile].Player_tactics - 98) + MessageTable.Messages(98) + cardmaster.Tactics_card[tilestate[selectingTile].Player_tactics - 200].power + MessageTable.Messages(99) + cardmaster.Tactics_card[tilestate[selectingTile].Player_tactics - 200].Inisiative, x + 10, y + 160);
                     }
                     if ((tilestate[selectingTile].Faction == 1 | tilestate[selectingTile].Faction == 3) & tilestate[selectingTile].Player_tactics == 0)
                     {
@@ -3075,7 +3075,7 @@ namespace FighterGame
                     }
                     if ((tilestate[selectingTile].Faction == 2 | tilestate[selectingTile].Faction == 4) & !(tilestate[selectingTile].Enemy_tactics == 0))
                     {
-                        DrawString(MessageTable.Messages(tilestate[selectingTile].Enemy_tactics - 98) + MessageTable.Messages(98) + cardmaster.Tactics_card[tilestate[selectingTile].Enemy_tactics - 200].power + MessageTable.Messages(99) + cardmaster.Tactics_card[(int)tilestate[selectingTile].Enemy_tactics - 200].Inisiative, x + 10, y + 160);
+                        DrawString(MessageTable.Messages(tilestate[selectingTile].Enemy_tactics - 98) + MessageTable.Messages(98) + cardmaster.Tactics_card[tilestate[selectingTile].Enemy_tactics - 200].power + MessageTable.Messages(99) + cardmaster.Tactics_card[tilestate[selectingTile].Enemy_tactics - 200].Inisiative, x + 10, y + 160);
                     }
                     if ((tilestate[selectingTile].Faction == 2 | tilestate[selectingTile].Faction == 4) & tilestate[selectingTile].Enemy_tactics == 0)
                     {

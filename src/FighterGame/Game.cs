@@ -3229,19 +3229,19 @@ namespace FighterGame
             }
 
             // The alpha starts at 60 / 80 and falls to 0 as the timer runs down.
-            Color temp = new Color(1, 1, 1, (float)turn_effect_timer / 80);
+            Color frame_color = new Color(1, 1, 1, (float)turn_effect_timer / 80);
             spriteBatch.Begin();
             for (int i = renderTarget.Length - 1; i >= 0; i--)
             {
                 if (i == 0)
                 {
-                    temp = new Color(1, 1, 1, 1.0f);
+                    frame_color = new Color(1, 1, 1, 1.0f);
                 }
                 else
                 {
-                    temp = new Color(1, 1, 1, 0.01f);
+                    frame_color = new Color(1, 1, 1, 0.01f);
                 }
-                spriteBatch.Draw(renderTarget[i], new Rectangle(0, 0, 1280, 720), temp);
+                spriteBatch.Draw(renderTarget[i], new Rectangle(0, 0, 1280, 720), frame_color);
             }
             // Only the most recent history frame is drawn at full strength.
             spriteBatch.Draw(renderTarget[0], new Rectangle(0, 0, 1280, 720), Color.White);

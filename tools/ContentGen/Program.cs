@@ -1,6 +1,6 @@
 // Placeholder content generator. The games' art, fonts, sounds and shaders are missing, so the build
 // writes a blank stand-in for every asset the code loads, in the XNB/XACT formats that
-// MonoGame 3.8.3 DesktopGL reads (see shared/content-formats.md), from one manifest per game.
+// MonoGame 3.8.3 DesktopGL reads, from one manifest per game.
 //
 // Usage: dotnet ContentGen.dll MANIFEST OUTDIR
 //

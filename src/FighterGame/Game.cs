@@ -436,9 +436,9 @@ namespace FighterGame
             try
             {
                 if (!Local_match) networkSession = NetworkSession.Create(
-                          NetworkSessionType.PlayerMatch, 1, maxGamers);
+                          NetworkSessionType.PlayerMatch, maxLocalGamers, maxGamers);
                 if (Local_match) networkSession = NetworkSession.Create(
-                         NetworkSessionType.SystemLink, 1, maxGamers);
+                         NetworkSessionType.SystemLink, maxLocalGamers, maxGamers);
 
                 HookSessionEvents();
             }
@@ -460,9 +460,9 @@ namespace FighterGame
             try
             {
                 if (!Local_match) networkSession = NetworkSession.Create(
-                          NetworkSessionType.PlayerMatch, 1, maxGamers, 1, null);
+                          NetworkSessionType.PlayerMatch, maxLocalGamers, maxGamers, 1, null);
                 if (Local_match) networkSession = NetworkSession.Create(
-                         NetworkSessionType.SystemLink, 1, maxGamers, 1, null);
+                         NetworkSessionType.SystemLink, maxLocalGamers, maxGamers, 1, null);
 
                 HookSessionEvents();
             }
@@ -1717,7 +1717,7 @@ namespace FighterGame
                     }
 
                     CameraRole(curSpeed, Camera_distance);
-                    camera.Look = new Vector3((float)(fighter.PositionX), (float)(fighter.PositionY), -1.0f);
+                    camera.Look = new Vector3(fighter.PositionX, fighter.PositionY, -1.0f);
 
                 }
 
@@ -3067,7 +3067,7 @@ namespace FighterGame
                     {
                         // Tactics stats are indexed from 0 by card number - 200. A card outside
                         // 200..205 would fall outside that table.
-                        DrawString(MessageTable.Messages(tilestate[selectingTile].Player_tactics - 98) + MessageTable.Messages(98) + cardmaster.Tactics_card[tilestate[selectingTile].Player_tactics - 200].power + MessageTable.Messages(99) + cardmaster.Tactics_card[(int)tilestate[selectingTile].Player_tactics - 200].Inisiative, x + 10, y + 160);
+                        DrawString(MessageTable.Messages(tilestate[selectingTile].Player_tactics - 98) + MessageTable.Messages(98) + cardmaster.Tactics_card[tilestate[selectingTile].Player_tactics - 200].power + MessageTable.Messages(99) + cardmaster.Tactics_card[tilestate[selectingTile].Player_tactics - 200].Inisiative, x + 10, y + 160);
                     }
                     if ((tilestate[selectingTile].Faction == 1 | tilestate[selectingTile].Faction == 3) & tilestate[selectingTile].Player_tactics == 0)
                     {
@@ -3075,7 +3075,7 @@ namespace FighterGame
                     }
                     if ((tilestate[selectingTile].Faction == 2 | tilestate[selectingTile].Faction == 4) & !(tilestate[selectingTile].Enemy_tactics == 0))
                     {
-                        DrawString(MessageTable.Messages(tilestate[selectingTile].Enemy_tactics - 98) + MessageTable.Messages(98) + cardmaster.Tactics_card[tilestate[selectingTile].Enemy_tactics - 200].power + MessageTable.Messages(99) + cardmaster.Tactics_card[(int)tilestate[selectingTile].Enemy_tactics - 200].Inisiative, x + 10, y + 160);
+                        DrawString(MessageTable.Messages(tilestate[selectingTile].Enemy_tactics - 98) + MessageTable.Messages(98) + cardmaster.Tactics_card[tilestate[selectingTile].Enemy_tactics - 200].power + MessageTable.Messages(99) + cardmaster.Tactics_card[tilestate[selectingTile].Enemy_tactics - 200].Inisiative, x + 10, y + 160);
                     }
                     if ((tilestate[selectingTile].Faction == 2 | tilestate[selectingTile].Faction == 4) & tilestate[selectingTile].Enemy_tactics == 0)
                     {
@@ -3229,19 +3229,19 @@ namespace FighterGame
             }
 
             // The alpha starts at 60 / 80 and falls to 0 as the timer runs down.
-            Color temp = new Color(1, 1, 1, (float)turn_effect_timer / 80);
+            Color frame_color = new Color(1, 1, 1, (float)turn_effect_timer / 80);
             spriteBatch.Begin();
             for (int i = renderTarget.Length - 1; i >= 0; i--)
             {
                 if (i == 0)
                 {
-                    temp = new Color(1, 1, 1, 1.0f);
+                    frame_color = new Color(1, 1, 1, 1.0f);
                 }
                 else
                 {
-                    temp = new Color(1, 1, 1, 0.01f);
+                    frame_color = new Color(1, 1, 1, 0.01f);
                 }
-                spriteBatch.Draw(renderTarget[i], new Rectangle(0, 0, 1280, 720), temp);
+                spriteBatch.Draw(renderTarget[i], new Rectangle(0, 0, 1280, 720), frame_color);
             }
             // Only the most recent history frame is drawn at full strength.
             spriteBatch.Draw(renderTarget[0], new Rectangle(0, 0, 1280, 720), Color.White);

@@ -1127,8 +1127,8 @@ namespace Xbox360Game1
 
             String name = "";
             // Without a loaded profile and a gamertag, the title is just " War Record!".
-            if (profile.profileLoaded && profile.gamer != null && ((Gamer)(profile.gamer)).Gamertag != null)
-                name += ((Gamer)(profile.gamer)).Gamertag;
+            if (profile.profileLoaded && profile.gamer != null && profile.gamer.Gamertag != null)
+                name += profile.gamer.Gamertag;
 
             theList.Add(new missionList(true, "T", name + " War Record!", "", 0));
 

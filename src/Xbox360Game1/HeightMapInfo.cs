@@ -114,8 +114,8 @@ namespace Xbox360Game1
 
     // compute the amount that we are between array values by computing
     // the Mod of the position
-    float u = (float)((loc.X % Scale) / Scale);
-    float v = (float)((loc.Z % Scale) / Scale);
+    float u = (loc.X % Scale) / Scale;
+    float v = (loc.Z % Scale) / Scale;
     // use these amounts to interpolate between the heights to find
     // the height that this vertex is at.
     float height1 = MathHelper.Lerp(heights[x, z], heights[x + 1, z], u);
@@ -135,8 +135,8 @@ namespace Xbox360Game1
    int z = (int)loc.Z / (int)Scale;
    // compute the amount that we are between array values by computing
    // the Mod of the position
-   float u = (float)((loc.X % Scale) / Scale);
-   float v = (float)((loc.Z % Scale) / Scale);
+   float u = (loc.X % Scale) / Scale;
+   float v = (loc.Z % Scale) / Scale;
    // use these amounts to interpolate between the heights to find
    // the height that this vertex is at.
    float height1 = MathHelper.Lerp(heights[x, z], heights[x + 1, z], u);

@@ -646,18 +646,18 @@ namespace Xbox360Game1
                         // Only the red channel is read. It is copied to all four channels and
                         // scaled by 0.005, so R = 200 gives about 1.0 per channel before the edge
                         // fade is applied.
-                        Vector4 c = heightMapColors2[(int)x + (int)y * terrainWidth].R * Color.White.ToVector4() * 0.005f * a * b;
-                        heightMapColors2[(int)x + (int)y * terrainWidth] = new Color(c);
+                        Vector4 c = heightMapColors2[x + y * terrainWidth].R * Color.White.ToVector4() * 0.005f * a * b;
+                        heightMapColors2[x + y * terrainWidth] = new Color(c);
                     }
                     else
                     {
-                        Vector4 c = heightMapColors2[(int)x + (int)y * terrainWidth].R * Color.White.ToVector4() * 0.005f;
-                        heightMapColors2[(int)x + (int)y * terrainWidth] = new Color(c);
+                        Vector4 c = heightMapColors2[x + y * terrainWidth].R * Color.White.ToVector4() * 0.005f;
+                        heightMapColors2[x + y * terrainWidth] = new Color(c);
                     }
 
                     // Terrain height is the red channel divided by 10, so R = 255 gives a height
                     // of 25.5 before any rim is added.
-                    heightData[x, y] = heightMapColors[(int)x + (int)y * terrainWidth].R;
+                    heightData[x, y] = heightMapColors[x + y * terrainWidth].R;
                     heightData[x, y] *= 1f / 10f;
                     // Within 40 cells of an edge a raised rim is added on top of the map height.
                     // The raised band (40 cells) is narrower than the 50-cell radar fade band.
@@ -888,8 +888,8 @@ namespace Xbox360Game1
             {
                 for (int x = 0; x < terrainWidth; x++)
                 {
-                    indices[counter++] = (int)(x + y * terrainWidth);
-                    indices[counter++] = (int)(x + (y + 1) * terrainWidth);
+                    indices[counter++] = x + y * terrainWidth;
+                    indices[counter++] = x + (y + 1) * terrainWidth;
                 }
                 y++;
                 // Odd row pairs run right to left, so the strip snakes across the grid without
@@ -899,8 +899,8 @@ namespace Xbox360Game1
                 {
                     for (int x = terrainWidth - 1; x >= 0; x--)
                     {
-                        indices[counter++] = (int)(x + (y + 1) * terrainWidth);
-                        indices[counter++] = (int)(x + y * terrainWidth);
+                        indices[counter++] = x + (y + 1) * terrainWidth;
+                        indices[counter++] = x + y * terrainWidth;
                     }
                 }
             }
@@ -1002,7 +1002,7 @@ namespace Xbox360Game1
                                 tanks[tankIndex].description2 += "\nStatus: " + ourGameObjects[closestObjectIndex].tankOverallStatus.thePowerState;
                                 // Integrity is -33 * (damageTotal - 3), so a damage total of 0
                                 // shows 99% and 3 shows 0%.
-                                tanks[tankIndex].description2 += "\nIntegrity: " + (int)((-33) * (float)(ourGameObjects[closestObjectIndex].tankOverallStatus.theDamage.damageTotal - 3)) + "%";
+                                tanks[tankIndex].description2 += "\nIntegrity: " + (int)((-33) * (ourGameObjects[closestObjectIndex].tankOverallStatus.theDamage.damageTotal - 3)) + "%";
                                 tanks[tankIndex].description2 += "\n";
                             }
                         }

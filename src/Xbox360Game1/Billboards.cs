@@ -282,16 +282,16 @@ namespace Xbox360Game1
 
             // This is a triangle count, two per billboard; e.g. 10 billboards give 60 vertices and
             // 20 triangles.
-            int trees = treeVertexBuffer.VertexCount / 3;
+            int numTriangles = treeVertexBuffer.VertexCount / 3;
 
             bbEffect.CurrentTechnique.Passes[0].Apply();
-            device.DrawPrimitives(PrimitiveType.TriangleList, 0, trees);
+            device.DrawPrimitives(PrimitiveType.TriangleList, 0, numTriangles);
 
             device.BlendState = BlendState.AlphaBlend;
             device.DepthStencilState = DepthStencilState.DepthRead;
 
             bbEffect.CurrentTechnique.Passes[0].Apply();
-            device.DrawPrimitives(PrimitiveType.TriangleList, 0, trees);
+            device.DrawPrimitives(PrimitiveType.TriangleList, 0, numTriangles);
 
             // Reset the render states
             device.BlendState = BlendState.Opaque;

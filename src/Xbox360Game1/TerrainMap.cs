@@ -1192,10 +1192,10 @@ namespace Xbox360Game1
                 device.SetVertexBuffer(terrainVertexBuffer);
                 device.Indices = terrainIndexBuffer;
 
-                int trianglecount = terrainVertexBuffer.VertexCount;
+                int vertexCount = terrainVertexBuffer.VertexCount;
                 int numTriangles = terrainIndexBuffer.IndexCount - 2;
 
-                device.DrawIndexedPrimitives(PrimitiveType.TriangleStrip, 0, 0, trianglecount, 0, numTriangles);
+                device.DrawIndexedPrimitives(PrimitiveType.TriangleStrip, 0, 0, vertexCount, 0, numTriangles);
             }
             device.RasterizerState = RasterizerState.CullCounterClockwise;
             #endregion

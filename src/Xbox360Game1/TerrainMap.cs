@@ -1244,9 +1244,9 @@ namespace Xbox360Game1
                 Vector2 origin = Vector2.Zero;
                 Vector2 origin3 = Vector2.Zero;
                 float scale = .75f;
-                Color testCol = Color.Red;
-                bool testExist, enemyExist;
-                int tester = -1;
+                Color markerColor = Color.Red;
+                bool inRange, enemyExist;
+                int lastInRange = -1;
                 enemyExist = false;
 
                 // The offset between the tank and the map size positions the map sprite so the
@@ -1280,19 +1280,19 @@ namespace Xbox360Game1
                     }
                     else
                         continue;
-                    testCol = Color.Black;
+                    markerColor = Color.Black;
                     if (tanks[i].tankOverallStatus.thePowerState == Tank.PowerState.Off)
-                        testCol = Color.DarkGreen;
+                        markerColor = Color.DarkGreen;
                     else
                         if (tanks[tankIndex].tankOverallStatus.team == tanks[i].tankOverallStatus.team)
-                            testCol = Color.CornflowerBlue;
+                            markerColor = Color.CornflowerBlue;
                         else
                             if (tanks[tankIndex].tankOverallStatus.team != tanks[i].tankOverallStatus.team)
-                                testCol = Color.Red;
+                                markerColor = Color.Red;
                     origin3.X = terrainWidth - tanks[i].Position.X;
                     origin3.Y = terrainLength - tanks[i].Position.Z;
 
-                    spriteBatch.Draw(bulletTexture, center, null, testCol, -rot, -origin - origin3, scale * 1.25f, SpriteEffects.None, 0f);
+                    spriteBatch.Draw(bulletTexture, center, null, markerColor, -rot, -origin - origin3, scale * 1.25f, SpriteEffects.None, 0f);
                 }
                 for (int i = numTanks; i < ourGameObjects.Count; i++)
                 {
@@ -1302,12 +1302,12 @@ namespace Xbox360Game1
                     if (ourGameObjects[i].tankOverallStatus.team == 0 && ourGameObjects[i].theBullet.alive ||
                         ourGameObjects[i].tankOverallStatus.animal != 0 && ourGameObjects[i].tankOverallStatus.thePowerState != Tank.PowerState.Off)
                     {
-                        testExist = false;
+                        inRange = false;
 
                         if ((ourGameObjects[i].theBullet.Position - tanks[tankIndex].Position).LengthSquared() < 6400)
                         {
-                            testExist = true;
-                            tester = i;
+                            inRange = true;
+                            lastInRange = i;
                         }
                         else
                             continue;
@@ -1318,27 +1318,27 @@ namespace Xbox360Game1
                             if (ourGameObjects[i].tankOverallStatus.team != tanks[tankIndex].tankOverallStatus.team)
                             {
                                 enemyExist = true;
-                                testCol = Color.Red;
+                                markerColor = Color.Red;
                             }
                             else
-                                testCol = Color.CornflowerBlue;
+                                markerColor = Color.CornflowerBlue;
                         }
                         else
                             if (ourGameObjects[i].tankOverallStatus.team == 0 && ourGameObjects[i].theBullet.alive)
                             {
                                 if (ourGameObjects[i].theBullet.team == tanks[tankIndex].tankOverallStatus.team)
-                                    testCol = Color.LightGreen;
+                                    markerColor = Color.LightGreen;
                                 else
                                     if (ourGameObjects[i].theBullet.team != 0)
-                                        testCol = Color.White;
+                                        markerColor = Color.White;
                                     else
-                                        testCol = Color.DarkGreen;
+                                        markerColor = Color.DarkGreen;
                             }
                         origin3.X = terrainWidth - ourGameObjects[i].theBullet.Position.X;
                         origin3.Y = terrainLength - ourGameObjects[i].theBullet.Position.Z;
 
-                        if (testExist)
-                            spriteBatch.Draw(bulletTexture, center, null, testCol, -rot, -origin - origin3, scale * 1.25f, SpriteEffects.None, 0f);
+                        if (inRange)
+                            spriteBatch.Draw(bulletTexture, center, null, markerColor, -rot, -origin - origin3, scale * 1.25f, SpriteEffects.None, 0f);
                     }
                 }
 
@@ -1354,14 +1354,14 @@ namespace Xbox360Game1
                     if (tanks[tankIndex].targetIndex == -1)
                         tanks[tankIndex].displayComm("Radar contact!");
 
-                    // tester holds the last in-range object found in the loop, not necessarily the
+                    // lastInRange holds the last in-range object found in the loop, not necessarily the
                     // enemy. The tank is sent to that object's position unless it is set to roam
                     // freely.
-                    if (tester != -1 && tanks[tankIndex].tankOverallStatus.theMotion.theDestinationState != Tank.MobileState.Free)
+                    if (lastInRange != -1 && tanks[tankIndex].tankOverallStatus.theMotion.theDestinationState != Tank.MobileState.Free)
                     {
                         tanks[tankIndex].tankOverallStatus.theMotion.theDestinationState = Tank.MobileState.Proceed;
-                        tanks[tankIndex].destinationPosition = ourGameObjects[tester].theBullet.Position;
-                        tester = -1;
+                        tanks[tankIndex].destinationPosition = ourGameObjects[lastInRange].theBullet.Position;
+                        lastInRange = -1;
 
 
                     }

@@ -1620,10 +1620,10 @@ namespace Xbox360Game1
         void checkT_Elapsed(object source, Timer3.ElapsedEventArgs e)
         {
             Vector3 closestP = Vector3.One * 10000f;
-            float tempM = -1f;
-            float tempM2 = -1f;
-            int tempIndex = -1;
-            int tempIndex2 = -1;
+            float bestAlignment = -1f;
+            float bestEnemyAlignment = -1f;
+            int bestIndex = -1;
+            int bestEnemyIndex = -1;
             closestAngleIndex = -1;
             closestObjectIndex = -1;
             for (int i = 0; i < ourGameObjects.Count; i++)
@@ -1645,24 +1645,24 @@ namespace Xbox360Game1
 
                     // Separately, the object best aligned with the HUD direction within 150 units
                     // is tracked. Only this result is published, through closestAngleIndex.
-                    float temp = Vector3.Dot(Vector3.Normalize(t2), Vector3.Normalize(t3));
-                    if (temp > tempM && t3.Length() < 150f)
+                    float alignment = Vector3.Dot(Vector3.Normalize(t2), Vector3.Normalize(t3));
+                    if (alignment > bestAlignment && t3.Length() < 150f)
                     {
-                        tempIndex = i;
-                        tempM = temp;
+                        bestIndex = i;
+                        bestAlignment = alignment;
                     }
-                    if (temp > tempM2 && t3.Length() < 150f && ourGameObjects[i].tankOverallStatus.team != 0
+                    if (alignment > bestEnemyAlignment && t3.Length() < 150f && ourGameObjects[i].tankOverallStatus.team != 0
                         && ourGameObjects[i].tankOverallStatus.team != ourGameObjects[thisTeam].tankOverallStatus.team
                         && ourGameObjects[i].tankOverallStatus.theTankState == Tank.MachineState.Active)
                     {
-                        tempIndex2 = i;
-                        tempM2 = temp;
+                        bestEnemyIndex = i;
+                        bestEnemyAlignment = alignment;
                     }
 
                 }
             }
-            // tempIndex2, the best-aligned active enemy, is computed but not published.
-            closestAngleIndex = tempIndex;
+            // bestEnemyIndex, the best-aligned active enemy, is computed but not published.
+            closestAngleIndex = bestIndex;
         }
 
         void commandT_Elapsed(object source, Timer3.ElapsedEventArgs e)

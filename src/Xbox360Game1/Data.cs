@@ -1216,8 +1216,7 @@ namespace Xbox360Game1
                     char[] splitter = { '\n' };
                     // Only the first line of a target description is shown, and anything after a
                     // newline is dropped.
-                    String[] temp = Objectives[loop].Split(splitter);
-                    theList.Add(new missionList(false, "O", "Defend " + ObjectivesNum[loop] + " " + temp[0], "", 3));
+                    theList.Add(new missionList(false, "O", "Defend " + ObjectivesNum[loop] + " " + Objectives[loop].Split(splitter)[0], "", 3));
                 }
 
             for (int loop = 0; loop < 19; loop++)
@@ -1240,8 +1239,7 @@ namespace Xbox360Game1
                     if (loop > 7 && Objectives[loop].Contains("Primary target") && !OurContent.missionType.Contains("target"))
                     {
                         char[] splitter = { '\n' };
-                        String[] temp = Objectives[loop].Split(splitter);
-                        theList.Add(new missionList(false, "O", "Destroy " + ObjectivesNum[loop] + " " + temp[0], "", 4));
+                        theList.Add(new missionList(false, "O", "Destroy " + ObjectivesNum[loop] + " " + Objectives[loop].Split(splitter)[0], "", 4));
                     }
                 }
             }
@@ -1282,8 +1280,7 @@ namespace Xbox360Game1
                 if (loop > 7 && Objectives[loop].Contains("Friendly target") && OurContent.missionType.Contains("defend"))
                 {
                     char[] splitter = { '\n' };
-                    String[] temp = Objectives[loop].Split(splitter);
-                    theList.Add(new missionList(false, "S", "Defend " + ObjectivesNum[loop] + " " + temp[0], "", 3));
+                    theList.Add(new missionList(false, "S", "Defend " + ObjectivesNum[loop] + " " + Objectives[loop].Split(splitter)[0], "", 3));
                 }
 
             for (int loop = 0; loop < 19; loop++)
@@ -1302,8 +1299,7 @@ namespace Xbox360Game1
                     if (loop > 7 && Objectives[loop].Contains("Primary target") && OurContent.missionType.Contains("target"))
                     {
                         char[] splitter = { '\n' };
-                        String[] temp = Objectives[loop].Split(splitter);
-                        theList.Add(new missionList(false, "S", "Destroy " + ObjectivesNum[loop] + " " + temp[0], "", 4));
+                        theList.Add(new missionList(false, "S", "Destroy " + ObjectivesNum[loop] + " " + Objectives[loop].Split(splitter)[0], "", 4));
                     }
                 }
             }

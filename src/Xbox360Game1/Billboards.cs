@@ -214,19 +214,19 @@ namespace Xbox360Game1
                                 // billboards scatter toward lower X and Z from the cell.
                                 float xOff = random.Next(1500) / 1000.0f;
                                 float zOff = random.Next(1500) / 1000.0f;
-                                posnorm temp = new posnorm(new Vector3(x-xOff, 0, z-zOff), Vector3.Up);
+                                posnorm tree = new posnorm(new Vector3(x-xOff, 0, z-zOff), Vector3.Up);
                                 // Height is re-read at the jittered point instead of reusing the
                                 // cell's height.
-                                temp.Position.Y = ourTerrain.GetHeight(temp.Position)-0.0f;
+                                tree.Position.Y = ourTerrain.GetHeight(tree.Position)-0.0f;
                                 // Each candidate is tested on its own, so a cell near the
                                 // shoreline can keep fewer than treeCount billboards.
-                                if (temp.Position.Y > waterHeight)
+                                if (tree.Position.Y > waterHeight)
                                 {
                                     // The light test above used the unflipped normal; only the
                                     // stored copy has Z negated.
-                                    temp.Normal = terrainVertices[x + z * terrainWidth].Normal;
-                                    temp.Normal.Z *= -1;
-                                    treeList.Add(temp);
+                                    tree.Normal = terrainVertices[x + z * terrainWidth].Normal;
+                                    tree.Normal.Z *= -1;
+                                    treeList.Add(tree);
                                 }
                             }
                         }

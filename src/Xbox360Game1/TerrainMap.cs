@@ -646,18 +646,18 @@ namespace Xbox360Game1
                         // Only the red channel is read. It is copied to all four channels and
                         // scaled by 0.005, so R = 200 gives about 1.0 per channel before the edge
                         // fade is applied.
-                        Vector4 c = heightMapColors2[(int)x + (int)y * terrainWidth].R * Color.White.ToVector4() * 0.005f * a * b;
-                        heightMapColors2[(int)x + (int)y * terrainWidth] = new Color(c);
+                        Vector4 c = heightMapColors2[x + y * terrainWidth].R * Color.White.ToVector4() * 0.005f * a * b;
+                        heightMapColors2[x + y * terrainWidth] = new Color(c);
                     }
                     else
                     {
-                        Vector4 c = heightMapColors2[(int)x + (int)y * terrainWidth].R * Color.White.ToVector4() * 0.005f;
-                        heightMapColors2[(int)x + (int)y * terrainWidth] = new Color(c);
+                        Vector4 c = heightMapColors2[x + y * terrainWidth].R * Color.White.ToVector4() * 0.005f;
+                        heightMapColors2[x + y * terrainWidth] = new Color(c);
                     }
 
                     // Terrain height is the red channel divided by 10, so R = 255 gives a height
                     // of 25.5 before any rim is added.
-                    heightData[x, y] = heightMapColors[(int)x + (int)y * terrainWidth].R;
+                    heightData[x, y] = heightMapColors[x + y * terrainWidth].R;
                     heightData[x, y] *= 1f / 10f;
                     // Within 40 cells of an edge a raised rim is added on top of the map height.
                     // The raised band (40 cells) is narrower than the 50-cell radar fade band.
@@ -888,8 +888,8 @@ namespace Xbox360Game1
             {
                 for (int x = 0; x < terrainWidth; x++)
                 {
-                    indices[counter++] = (int)(x + y * terrainWidth);
-                    indices[counter++] = (int)(x + (y + 1) * terrainWidth);
+                    indices[counter++] = x + y * terrainWidth;
+                    indices[counter++] = x + (y + 1) * terrainWidth;
                 }
                 y++;
                 // Odd row pairs run right to left, so the strip snakes across the grid without
@@ -899,8 +899,8 @@ namespace Xbox360Game1
                 {
                     for (int x = terrainWidth - 1; x >= 0; x--)
                     {
-                        indices[counter++] = (int)(x + (y + 1) * terrainWidth);
-                        indices[counter++] = (int)(x + y * terrainWidth);
+                        indices[counter++] = x + (y + 1) * terrainWidth;
+                        indices[counter++] = x + y * terrainWidth;
                     }
                 }
             }
@@ -1002,7 +1002,7 @@ namespace Xbox360Game1
                                 tanks[tankIndex].description2 += "\nStatus: " + ourGameObjects[closestObjectIndex].tankOverallStatus.thePowerState;
                                 // Integrity is -33 * (damageTotal - 3), so a damage total of 0
                                 // shows 99% and 3 shows 0%.
-                                tanks[tankIndex].description2 += "\nIntegrity: " + (int)((-33) * (float)(ourGameObjects[closestObjectIndex].tankOverallStatus.theDamage.damageTotal - 3)) + "%";
+                                tanks[tankIndex].description2 += "\nIntegrity: " + (int)((-33) * (ourGameObjects[closestObjectIndex].tankOverallStatus.theDamage.damageTotal - 3)) + "%";
                                 tanks[tankIndex].description2 += "\n";
                             }
                         }
@@ -1192,10 +1192,10 @@ namespace Xbox360Game1
                 device.SetVertexBuffer(terrainVertexBuffer);
                 device.Indices = terrainIndexBuffer;
 
-                int trianglecount = terrainVertexBuffer.VertexCount;
+                int vertexCount = terrainVertexBuffer.VertexCount;
                 int numTriangles = terrainIndexBuffer.IndexCount - 2;
 
-                device.DrawIndexedPrimitives(PrimitiveType.TriangleStrip, 0, 0, trianglecount, 0, numTriangles);
+                device.DrawIndexedPrimitives(PrimitiveType.TriangleStrip, 0, 0, vertexCount, 0, numTriangles);
             }
             device.RasterizerState = RasterizerState.CullCounterClockwise;
             #endregion
@@ -1244,9 +1244,9 @@ namespace Xbox360Game1
                 Vector2 origin = Vector2.Zero;
                 Vector2 origin3 = Vector2.Zero;
                 float scale = .75f;
-                Color testCol = Color.Red;
-                bool testExist, enemyExist;
-                int tester = -1;
+                Color markerColor = Color.Red;
+                bool inRange, enemyExist;
+                int lastInRange = -1;
                 enemyExist = false;
 
                 // The offset between the tank and the map size positions the map sprite so the
@@ -1280,19 +1280,19 @@ namespace Xbox360Game1
                     }
                     else
                         continue;
-                    testCol = Color.Black;
+                    markerColor = Color.Black;
                     if (tanks[i].tankOverallStatus.thePowerState == Tank.PowerState.Off)
-                        testCol = Color.DarkGreen;
+                        markerColor = Color.DarkGreen;
                     else
                         if (tanks[tankIndex].tankOverallStatus.team == tanks[i].tankOverallStatus.team)
-                            testCol = Color.CornflowerBlue;
+                            markerColor = Color.CornflowerBlue;
                         else
                             if (tanks[tankIndex].tankOverallStatus.team != tanks[i].tankOverallStatus.team)
-                                testCol = Color.Red;
+                                markerColor = Color.Red;
                     origin3.X = terrainWidth - tanks[i].Position.X;
                     origin3.Y = terrainLength - tanks[i].Position.Z;
 
-                    spriteBatch.Draw(bulletTexture, center, null, testCol, -rot, -origin - origin3, scale * 1.25f, SpriteEffects.None, 0f);
+                    spriteBatch.Draw(bulletTexture, center, null, markerColor, -rot, -origin - origin3, scale * 1.25f, SpriteEffects.None, 0f);
                 }
                 for (int i = numTanks; i < ourGameObjects.Count; i++)
                 {
@@ -1302,12 +1302,12 @@ namespace Xbox360Game1
                     if (ourGameObjects[i].tankOverallStatus.team == 0 && ourGameObjects[i].theBullet.alive ||
                         ourGameObjects[i].tankOverallStatus.animal != 0 && ourGameObjects[i].tankOverallStatus.thePowerState != Tank.PowerState.Off)
                     {
-                        testExist = false;
+                        inRange = false;
 
                         if ((ourGameObjects[i].theBullet.Position - tanks[tankIndex].Position).LengthSquared() < 6400)
                         {
-                            testExist = true;
-                            tester = i;
+                            inRange = true;
+                            lastInRange = i;
                         }
                         else
                             continue;
@@ -1318,27 +1318,27 @@ namespace Xbox360Game1
                             if (ourGameObjects[i].tankOverallStatus.team != tanks[tankIndex].tankOverallStatus.team)
                             {
                                 enemyExist = true;
-                                testCol = Color.Red;
+                                markerColor = Color.Red;
                             }
                             else
-                                testCol = Color.CornflowerBlue;
+                                markerColor = Color.CornflowerBlue;
                         }
                         else
                             if (ourGameObjects[i].tankOverallStatus.team == 0 && ourGameObjects[i].theBullet.alive)
                             {
                                 if (ourGameObjects[i].theBullet.team == tanks[tankIndex].tankOverallStatus.team)
-                                    testCol = Color.LightGreen;
+                                    markerColor = Color.LightGreen;
                                 else
                                     if (ourGameObjects[i].theBullet.team != 0)
-                                        testCol = Color.White;
+                                        markerColor = Color.White;
                                     else
-                                        testCol = Color.DarkGreen;
+                                        markerColor = Color.DarkGreen;
                             }
                         origin3.X = terrainWidth - ourGameObjects[i].theBullet.Position.X;
                         origin3.Y = terrainLength - ourGameObjects[i].theBullet.Position.Z;
 
-                        if (testExist)
-                            spriteBatch.Draw(bulletTexture, center, null, testCol, -rot, -origin - origin3, scale * 1.25f, SpriteEffects.None, 0f);
+                        if (inRange)
+                            spriteBatch.Draw(bulletTexture, center, null, markerColor, -rot, -origin - origin3, scale * 1.25f, SpriteEffects.None, 0f);
                     }
                 }
 
@@ -1354,14 +1354,14 @@ namespace Xbox360Game1
                     if (tanks[tankIndex].targetIndex == -1)
                         tanks[tankIndex].displayComm("Radar contact!");
 
-                    // tester holds the last in-range object found in the loop, not necessarily the
+                    // lastInRange holds the last in-range object found in the loop, not necessarily the
                     // enemy. The tank is sent to that object's position unless it is set to roam
                     // freely.
-                    if (tester != -1 && tanks[tankIndex].tankOverallStatus.theMotion.theDestinationState != Tank.MobileState.Free)
+                    if (lastInRange != -1 && tanks[tankIndex].tankOverallStatus.theMotion.theDestinationState != Tank.MobileState.Free)
                     {
                         tanks[tankIndex].tankOverallStatus.theMotion.theDestinationState = Tank.MobileState.Proceed;
-                        tanks[tankIndex].destinationPosition = ourGameObjects[tester].theBullet.Position;
-                        tester = -1;
+                        tanks[tankIndex].destinationPosition = ourGameObjects[lastInRange].theBullet.Position;
+                        lastInRange = -1;
 
 
                     }
@@ -1620,10 +1620,10 @@ namespace Xbox360Game1
         void checkT_Elapsed(object source, Timer3.ElapsedEventArgs e)
         {
             Vector3 closestP = Vector3.One * 10000f;
-            float tempM = -1f;
-            float tempM2 = -1f;
-            int tempIndex = -1;
-            int tempIndex2 = -1;
+            float bestAlignment = -1f;
+            float bestEnemyAlignment = -1f;
+            int bestIndex = -1;
+            int bestEnemyIndex = -1;
             closestAngleIndex = -1;
             closestObjectIndex = -1;
             for (int i = 0; i < ourGameObjects.Count; i++)
@@ -1645,24 +1645,24 @@ namespace Xbox360Game1
 
                     // Separately, the object best aligned with the HUD direction within 150 units
                     // is tracked. Only this result is published, through closestAngleIndex.
-                    float temp = Vector3.Dot(Vector3.Normalize(t2), Vector3.Normalize(t3));
-                    if (temp > tempM && t3.Length() < 150f)
+                    float alignment = Vector3.Dot(Vector3.Normalize(t2), Vector3.Normalize(t3));
+                    if (alignment > bestAlignment && t3.Length() < 150f)
                     {
-                        tempIndex = i;
-                        tempM = temp;
+                        bestIndex = i;
+                        bestAlignment = alignment;
                     }
-                    if (temp > tempM2 && t3.Length() < 150f && ourGameObjects[i].tankOverallStatus.team != 0
+                    if (alignment > bestEnemyAlignment && t3.Length() < 150f && ourGameObjects[i].tankOverallStatus.team != 0
                         && ourGameObjects[i].tankOverallStatus.team != ourGameObjects[thisTeam].tankOverallStatus.team
                         && ourGameObjects[i].tankOverallStatus.theTankState == Tank.MachineState.Active)
                     {
-                        tempIndex2 = i;
-                        tempM2 = temp;
+                        bestEnemyIndex = i;
+                        bestEnemyAlignment = alignment;
                     }
 
                 }
             }
-            // tempIndex2, the best-aligned active enemy, is computed but not published.
-            closestAngleIndex = tempIndex;
+            // bestEnemyIndex, the best-aligned active enemy, is computed but not published.
+            closestAngleIndex = bestIndex;
         }
 
         void commandT_Elapsed(object source, Timer3.ElapsedEventArgs e)

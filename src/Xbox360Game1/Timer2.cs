@@ -12,7 +12,7 @@ namespace Xbox360Game1
     /// </summary>
     public static class Timer2
     {
-        private static List<ourStuff> ourTimers = new List<ourStuff>();
+        private static List<TimerEntry> ourTimers = new List<TimerEntry>();
 
         public static Exception exc = null;
 
@@ -24,7 +24,7 @@ namespace Xbox360Game1
 
         public static Timer3 ourTimer;
 
-        private struct ourStuff
+        private struct TimerEntry
         {
             public Timer3 theTimer;
             public bool enabled;
@@ -33,7 +33,7 @@ namespace Xbox360Game1
             /// enabled stays false until TimerPause records a state, so TimerResume with no earlier
             /// TimerPause turns every timer off.
             /// </summary>
-            public ourStuff(int interval)
+            public TimerEntry(int interval)
             {
                 theTimer = new Timer3(interval);
                 enabled = false;
@@ -105,7 +105,7 @@ namespace Xbox360Game1
         {
             // Each call adds a new entry that stays in the list until TimerKill, even if the
             // caller drops it.
-            ourTimers.Add(new ourStuff(interval));
+            ourTimers.Add(new TimerEntry(interval));
             return ourTimers[ourTimers.Count - 1].theTimer;
         }
 
@@ -122,9 +122,9 @@ namespace Xbox360Game1
             {
                 for (int i = 0; i < ourTimers.Count; i++)
                 {
-                    // ourStuff is a struct, so the entry is copied, changed and written back;
+                    // TimerEntry is a struct, so the entry is copied, changed and written back;
                     // changing ourTimers[i].enabled in place would not compile.
-                    ourStuff temp = ourTimers[i];
+                    TimerEntry temp = ourTimers[i];
                     // Recording Enabled before Stop lets TimerResume restart only timers that were
                     // running.
                     temp.enabled = ourTimers[i].theTimer.Enabled;
@@ -151,7 +151,7 @@ namespace Xbox360Game1
             {
                 for (int i = 0; i < ourTimers.Count; i++)
                 {
-                    ourStuff temp = ourTimers[i];
+                    TimerEntry temp = ourTimers[i];
                     temp.theTimer.Enabled = temp.enabled;
                     ourTimers[i] = temp;
                 }

@@ -762,7 +762,7 @@ namespace Xbox360Game1
     }// end profile class
     /// <summary>
     /// Interval timer whose thread tick is not handled right away. The tick only records the
-    /// sender, and doStuff raises Elapsed from the game loop.
+    /// sender, and Tick raises Elapsed from the game loop.
     /// </summary>
     public class Timer3
     {
@@ -811,7 +811,7 @@ namespace Xbox360Game1
         /// Raises Elapsed every time it is called and passes the sender of the last tick, or null
         /// if no tick came since the last call.
         /// </summary>
-        public void doStuff(GameTime gameTime)
+        public void Tick(GameTime gameTime)
         {
             // The total milliseconds the stopwatch has run. Pause keeps this total, and Stop sets
             // it back to zero.

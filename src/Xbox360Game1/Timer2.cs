@@ -53,12 +53,12 @@ namespace Xbox360Game1
                 {
                     // List timers are skipped while the profile is paused.
                     if (ourTimers[i].theTimer.Enabled && ourTimers[i].theTimer.sender2 != null && profile.isPaused == false)
-                        ourTimers[i].theTimer.doStuff(gameTime);
+                        ourTimers[i].theTimer.Tick(gameTime);
                 }
                 // ourTimer ignores the pause and is checked once each pass, with or without list
                 // timers.
                 if (ourTimer != null && ourTimer.Enabled && ourTimer.sender2 != null)
-                    ourTimer.doStuff(gameTime);
+                    ourTimer.Tick(gameTime);
                 threadSwitch = false;
 
                 // Requests made through the blocking methods on other threads are carried out here,

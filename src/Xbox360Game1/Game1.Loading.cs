@@ -356,7 +356,7 @@ namespace Xbox360Game1
         /// </summary>
         void stateObjectives()
         {
-            tempSt ourObjectives;
+            MissionObjectives ourObjectives;
             ourObjectives.targets = new int[20];
             ourObjectives.names = new string[20];
 

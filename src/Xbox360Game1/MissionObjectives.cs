@@ -6,7 +6,7 @@ namespace Xbox360Game1
     /// targets and names are separate arrays, presumably paired by index; nothing here keeps their
     /// lengths equal.
     /// </summary>
-    internal struct tempSt
+    internal struct MissionObjectives
     {
         public int[] targets;
         public string[] names;

@@ -333,10 +333,10 @@ namespace Xbox360Game1
             missionData.heightMapInfo = heightMapInfo;
 
             OurContent.audioCategory.SetVolume(.5f);
-            // tester is the loading progress text, shown if the load fails. These lines are the
+            // loadingText is the loading progress text, shown if the load fails. These lines are the
             // last status before setReset clears it.
-            tester += " (Complete)";
-            tester += "\nReady for combat.";
+            loadingText += " (Complete)";
+            loadingText += "\nReady for combat.";
 
             // Objectives are counted from OurContent.currentProfile, so this must run after the
             // level's units have been rebuilt above.
@@ -502,7 +502,7 @@ namespace Xbox360Game1
                 // One underscore is added every 8 ticks, which is about every 400 ms at the 50 ms
                 // interval.
                 if (thety % 8 == 0)
-                    tester += "_";
+                    loadingText += "_";
             }
             catch { }
         }
@@ -514,16 +514,16 @@ namespace Xbox360Game1
                 // The loading-screen timer runs only for the length of Reset. It is switched off
                 // on both success and failure.
                 Timer2.ourTimer.Enabled = true;
-                tester += "Begin War Games Initialization.\n";
+                loadingText += "Begin War Games Initialization.\n";
                 Reset();
-                tester = "";
+                loadingText = "";
                 Timer2.ourTimer.Enabled = false;
             }
             catch (Exception e)
             {
                 // On failure the full exception text is shown, and the player is returned to the
                 // mission menu with memory collected again.
-                messageBox = tester + "\nLoad Failed\n" + e.Message + "\n" + e.ToString();
+                messageBox = loadingText + "\nLoad Failed\n" + e.Message + "\n" + e.ToString();
                 menuControl.activeMenu.runningState = WindowState.Ending;
                 menuControl.activeMenu = menuControl.menuOptions;
                 menuControl.activeMenu.WakeUp();
@@ -847,7 +847,7 @@ namespace Xbox360Game1
             // before the first real frame.
             base.Update(f);
 
-            tester = "";
+            loadingText = "";
             #endregion
             
         }

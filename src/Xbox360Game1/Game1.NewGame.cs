@@ -331,9 +331,9 @@ namespace Xbox360Game1
 
         private void newGame()
         {
-            tester += "\nPreparing game arena. ";
+            loadingText += "\nPreparing game arena. ";
 
-            tester += "\n\nConfiguring mission ";
+            loadingText += "\n\nConfiguring mission ";
             profile.resetRecord();
 
             OurContent.clear();
@@ -355,9 +355,9 @@ namespace Xbox360Game1
             numUnitsPerColumn = (int)menuControl.ourLevels[menuControl.menuOptions.selectedItem][menuControl.menuOptions.itemList[menuControl.menuOptions.selectedItem].itemSelectionIndex].num.Y;
             resetGame = false;
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nRemove obsolete data";
+            loadingText += "\nRemove obsolete data";
 
             // Old units must be released while the previous physics system still exists, because
             // their bodies are removed from ourPhysics.
@@ -365,9 +365,9 @@ namespace Xbox360Game1
             if (ourTerrain != null)
                 ourTerrain.killTerrain();
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nSetup Objectives ";
+            loadingText += "\nSetup Objectives ";
             OurContent.running = false;
             // Cleared again because killOldGame's fallback may leave entries untouched if it
             // returns early.
@@ -406,9 +406,9 @@ namespace Xbox360Game1
 
             threadIndex = -1;
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nSetting up physics. ";
+            loadingText += "\nSetting up physics. ";
             // The camera and physics services are removed and re-added so that every later lookup
             // gets the fresh instances. The JigLibX current system is nulled first, so the new
             // Physics becomes current.
@@ -424,9 +424,9 @@ namespace Xbox360Game1
             ourPhysics = null;
             ourPhysics = Innovation.Engine.Services.GetService<Innovation.Physics>();
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nInitializing Terrain. ";
+            loadingText += "\nInitializing Terrain. ";
 
             if (ourTerrain != null)
             {
@@ -482,9 +482,9 @@ namespace Xbox360Game1
                      base.Content.Load<Texture2D>("Textures/waterbumps"), null, skyboxTexture,
                      Matrix.CreateTranslation(0, ourTerrain.waterHeight, 0), (int)heightMapInfo.Width, (int)heightMapInfo.Height);
              }
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nConstructing Tanks. ";
+            loadingText += "\nConstructing Tanks. ";
             for (int j = 0; j < (numTeams * numUnitsPerColumn); j++) {
                 tanks2(j);
             }
@@ -514,9 +514,9 @@ namespace Xbox360Game1
             }
 
             // LOAD MISSILES
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nSetting up projectiles. ";
+            loadingText += "\nSetting up projectiles. ";
             // A fixed pool of 24 projectiles is created once per mission and reused; slot i is
             // parked at height 1000 + i so the spheres do not overlap before use, over the map
             // corner (1, 1): Bullet.Update kills a bullet off the map before its launch teleport.
@@ -566,17 +566,17 @@ namespace Xbox360Game1
             interfaceT2.Interval = numTreads;
             interfaceT2.Enabled = false;
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nCreating world objects. ";
+            loadingText += "\nCreating world objects. ";
 
             // CREATE MISSION OBJECTIVES
             City();
             // The camera starts behind the player's tank, 25 units up.
             camera.Position = tanks[tankIndex].Orientation.Forward * moveSpeed + Vector3.Up * 25;
 
-            tester += " (Complete)";
-            tester += "\nApplying player settings. ";
+            loadingText += " (Complete)";
+            loadingText += "\nApplying player settings. ";
         }
     }
 }

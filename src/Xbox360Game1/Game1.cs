@@ -108,7 +108,7 @@ namespace Xbox360Game1
         bool threadSwitch = false;
         bool threadSwitch3 = false;
         bool threadSwitch4 = false;
-        string tester = "";
+        string loadingText = "";
         int thety = 0;
         bool closeWindow = false;
         Exception exc = null;

@@ -81,11 +81,11 @@ namespace Xbox360Game1
                         Matrix mr = Innovation.MathUtil.Vector3ToMatrix(preOffset);
                         Vector3 terrainScale = Vector3.Transform(boxScale, mr);
 
-                        for (float xxx = -terrainScale.X * 0.5f; xxx < terrainScale.X * 0.5f; xxx+=1.0f)
+                        for (float dx = -terrainScale.X * 0.5f; dx < terrainScale.X * 0.5f; dx+=1.0f)
                         {
-                            for (float zzz = -terrainScale.Z * 0.5f; zzz < terrainScale.Z * 0.5f; zzz+=1.0f)
+                            for (float dz = -terrainScale.Z * 0.5f; dz < terrainScale.Z * 0.5f; dz+=1.0f)
                             {
-                                Vector2 vect = new Vector2(xxx, zzz);
+                                Vector2 vect = new Vector2(dx, dz);
                                 vect = Vector2.Transform(vect, mr);
 
                                 heightMapInfo.heights[(int)origin.X + (int)vect.X, (int)origin.Z + (int)vect.Y] += terrainScale.Y;

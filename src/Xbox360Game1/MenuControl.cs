@@ -431,12 +431,12 @@ namespace Xbox360Game1
                     storageDevice.dead = false;
 
                 loadMenu.itemList.Clear();
-                theFiles = profile.temps;
+                theFiles = profile.profileNames;
                 if (theFiles != null && theFiles.Length > 0)
                 {
                     for (int i = 0; i < theFiles.Length; i++)
                     {
-                        // One row per save name from profile.temps. With no names, an "<empty>"
+                        // One row per save name from profile.profileNames. With no names, an "<empty>"
                         // row is shown and loading is disabled.
                         loadMenu.AddMenuItem(theFiles[i], loadProfile, null, null, "", null, 0);
                     }
@@ -720,7 +720,7 @@ namespace Xbox360Game1
             profile.device = null;
             profile.resetVariables();
             profile.signedIn = true;
-            profile.temps = null;
+            profile.profileNames = null;
 
             storageDevice.dead = false;
 

@@ -234,7 +234,7 @@ namespace Xbox360Game1
 
         public static string delete = null;
 
-        public static string[] temps = null;
+        public static string[] profileNames = null;
 
         private static string[] name = null;
         /// <summary>
@@ -418,7 +418,7 @@ namespace Xbox360Game1
             if (devicePending > 0)
                 return;
             filesRequest = false;
-            temps = null;
+            profileNames = null;
 
             try
             {
@@ -602,18 +602,18 @@ namespace Xbox360Game1
                 StorageContainer container = device.EndOpenContainer(result);
                 if (container != null)
                 {
-                    temps = container.GetFileNames("*.sav");
-                    if (temps != null)
+                    profileNames = container.GetFileNames("*.sav");
+                    if (profileNames != null)
                     {
                         // Cuts each entry down to the profile name: "dir\\Tank1.sav" becomes
                         // "Tank1". Only the ending after the last dot is dropped, so "a.b.sav"
                         // becomes "a.b".
-                        for (int i = 0; i < temps.Length; i++)
+                        for (int i = 0; i < profileNames.Length; i++)
                         {
-                            name = temps[i].Split(theC);
-                            temps[i] = name[name.Length - 1];
-                            name = temps[i].Split(theP);
-                            temps[i] = string.Join(".", name, 0, name.Length - 1);
+                            name = profileNames[i].Split(theC);
+                            profileNames[i] = name[name.Length - 1];
+                            name = profileNames[i].Split(theP);
+                            profileNames[i] = string.Join(".", name, 0, name.Length - 1);
                         }
                     }
                     container.Dispose();
@@ -696,7 +696,7 @@ namespace Xbox360Game1
                 killRequests();
                 noStorage = true;
                 deviceError = true;
-                temps = null;
+                profileNames = null;
                 // After a failed read, play goes on with a "DefaultGame" profile in memory. Ids 3
                 // and 1 are both raised so both screens refresh.
                 currentProfile = new playerProfile("DefaultGame");
@@ -750,7 +750,7 @@ namespace Xbox360Game1
         public static void killRequests()
         {
             devicePending = 0;
-            temps = null;
+            profileNames = null;
 
             deleteRequest = false;
             saveRequest = false;

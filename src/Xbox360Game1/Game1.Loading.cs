@@ -835,7 +835,7 @@ namespace Xbox360Game1
             GameTime f = new GameTime();
             if (theAudio == null)
             {
-                theAudio = new GameComponent1(this, spriteBatch, font, Content);
+                theAudio = new MusicPlayer(this, spriteBatch, font, Content);
                 Components.Add(theAudio);
             }
             if (profile.currentProfile.music == 0)

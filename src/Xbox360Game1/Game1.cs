@@ -58,7 +58,7 @@ namespace Xbox360Game1
         Random random = new Random();
         Innovation.FPSCamera camera;
         public HeightMapInfo heightMapInfo;
-        private GameComponent1 theAudio = null;
+        private MusicPlayer theAudio = null;
         Vector2 scoreDrawPoint = new Vector2(0.1f, 0.1f);
         string gunnerData = "";
         private int tankIndex = 0;

@@ -153,7 +153,7 @@ namespace Xbox360Game1.Tests
             using (GameRunner run = new GameRunner())
             {
                 MenuControl menus = ToMainMenu(run);
-                GameComponent1 player = run.Get<GameComponent1>("theAudio");
+                MusicPlayer player = run.Get<MusicPlayer>("theAudio");
                 int first = player.playing;
                 Assert.NotEqual(-1, first);
                 Assert.True(run.Until(() => player.playing != first && player.playing != -1 && MediaPlayer.State == MediaState.Playing));

@@ -15,7 +15,7 @@ using Microsoft.Xna.Framework.Media;
 
 namespace Xbox360Game1
 {
-    public class GameComponent1 : DrawableGameComponent
+    public class MusicPlayer : DrawableGameComponent
     {
         float scale;
         List<Tunes> ourSongs;
@@ -25,7 +25,7 @@ namespace Xbox360Game1
         SpriteBatch spriteBatch;
         string theMeter;
 
-        public GameComponent1(Game game, SpriteBatch sprite, SpriteFont Font, ContentManager Cont)
+        public MusicPlayer(Game game, SpriteBatch sprite, SpriteFont Font, ContentManager Cont)
             : base(game)
         {
             // Any failed load leaves the component without songs or handlers and the error is

@@ -47,7 +47,7 @@ namespace Xbox360Game1
                 scale = 0f;
                 // The handler stays attached to the static MediaPlayer for the life of the
                 // process, so each instance adds another handler.
-                MediaPlayer.MediaStateChanged += new EventHandler<EventArgs>(Update2);
+                MediaPlayer.MediaStateChanged += new EventHandler<EventArgs>(MediaPlayer_MediaStateChanged);
                 // Repeat stays off so a finished track reaches Stopped and the handler above can
                 // pick the next one.
                 MediaPlayer.IsRepeating = false;
@@ -57,7 +57,7 @@ namespace Xbox360Game1
             }
         }
 
-        public void Update2(object sender, EventArgs e)
+        public void MediaPlayer_MediaStateChanged(object sender, EventArgs e)
         {
             // Fires on every media state change, so it must ignore stops caused by stop(), which
             // sets playing to -1 first, and skip when the profile's music setting is not 0.

@@ -198,7 +198,7 @@ namespace Xbox360Game1.Tests
             Running.GraphicsDevice.Dispose();
             typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetMethod("DisposeContexts", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             if (Game != null)
-                MediaPlayer.MediaStateChanged -= Get<MusicPlayer>("theAudio").Update2;
+                MediaPlayer.MediaStateChanged -= Get<MusicPlayer>("theAudio").MediaPlayer_MediaStateChanged;
             MediaPlayer.Stop();
             // Its pad stand-in goes too, so the next game's attaches a fresh one.
             for (int i = SDL_NumJoysticks() - 1; i >= 0; i--)

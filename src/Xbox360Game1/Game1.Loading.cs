@@ -498,10 +498,10 @@ namespace Xbox360Game1
             {
                 // This runs on the timer thread and OpenGL only draws from the game's thread, so it
                 // just advances the loading text; the game's Draw shows the "Loading" window.
-                thety++;
+                loadingTicks++;
                 // One underscore is added every 8 ticks, which is about every 400 ms at the 50 ms
                 // interval.
-                if (thety % 8 == 0)
+                if (loadingTicks % 8 == 0)
                     loadingText += "_";
             }
             catch { }

@@ -109,7 +109,7 @@ namespace Xbox360Game1
         bool threadSwitch3 = false;
         bool threadSwitch4 = false;
         string loadingText = "";
-        int thety = 0;
+        int loadingTicks = 0;
         bool closeWindow = false;
         Exception exc = null;
         bool showData = false;

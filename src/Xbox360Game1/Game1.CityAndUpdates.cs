@@ -130,9 +130,9 @@ namespace Xbox360Game1
                         theBoxObject.theBullet.model = ourTerrain.ourStructures[-ourTerrain.floorPlan[z, y] - 1].ourModels;
                         if (ourTerrain.ourStructures[-ourTerrain.floorPlan[z, y] - 1].target != null && ourTerrain.ourStructures[-ourTerrain.floorPlan[z, y] - 1].target.Contains("Radar facility"))
                         {
-                            if (youi == 0)
+                            if (radarsBuilt == 0)
                                 theBoxObject.theBullet.model.Bones["Cylinder01"].Transform *= Matrix.CreateRotationZ(45 * ((float)Math.PI / 180f));
-                            youi++;
+                            radarsBuilt++;
                         }
                     }
                     else

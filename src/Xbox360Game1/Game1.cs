@@ -117,7 +117,7 @@ namespace Xbox360Game1
         int cameraToggle = 1;
         bool lastSign = false;
         public LensFlareComponent lensFlare;
-        int youi = 0;
+        int radarsBuilt = 0;
         private List<GameObject> ourGameObjects;
         Timer3 tmgr;
         ThreadManager tmgr2;

@@ -520,7 +520,7 @@ namespace Xbox360Game1
             // A fixed pool of 24 projectiles is created once per mission and reused; slot i is
             // parked at height 1000 + i so the spheres do not overlap before use, over the map
             // corner (1, 1): Bullet.Update kills a bullet off the map before its launch teleport.
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < numMissiles; i++)
             {
                 try
                 {

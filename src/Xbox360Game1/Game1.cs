@@ -363,8 +363,8 @@ namespace Xbox360Game1
             GlobalShaderFog.FogOn = true;
             GlobalShaderFog.FogThining = 2000;
             ourGameObjects = new List<GameObject>();
-            missiles = new Bullet[24];
-            tanks = new Tank[24];
+            missiles = new Bullet[numMissiles];
+            tanks = new Tank[maxTanks];
             helos = new Helo[numTreads];
             device = graphics.GraphicsDevice;
             spriteBatch = new SpriteBatch(device);

@@ -33,11 +33,11 @@ namespace Xbox360Game1
             // The sign product puts the column about 45% of the width from the centre, then pulls
             // it 20 units inward and steps 5 more per group of six. For example, with a width of
             // 512, i = 0 and product -1, the result is 256 - 230.4 + 20 + 5 = 50.6.
-            float xpos = heightMapInfo.heightmapWidth / 2f + inverseSign2 * inverseSign1 * (float)heightMapInfo.heightmapWidth * 0.45f - 20 * inverseSign2 * inverseSign1 - 5 * inverseSign2 * inverseSign1 * (i / 6 + 1);
+            float xpos = heightMapInfo.heightmapWidth / 2f + inverseSign2 * inverseSign1 * heightMapInfo.heightmapWidth * 0.45f - 20 * inverseSign2 * inverseSign1 - 5 * inverseSign2 * inverseSign1 * (i / 6 + 1);
             // The column sits 40% of the height from the centre on its own side. Each tank then
             // steps numTreads units along the column, and the pattern repeats every six, less a
             // 35-unit margin.
-            float zpos = heightMapInfo.heightmapHeight / 2f + inverseSign2 * (float)heightMapInfo.heightmapHeight * 0.4f
+            float zpos = heightMapInfo.heightmapHeight / 2f + inverseSign2 * heightMapInfo.heightmapHeight * 0.4f
                 + ((float)(i % numUnitsPerColumn) % 6 + 1) * (float)numTreads * inverseSign2 - inverseSign2 * 35;
             tanks[i].initialPosition = new Vector3(xpos,
                 0f, zpos);
@@ -780,8 +780,8 @@ namespace Xbox360Game1
             #endregion
 
             skyboxTexture = Content.Load<TextureCube>(@"Skybox/SkyCubeMap");
-            baseEffect.Parameters["NormalizeCubeTexture"].SetValue((Texture)skyboxTextures2);
-            baseEffect.Parameters["reflectionCubeTexture"].SetValue((Texture)skyboxTexture);
+            baseEffect.Parameters["NormalizeCubeTexture"].SetValue(skyboxTextures2);
+            baseEffect.Parameters["reflectionCubeTexture"].SetValue(skyboxTexture);
 
             tankModel = LoadTank("Models\\carewm1", out skyboxTextures, Content.Load<Effect>(@"Effects\Shader"));
             sixlinks = Content.Load<Model>(@"Models\link");

@@ -37,7 +37,7 @@ namespace Xbox360Game1
             newModel.Root.Transform *= Matrix.CreateScale(0.625f);
 
             helos[index] = new Helo(1, numHelos, newModel, bumpmapEffect2, ref ourGameObjects,
-                "Attack Helicopter", (Game)this, Content2);
+                "Attack Helicopter", this, Content2);
 
             // Walk back through earlier helicopters for one on the same team (ID / 100). The first
             // match becomes the lead and this unit takes the next tankID. With no match, the unit

@@ -530,7 +530,7 @@ namespace Xbox360Game1
                             spriteBatch.Draw(damageMeter, new Vector2(324, 660), null, Color.White, 0, Vector2.Zero, new Vector2(0.74f * theDamage, 0.8f), SpriteEffects.None, 0.5f);
                             // moveSpeed is used as the percentage scale here. The cast to int
                             // truncates the value.
-                            theMeter = "Hull Integrity: " + (int)(moveSpeed * ((3 - (float)tanks[tankIndex].tankOverallStatus.theDamage.damageTotal) / 3)) + "% ";
+                            theMeter = "Hull Integrity: " + (int)(moveSpeed * ((3 - tanks[tankIndex].tankOverallStatus.theDamage.damageTotal) / 3)) + "% ";
 
                             spriteBatch.DrawString(font, theMeter, new Vector2(422, 658), Color.White, 0, Vector2.Zero, 1.1f, SpriteEffects.None, 0);
                             spriteBatch.DrawString(font, theMeter, new Vector2(422, 658), Color.White, 0, Vector2.Zero, 1.1f, SpriteEffects.None, 0);
@@ -745,7 +745,7 @@ namespace Xbox360Game1
 
                          // The sound emitter is turned around the camera by the view and
                          // helicopter yaw, so the 3D cue comes from the helicopter's side.
-                         missiles[n].emitter.Position = camera.Position + Vector3.Transform(ourTank.Position - camera.Position, Matrix.CreateRotationY(-leftrightRot - ourTank.Yrotation - ourTank.TurretRotation - (float)(MathHelper.PiOver2)));
+                         missiles[n].emitter.Position = camera.Position + Vector3.Transform(ourTank.Position - camera.Position, Matrix.CreateRotationY(-leftrightRot - ourTank.Yrotation - ourTank.TurretRotation - MathHelper.PiOver2));
                          missiles[n].listener.Position = camera.Position;
 
                          missiles[n].fire = OurContent.soundBank.GetCue("fire");

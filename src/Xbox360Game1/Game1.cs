@@ -433,7 +433,7 @@ namespace Xbox360Game1
             // The first tank (index 0) meets only itself, whose team 0 never matches, so it leads.
             for (int j = Math.Max(index - 1, 0); j >= 0; j--)
             {
-                if (tanks[j].tankOverallStatus.team == (int)(ID / 100))
+                if (tanks[j].tankOverallStatus.team == ID / 100)
                 {
                     tanks[index].tankOverallStatus.tankID = tanks[j].tankOverallStatus.tankID + 1;
                     tanks[index].tankOverallStatus.team = tanks[j].tankOverallStatus.team;
@@ -445,7 +445,7 @@ namespace Xbox360Game1
                 {
                     tanks[index].tankOverallStatus.theMotion.theDestinationState = Tank.MobileState.None;
                     tanks[index].tankOverallStatus.tankID = ID;
-                    tanks[index].tankOverallStatus.team = (int)(ID / 100);
+                    tanks[index].tankOverallStatus.team = ID / 100;
                     tanks[index].leadIndex = -1;
                 }
             }

@@ -169,7 +169,7 @@ namespace Xbox360Game1 {
         /// </summary>
         public void Update(double timePassedSinceLastFrame) {
             if(windowState == WindowState.Starting || windowState == WindowState.Ending)  //update transition
-                changeProgress += timePassedSinceLastFrame / (double)changeSpan.TotalMilliseconds;
+                changeProgress += timePassedSinceLastFrame / changeSpan.TotalMilliseconds;
 
             // Progress only grows while Starting or Ending, so this reset and state change happen
             // only at the end of a transition.
@@ -408,21 +408,21 @@ namespace Xbox360Game1 {
                     case WindowState.Starting:
                         // The menu slides 800 px in from the side chosen by theS and eases to x1 =
                         // 330. On Ending it slides further out the same way.
-                        if(!theS) x1 -= 800f * (1f - (float)ease); else x1 += 800f * (1f - (float)ease);
+                        if(!theS) x1 -= 800f * (1f - ease); else x1 += 800f * (1f - ease);
                         alpha = ease;
                         alpha *= 0.75f;
 
                         alphaC = 1f;
-                        tint = new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(0.6f + ((float)ease * 0.4f), 0.6f + ((float)ease * 0.4f), 1f, alpha));
+                        tint = new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(0.6f + (ease * 0.4f), 0.6f + (ease * 0.4f), 1f, alpha));
                         break;
                     case WindowState.Ending:
 
-                        if(!theS) x1 -= 800f * (float)ease; else x1 += 800f * (float)ease;
+                        if(!theS) x1 -= 800f * ease; else x1 += 800f * ease;
                         alpha = 1f - ease;
                         alpha *= 0.75f;
 
                         alphaC = 1f;
-                        tint = new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(1f - ((float)ease * 0.4f), 1f, 1f - ((float)ease * 0.4f), alpha));
+                        tint = new Microsoft.Xna.Framework.Color(new Microsoft.Xna.Framework.Vector4(1f - (ease * 0.4f), 1f, 1f - (ease * 0.4f), alpha));
                         break;
                     case WindowState.Active:
                     default:
@@ -459,7 +459,7 @@ namespace Xbox360Game1 {
 
                 // The highlight glides toward the selected row and stops at row 7, because only 8
                 // rows are shown. Each frame covers 15% of the remaining distance.
-                theOffset = Microsoft.Xna.Framework.MathHelper.Lerp(theOffset, (float)Microsoft.Xna.Framework.MathHelper.Clamp((float)selectedItem, 0f, 7f), 0.15f);
+                theOffset = Microsoft.Xna.Framework.MathHelper.Lerp(theOffset, Microsoft.Xna.Framework.MathHelper.Clamp((float)selectedItem, 0f, 7f), 0.15f);
                 Microsoft.Xna.Framework.Vector2 backLoc = new Microsoft.Xna.Framework.Vector2(x1 - 250f, y + bg * 35f * theOffset - 10f);
 
 

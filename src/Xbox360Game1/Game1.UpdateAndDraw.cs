@@ -397,7 +397,6 @@ namespace Xbox360Game1
         {
             try
             {
-                float i = (float)gameTime.TotalGameTime.TotalMilliseconds / moveSpeed;
 
                 if (menuControl.menusRunning || showData)
                 {

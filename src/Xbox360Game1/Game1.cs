@@ -218,9 +218,7 @@ namespace Xbox360Game1
             if (theAudio != null)
                 theAudio.pause();
               
-            var ourCategory = OurContent.audioCategory;
 		    OurContent.audioCategory.Pause();
-            var ourCategory2 = OurContent.audioCategory;
             OurContent.audioCategory.SetVolume(0.0f);
             }
             catch
@@ -241,9 +239,7 @@ namespace Xbox360Game1
                     if (theAudio != null)
                         theAudio.play();
                 }
-                var ourCategory = OurContent.audioCategory;
 			    OurContent.audioCategory.Resume();
-                var ourCategory2 = OurContent.audioCategory;
                 if (!menuControl.menusRunning)
                 {
                     OurContent.audioCategory.SetVolume(.5f);

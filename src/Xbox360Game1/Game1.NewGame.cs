@@ -441,13 +441,13 @@ namespace Xbox360Game1
 
             lensFlare.sunColor = menuControl.ourLevels[menuControl.menuOptions.selectedItem][menuControl.menuOptions.itemList[menuControl.menuOptions.selectedItem].itemSelectionIndex].sunColor;
             lensFlare.LightDirection = Vector3.Normalize((menuControl.ourLevels[menuControl.menuOptions.selectedItem][menuControl.menuOptions.itemList[menuControl.menuOptions.selectedItem].itemSelectionIndex].sunPosition));
-            Vector3 test = lensFlare.sunColor;
+            Vector3 fogColor = lensFlare.sunColor;
             // Fog is the sun colour at half intensity; for example, a sun of (1, 0.8, 0.6) gives
             // fog (0.5, 0.4, 0.3).
-            test.X = test.X * .5f;
-            test.Y = test.Y * .5f;
-            test.Z = test.Z * .5f;
-            GlobalShaderFog.FogColor = new Color(new Vector4(test, 1.0f));
+            fogColor.X = fogColor.X * .5f;
+            fogColor.Y = fogColor.Y * .5f;
+            fogColor.Z = fogColor.Z * .5f;
+            GlobalShaderFog.FogColor = new Color(new Vector4(fogColor, 1.0f));
 
             // for some reason, failure to use sky cube map below yielded 
             // null exception

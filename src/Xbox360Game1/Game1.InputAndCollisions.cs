@@ -722,20 +722,20 @@ namespace Xbox360Game1
           {
             pointLight(owner.Owner.Position, 5, 15f, 0.25f);
             ourTerrain.hitTerrain((int)owner.Owner.Position.X, (int)owner.Owner.Position.Z, 1);
-            Vector3 normal, test, pos = owner.Owner.Position, vel = owner.Owner.Velocity;
+            Vector3 normal, debrisDirection, pos = owner.Owner.Position, vel = owner.Owner.Velocity;
 
             // The velocity is scaled, then only its direction is kept. It is blended with the
             // terrain normal to aim the debris.
-            test = vel * 0.01666f;
+            debrisDirection = vel * 0.01666f;
 
             float tHeight;
             heightMapInfo.GetHeightAndNormal(pos, out tHeight, out normal);
             pos.Y = tHeight;
-            test.Normalize();
-            test = normal + test;
-            test.Normalize();
+            debrisDirection.Normalize();
+            debrisDirection = normal + debrisDirection;
+            debrisDirection.Normalize();
 
-            missiles[owner.missile].KillTerrain(test, pos);
+            missiles[owner.missile].KillTerrain(debrisDirection, pos);
             missiles[owner.missile].emitter.Position = pos;
             missiles[owner.missile].listener.Position = camera.Position;
             missiles[owner.missile].blowSound = OurContent.soundBank2.GetCue("blow3");

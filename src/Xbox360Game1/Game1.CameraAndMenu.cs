@@ -411,16 +411,16 @@ namespace Xbox360Game1
         }
 
         /// <summary>
-        /// Builds a grid of physics bricks dimension.X by Y by Z. posz is used as the world X
-        /// coordinate and posy as world Z. Each brick is added both to ourObjects and to
+        /// Builds a grid of physics bricks dimension.X by Y by Z. posx is used as the world X
+        /// coordinate and posz as world Z. Each brick is added both to ourObjects and to
         /// Components.
         /// </summary>
-        void Wall(ref List<GameObject> ourObjects, float posz, float posy, Vector3 dimension, float size, float size2, Texture2D ourTexture, Texture2D ourBump, Vector3 ourscale, int detail)
+        void Wall(ref List<GameObject> ourObjects, float posx, float posz, Vector3 dimension, float size, float size2, Texture2D ourTexture, Texture2D ourBump, Vector3 ourscale, int detail)
         {
             Vector3 Position;
             // The base height comes from the terrain at the wall's origin only, lowered by
             // sizeOfTank. Every brick uses this one height even if the ground slopes.
-            float ypos = heightMapInfo.GetHeight(new Vector3(posz, 0, posy)) - sizeOfTank;
+            float ypos = heightMapInfo.GetHeight(new Vector3(posx, 0, posz)) - sizeOfTank;
             for (int x = 0; x < dimension.X; x++)
                 for (int y = 0; y < dimension.Y; y++)
                     for (int z = 0; z < dimension.Z; z++)
@@ -428,7 +428,7 @@ namespace Xbox360Game1
                         // X spacing uses size2 and Z spacing uses size. Brick centres sit half a
                         // height up per layer. For example, with a Y scale of 1, layers are
                         // centred at 0.5, 1.5, 2.5 above ypos.
-                        Position = new Vector3(posz + x * size2 * ourscale.X, ourscale.Y * 0.5f + (float)y * ourscale.Y, posy + z * size * ourscale.Z);
+                        Position = new Vector3(posx + x * size2 * ourscale.X, ourscale.Y * 0.5f + (float)y * ourscale.Y, posz + z * size * ourscale.Z);
                         Position.Y += ypos;
                         BoxObject oBox = new BoxObject(ourscale, Position, new Vector3(0, 0, 0));
                         GameObject oActor = new GameObject(this);
@@ -475,7 +475,7 @@ namespace Xbox360Game1
                         // Cap pieces sit on top of the highest layer, shifted half a piece in Z so
                         // each one spans a joint. That is why there are dimension.Z - 1 of them
                         // per X column.
-                        Position = new Vector3(posz + x * ourScale.X * size2, ourScale.Y * 0.5f + ourscale.Y * dimension.Y, posy + z * ourScale.Z + 0.5f * ourScale.Z);
+                        Position = new Vector3(posx + x * ourScale.X * size2, ourScale.Y * 0.5f + ourscale.Y * dimension.Y, posz + z * ourScale.Z + 0.5f * ourScale.Z);
                         Position.Y += ypos;
                         BoxObject oBox = new BoxObject(ourScale, Position, new Vector3(0, 0, 0));
                         GameObject oActor = new GameObject(this);

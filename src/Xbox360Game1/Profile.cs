@@ -477,19 +477,19 @@ namespace Xbox360Game1
 
         public static void keyboardInput(IAsyncResult result)
         {
-            string temp = Guide.EndShowKeyboardInput(result);
+            string newName = Guide.EndShowKeyboardInput(result);
             bool flag = false;
             try
             {
                 // An empty or cancelled entry is not rejected. It becomes "DefaultGame", and the
                 // player is told.
-                if (temp == null || temp.Length == 0)
+                if (newName == null || newName.Length == 0)
                 {
-                    temp = "DefaultGame";
-                    warning = "The profile has been given the name: " + temp;
+                    newName = "DefaultGame";
+                    warning = "The profile has been given the name: " + newName;
                     msgRequest = true;
                 }
-                else if (temp.Length > 20)
+                else if (newName.Length > 20)
                 {
                     warning = "The profile name supplied is greater than 20 characters, Please choose one of lesser length.";
                     msgRequest = true;
@@ -497,7 +497,7 @@ namespace Xbox360Game1
                 }
                 else
                 {
-                    flag = unsupported(temp);
+                    flag = unsupported(newName);
                     if (flag)
                     {
                         warning = "The profile name contains character(s) that are not supported by the game. Please choose another.";
@@ -508,7 +508,7 @@ namespace Xbox360Game1
                 // device is present.
                 if (!flag)
                 {
-                    currentProfile = new playerProfile(temp);
+                    currentProfile = new playerProfile(newName);
                     profileLoaded = true;
                     if (noStorage == false && device != null && device.IsConnected)
                         saveRequest = true;
@@ -518,9 +518,9 @@ namespace Xbox360Game1
             catch
             {
                 msgRequest = true;
-                temp = "DefaultGame";
-                warning = "The profile has been given the name: " + temp;
-                currentProfile = new playerProfile(temp);
+                newName = "DefaultGame";
+                warning = "The profile has been given the name: " + newName;
+                currentProfile = new playerProfile(newName);
                 profileLoaded = true;
                 notifyActive(3);
             }

@@ -232,7 +232,7 @@ namespace Xbox360Game1
         incr = MathHelper.Lerp(incr, 2.356f + 3.1415927f * tanks[tankIndex].Velocity.Length() / SphereRadius, 0.1f); 
         int tIndex;
         Vector3 ClosestTankPosition, closestAlly, t;
-        float dist, dist2;
+        float dist, backwardDot;
 
         //alert tanks/helos that are near edge of collisions... very sloppy..but then we wouldnt need to change too much
         //and in here we can only send to controller if a change is made... say per second.
@@ -313,9 +313,9 @@ namespace Xbox360Game1
 
               // A non-negative dot with Backward limits avoidance to units in that half-space. The
               // t != Zero test keeps Normalize from a zero vector.
-              dist2 = Vector3.Dot(Vector3.Normalize(t), tanks[x].Orientation.Backward);
+              backwardDot = Vector3.Dot(Vector3.Normalize(t), tanks[x].Orientation.Backward);
 
-              if (dist < 1f * tanks[x].minRange && dist2 > -0f && t != Vector3.Zero)
+              if (dist < 1f * tanks[x].minRange && backwardDot > -0f && t != Vector3.Zero)
               {
                 intermediate = Vector3.Dot(Vector3.Normalize(t), tanks[x].Orientation.Left) + Vector3.Dot(Vector3.Normalize(-t), tanks[y].Orientation.Left);
 
@@ -343,10 +343,10 @@ namespace Xbox360Game1
                 // half-size, so large objects are felt earlier.
                 dist = t.Length() - (ourGameObjects[y].theBullet.Scale.X + ourGameObjects[y].theBullet.Scale.Z) * 0.5f;
 
-                dist2 = Vector3.Dot(Vector3.Normalize(t), tanks[x].Orientation.Backward);
+                backwardDot = Vector3.Dot(Vector3.Normalize(t), tanks[x].Orientation.Backward);
 
 
-                if (dist < ourGameObjects[y].theBullet.distanceFactor * tanks[x].minRange && dist2 > -0f &&
+                if (dist < ourGameObjects[y].theBullet.distanceFactor * tanks[x].minRange && backwardDot > -0f &&
                   ourGameObjects[y].theBullet.PhysicsObject.CollisionSkin.alive && t != Vector3.Zero)
                 {
                   intermediate = Vector3.Dot(Vector3.Normalize(ourGameObjects[y].theBullet.avoid * t), tanks[x].Orientation.Left);
@@ -380,10 +380,10 @@ namespace Xbox360Game1
             if ((x != y) && helos[y].tankOverallStatus.theTankState == Tank.MachineState.Active)
             {
               t = helos[y].Position - helos[x].Position;
-              dist2 = Vector3.Dot(Vector3.Normalize(t), helos[x].Orientation.Backward);
+              backwardDot = Vector3.Dot(Vector3.Normalize(t), helos[x].Orientation.Backward);
               dist = t.Length();
 
-              if (helos[y].tankOverallStatus.theTankState == Tank.MachineState.Active && dist < helos[x].minRange && dist2 > -0.25f && t != Vector3.Zero)
+              if (helos[y].tankOverallStatus.theTankState == Tank.MachineState.Active && dist < helos[x].minRange && backwardDot > -0.25f && t != Vector3.Zero)
               {
                 intermediate = Vector3.Dot(Vector3.Normalize(t), helos[x].Orientation.Left) + Vector3.Dot(Vector3.Normalize(-t), helos[y].Orientation.Left);
                 // Helo avoidance divides by dist + 1, so it never divides by zero and stays small.

@@ -58,7 +58,7 @@ namespace Xbox360Game1
         Random random = new Random();
         Innovation.FPSCamera camera;
         public HeightMapInfo heightMapInfo;
-        private GameComponent1 theAudio = null;
+        private MusicPlayer theAudio = null;
         Vector2 scoreDrawPoint = new Vector2(0.1f, 0.1f);
         string gunnerData = "";
         private int tankIndex = 0;
@@ -108,8 +108,8 @@ namespace Xbox360Game1
         bool threadSwitch = false;
         bool threadSwitch3 = false;
         bool threadSwitch4 = false;
-        string tester = "";
-        int thety = 0;
+        string loadingText = "";
+        int loadingTicks = 0;
         bool closeWindow = false;
         Exception exc = null;
         bool showData = false;
@@ -117,7 +117,7 @@ namespace Xbox360Game1
         int cameraToggle = 1;
         bool lastSign = false;
         public LensFlareComponent lensFlare;
-        int youi = 0;
+        int radarsBuilt = 0;
         private List<GameObject> ourGameObjects;
         Timer3 tmgr;
         ThreadManager tmgr2;
@@ -218,9 +218,7 @@ namespace Xbox360Game1
             if (theAudio != null)
                 theAudio.pause();
               
-            var ourCategory = OurContent.audioCategory;
 		    OurContent.audioCategory.Pause();
-            var ourCategory2 = OurContent.audioCategory;
             OurContent.audioCategory.SetVolume(0.0f);
             }
             catch
@@ -241,9 +239,7 @@ namespace Xbox360Game1
                     if (theAudio != null)
                         theAudio.play();
                 }
-                var ourCategory = OurContent.audioCategory;
 			    OurContent.audioCategory.Resume();
-                var ourCategory2 = OurContent.audioCategory;
                 if (!menuControl.menusRunning)
                 {
                     OurContent.audioCategory.SetVolume(.5f);
@@ -363,8 +359,8 @@ namespace Xbox360Game1
             GlobalShaderFog.FogOn = true;
             GlobalShaderFog.FogThining = 2000;
             ourGameObjects = new List<GameObject>();
-            missiles = new Bullet[24];
-            tanks = new Tank[24];
+            missiles = new Bullet[numMissiles];
+            tanks = new Tank[maxTanks];
             helos = new Helo[numTreads];
             device = graphics.GraphicsDevice;
             spriteBatch = new SpriteBatch(device);
@@ -433,7 +429,7 @@ namespace Xbox360Game1
             // The first tank (index 0) meets only itself, whose team 0 never matches, so it leads.
             for (int j = Math.Max(index - 1, 0); j >= 0; j--)
             {
-                if (tanks[j].tankOverallStatus.team == (int)(ID / 100))
+                if (tanks[j].tankOverallStatus.team == ID / 100)
                 {
                     tanks[index].tankOverallStatus.tankID = tanks[j].tankOverallStatus.tankID + 1;
                     tanks[index].tankOverallStatus.team = tanks[j].tankOverallStatus.team;
@@ -445,7 +441,7 @@ namespace Xbox360Game1
                 {
                     tanks[index].tankOverallStatus.theMotion.theDestinationState = Tank.MobileState.None;
                     tanks[index].tankOverallStatus.tankID = ID;
-                    tanks[index].tankOverallStatus.team = (int)(ID / 100);
+                    tanks[index].tankOverallStatus.team = ID / 100;
                     tanks[index].leadIndex = -1;
                 }
             }

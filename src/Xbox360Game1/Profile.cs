@@ -234,7 +234,7 @@ namespace Xbox360Game1
 
         public static string delete = null;
 
-        public static string[] temps = null;
+        public static string[] profileNames = null;
 
         private static string[] name = null;
         /// <summary>
@@ -418,7 +418,7 @@ namespace Xbox360Game1
             if (devicePending > 0)
                 return;
             filesRequest = false;
-            temps = null;
+            profileNames = null;
 
             try
             {
@@ -477,19 +477,19 @@ namespace Xbox360Game1
 
         public static void keyboardInput(IAsyncResult result)
         {
-            string temp = Guide.EndShowKeyboardInput(result);
+            string newName = Guide.EndShowKeyboardInput(result);
             bool flag = false;
             try
             {
                 // An empty or cancelled entry is not rejected. It becomes "DefaultGame", and the
                 // player is told.
-                if (temp == null || temp.Length == 0)
+                if (newName == null || newName.Length == 0)
                 {
-                    temp = "DefaultGame";
-                    warning = "The profile has been given the name: " + temp;
+                    newName = "DefaultGame";
+                    warning = "The profile has been given the name: " + newName;
                     msgRequest = true;
                 }
-                else if (temp.Length > 20)
+                else if (newName.Length > 20)
                 {
                     warning = "The profile name supplied is greater than 20 characters, Please choose one of lesser length.";
                     msgRequest = true;
@@ -497,7 +497,7 @@ namespace Xbox360Game1
                 }
                 else
                 {
-                    flag = unsupported(temp);
+                    flag = unsupported(newName);
                     if (flag)
                     {
                         warning = "The profile name contains character(s) that are not supported by the game. Please choose another.";
@@ -508,7 +508,7 @@ namespace Xbox360Game1
                 // device is present.
                 if (!flag)
                 {
-                    currentProfile = new playerProfile(temp);
+                    currentProfile = new playerProfile(newName);
                     profileLoaded = true;
                     if (noStorage == false && device != null && device.IsConnected)
                         saveRequest = true;
@@ -518,9 +518,9 @@ namespace Xbox360Game1
             catch
             {
                 msgRequest = true;
-                temp = "DefaultGame";
-                warning = "The profile has been given the name: " + temp;
-                currentProfile = new playerProfile(temp);
+                newName = "DefaultGame";
+                warning = "The profile has been given the name: " + newName;
+                currentProfile = new playerProfile(newName);
                 profileLoaded = true;
                 notifyActive(3);
             }
@@ -602,18 +602,18 @@ namespace Xbox360Game1
                 StorageContainer container = device.EndOpenContainer(result);
                 if (container != null)
                 {
-                    temps = container.GetFileNames("*.sav");
-                    if (temps != null)
+                    profileNames = container.GetFileNames("*.sav");
+                    if (profileNames != null)
                     {
                         // Cuts each entry down to the profile name: "dir\\Tank1.sav" becomes
                         // "Tank1". Only the ending after the last dot is dropped, so "a.b.sav"
                         // becomes "a.b".
-                        for (int i = 0; i < temps.Length; i++)
+                        for (int i = 0; i < profileNames.Length; i++)
                         {
-                            name = temps[i].Split(theC);
-                            temps[i] = name[name.Length - 1];
-                            name = temps[i].Split(theP);
-                            temps[i] = string.Join(".", name, 0, name.Length - 1);
+                            name = profileNames[i].Split(theC);
+                            profileNames[i] = name[name.Length - 1];
+                            name = profileNames[i].Split(theP);
+                            profileNames[i] = string.Join(".", name, 0, name.Length - 1);
                         }
                     }
                     container.Dispose();
@@ -696,7 +696,7 @@ namespace Xbox360Game1
                 killRequests();
                 noStorage = true;
                 deviceError = true;
-                temps = null;
+                profileNames = null;
                 // After a failed read, play goes on with a "DefaultGame" profile in memory. Ids 3
                 // and 1 are both raised so both screens refresh.
                 currentProfile = new playerProfile("DefaultGame");
@@ -750,7 +750,7 @@ namespace Xbox360Game1
         public static void killRequests()
         {
             devicePending = 0;
-            temps = null;
+            profileNames = null;
 
             deleteRequest = false;
             saveRequest = false;
@@ -762,7 +762,7 @@ namespace Xbox360Game1
     }// end profile class
     /// <summary>
     /// Interval timer whose thread tick is not handled right away. The tick only records the
-    /// sender, and doStuff raises Elapsed from the game loop.
+    /// sender, and Tick raises Elapsed from the game loop.
     /// </summary>
     public class Timer3
     {
@@ -811,7 +811,7 @@ namespace Xbox360Game1
         /// Raises Elapsed every time it is called and passes the sender of the last tick, or null
         /// if no tick came since the last call.
         /// </summary>
-        public void doStuff(GameTime gameTime)
+        public void Tick(GameTime gameTime)
         {
             // The total milliseconds the stopwatch has run. Pause keeps this total, and Stop sets
             // it back to zero.

@@ -33,11 +33,11 @@ namespace Xbox360Game1
             // The sign product puts the column about 45% of the width from the centre, then pulls
             // it 20 units inward and steps 5 more per group of six. For example, with a width of
             // 512, i = 0 and product -1, the result is 256 - 230.4 + 20 + 5 = 50.6.
-            float xpos = heightMapInfo.heightmapWidth / 2f + inverseSign2 * inverseSign1 * (float)heightMapInfo.heightmapWidth * 0.45f - 20 * inverseSign2 * inverseSign1 - 5 * inverseSign2 * inverseSign1 * (i / 6 + 1);
+            float xpos = heightMapInfo.heightmapWidth / 2f + inverseSign2 * inverseSign1 * heightMapInfo.heightmapWidth * 0.45f - 20 * inverseSign2 * inverseSign1 - 5 * inverseSign2 * inverseSign1 * (i / 6 + 1);
             // The column sits 40% of the height from the centre on its own side. Each tank then
             // steps numTreads units along the column, and the pattern repeats every six, less a
             // 35-unit margin.
-            float zpos = heightMapInfo.heightmapHeight / 2f + inverseSign2 * (float)heightMapInfo.heightmapHeight * 0.4f
+            float zpos = heightMapInfo.heightmapHeight / 2f + inverseSign2 * heightMapInfo.heightmapHeight * 0.4f
                 + ((float)(i % numUnitsPerColumn) % 6 + 1) * (float)numTreads * inverseSign2 - inverseSign2 * 35;
             tanks[i].initialPosition = new Vector3(xpos,
                 0f, zpos);
@@ -333,10 +333,10 @@ namespace Xbox360Game1
             missionData.heightMapInfo = heightMapInfo;
 
             OurContent.audioCategory.SetVolume(.5f);
-            // tester is the loading progress text, shown if the load fails. These lines are the
+            // loadingText is the loading progress text, shown if the load fails. These lines are the
             // last status before setReset clears it.
-            tester += " (Complete)";
-            tester += "\nReady for combat.";
+            loadingText += " (Complete)";
+            loadingText += "\nReady for combat.";
 
             // Objectives are counted from OurContent.currentProfile, so this must run after the
             // level's units have been rebuilt above.
@@ -356,7 +356,7 @@ namespace Xbox360Game1
         /// </summary>
         void stateObjectives()
         {
-            tempSt ourObjectives;
+            MissionObjectives ourObjectives;
             ourObjectives.targets = new int[20];
             ourObjectives.names = new string[20];
 
@@ -498,11 +498,11 @@ namespace Xbox360Game1
             {
                 // This runs on the timer thread and OpenGL only draws from the game's thread, so it
                 // just advances the loading text; the game's Draw shows the "Loading" window.
-                thety++;
+                loadingTicks++;
                 // One underscore is added every 8 ticks, which is about every 400 ms at the 50 ms
                 // interval.
-                if (thety % 8 == 0)
-                    tester += "_";
+                if (loadingTicks % 8 == 0)
+                    loadingText += "_";
             }
             catch { }
         }
@@ -514,16 +514,16 @@ namespace Xbox360Game1
                 // The loading-screen timer runs only for the length of Reset. It is switched off
                 // on both success and failure.
                 Timer2.ourTimer.Enabled = true;
-                tester += "Begin War Games Initialization.\n";
+                loadingText += "Begin War Games Initialization.\n";
                 Reset();
-                tester = "";
+                loadingText = "";
                 Timer2.ourTimer.Enabled = false;
             }
             catch (Exception e)
             {
                 // On failure the full exception text is shown, and the player is returned to the
                 // mission menu with memory collected again.
-                messageBox = tester + "\nLoad Failed\n" + e.Message + "\n" + e.ToString();
+                messageBox = loadingText + "\nLoad Failed\n" + e.Message + "\n" + e.ToString();
                 menuControl.activeMenu.runningState = WindowState.Ending;
                 menuControl.activeMenu = menuControl.menuOptions;
                 menuControl.activeMenu.WakeUp();
@@ -780,8 +780,8 @@ namespace Xbox360Game1
             #endregion
 
             skyboxTexture = Content.Load<TextureCube>(@"Skybox/SkyCubeMap");
-            baseEffect.Parameters["NormalizeCubeTexture"].SetValue((Texture)skyboxTextures2);
-            baseEffect.Parameters["reflectionCubeTexture"].SetValue((Texture)skyboxTexture);
+            baseEffect.Parameters["NormalizeCubeTexture"].SetValue(skyboxTextures2);
+            baseEffect.Parameters["reflectionCubeTexture"].SetValue(skyboxTexture);
 
             tankModel = LoadTank("Models\\carewm1", out skyboxTextures, Content.Load<Effect>(@"Effects\Shader"));
             sixlinks = Content.Load<Model>(@"Models\link");
@@ -835,7 +835,7 @@ namespace Xbox360Game1
             GameTime f = new GameTime();
             if (theAudio == null)
             {
-                theAudio = new GameComponent1(this, spriteBatch, font, Content);
+                theAudio = new MusicPlayer(this, spriteBatch, font, Content);
                 Components.Add(theAudio);
             }
             if (profile.currentProfile.music == 0)
@@ -847,7 +847,7 @@ namespace Xbox360Game1
             // before the first real frame.
             base.Update(f);
 
-            tester = "";
+            loadingText = "";
             #endregion
             
         }

@@ -37,7 +37,7 @@ namespace Xbox360Game1
             newModel.Root.Transform *= Matrix.CreateScale(0.625f);
 
             helos[index] = new Helo(1, numHelos, newModel, bumpmapEffect2, ref ourGameObjects,
-                "Attack Helicopter", (Game)this, Content2);
+                "Attack Helicopter", this, Content2);
 
             // Walk back through earlier helicopters for one on the same team (ID / 100). The first
             // match becomes the lead and this unit takes the next tankID. With no match, the unit
@@ -331,9 +331,9 @@ namespace Xbox360Game1
 
         private void newGame()
         {
-            tester += "\nPreparing game arena. ";
+            loadingText += "\nPreparing game arena. ";
 
-            tester += "\n\nConfiguring mission ";
+            loadingText += "\n\nConfiguring mission ";
             profile.resetRecord();
 
             OurContent.clear();
@@ -355,9 +355,9 @@ namespace Xbox360Game1
             numUnitsPerColumn = (int)menuControl.ourLevels[menuControl.menuOptions.selectedItem][menuControl.menuOptions.itemList[menuControl.menuOptions.selectedItem].itemSelectionIndex].num.Y;
             resetGame = false;
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nRemove obsolete data";
+            loadingText += "\nRemove obsolete data";
 
             // Old units must be released while the previous physics system still exists, because
             // their bodies are removed from ourPhysics.
@@ -365,9 +365,9 @@ namespace Xbox360Game1
             if (ourTerrain != null)
                 ourTerrain.killTerrain();
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nSetup Objectives ";
+            loadingText += "\nSetup Objectives ";
             OurContent.running = false;
             // Cleared again because killOldGame's fallback may leave entries untouched if it
             // returns early.
@@ -406,9 +406,9 @@ namespace Xbox360Game1
 
             threadIndex = -1;
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nSetting up physics. ";
+            loadingText += "\nSetting up physics. ";
             // The camera and physics services are removed and re-added so that every later lookup
             // gets the fresh instances. The JigLibX current system is nulled first, so the new
             // Physics becomes current.
@@ -424,9 +424,9 @@ namespace Xbox360Game1
             ourPhysics = null;
             ourPhysics = Innovation.Engine.Services.GetService<Innovation.Physics>();
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nInitializing Terrain. ";
+            loadingText += "\nInitializing Terrain. ";
 
             if (ourTerrain != null)
             {
@@ -441,13 +441,13 @@ namespace Xbox360Game1
 
             lensFlare.sunColor = menuControl.ourLevels[menuControl.menuOptions.selectedItem][menuControl.menuOptions.itemList[menuControl.menuOptions.selectedItem].itemSelectionIndex].sunColor;
             lensFlare.LightDirection = Vector3.Normalize((menuControl.ourLevels[menuControl.menuOptions.selectedItem][menuControl.menuOptions.itemList[menuControl.menuOptions.selectedItem].itemSelectionIndex].sunPosition));
-            Vector3 test = lensFlare.sunColor;
+            Vector3 fogColor = lensFlare.sunColor;
             // Fog is the sun colour at half intensity; for example, a sun of (1, 0.8, 0.6) gives
             // fog (0.5, 0.4, 0.3).
-            test.X = test.X * .5f;
-            test.Y = test.Y * .5f;
-            test.Z = test.Z * .5f;
-            GlobalShaderFog.FogColor = new Color(new Vector4(test, 1.0f));
+            fogColor.X = fogColor.X * .5f;
+            fogColor.Y = fogColor.Y * .5f;
+            fogColor.Z = fogColor.Z * .5f;
+            GlobalShaderFog.FogColor = new Color(new Vector4(fogColor, 1.0f));
 
             // for some reason, failure to use sky cube map below yielded 
             // null exception
@@ -482,9 +482,9 @@ namespace Xbox360Game1
                      base.Content.Load<Texture2D>("Textures/waterbumps"), null, skyboxTexture,
                      Matrix.CreateTranslation(0, ourTerrain.waterHeight, 0), (int)heightMapInfo.Width, (int)heightMapInfo.Height);
              }
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nConstructing Tanks. ";
+            loadingText += "\nConstructing Tanks. ";
             for (int j = 0; j < (numTeams * numUnitsPerColumn); j++) {
                 tanks2(j);
             }
@@ -514,13 +514,13 @@ namespace Xbox360Game1
             }
 
             // LOAD MISSILES
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nSetting up projectiles. ";
+            loadingText += "\nSetting up projectiles. ";
             // A fixed pool of 24 projectiles is created once per mission and reused; slot i is
             // parked at height 1000 + i so the spheres do not overlap before use, over the map
             // corner (1, 1): Bullet.Update kills a bullet off the map before its launch teleport.
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < numMissiles; i++)
             {
                 try
                 {
@@ -566,17 +566,17 @@ namespace Xbox360Game1
             interfaceT2.Interval = numTreads;
             interfaceT2.Enabled = false;
 
-            tester += " (Complete)";
+            loadingText += " (Complete)";
 
-            tester += "\nCreating world objects. ";
+            loadingText += "\nCreating world objects. ";
 
             // CREATE MISSION OBJECTIVES
             City();
             // The camera starts behind the player's tank, 25 units up.
             camera.Position = tanks[tankIndex].Orientation.Forward * moveSpeed + Vector3.Up * 25;
 
-            tester += " (Complete)";
-            tester += "\nApplying player settings. ";
+            loadingText += " (Complete)";
+            loadingText += "\nApplying player settings. ";
         }
     }
 }

@@ -90,7 +90,7 @@ namespace Xbox360Game1
                 }
             }
 
-            helos[index].tankOverallStatus.animal = 1;
+            helos[index].tankOverallStatus.unitKind = 1;
 
             // determine tank position based on height map, add half the height of the tank for 
             // good measure
@@ -153,13 +153,13 @@ namespace Xbox360Game1
                 if (ourGameObjects[id].tankOverallStatus.team == tanks[tankIndex].tankOverallStatus.team)
                 {
                     missionData.Complete(text);
-                    // animal 0 counts as a tank, 1 as a helicopter and 2 as a mech; other values
+                    // unitKind 0 counts as a tank, 1 as a helicopter and 2 as a mech; other values
                     // count as none.
-                    if (ourGameObjects[id].tankOverallStatus.animal == 0)
+                    if (ourGameObjects[id].tankOverallStatus.unitKind == 0)
                         profile.numTanks++;
-                    else if (ourGameObjects[id].tankOverallStatus.animal == 1)
+                    else if (ourGameObjects[id].tankOverallStatus.unitKind == 1)
                         profile.numHelos++;
-                    else if (ourGameObjects[id].tankOverallStatus.animal == 2)
+                    else if (ourGameObjects[id].tankOverallStatus.unitKind == 2)
                         profile.numMechs++;
                 }
 

@@ -336,7 +336,7 @@ namespace Xbox360Game1
             //do tank collision avoidance afterwards.
             for (int y = numTanks; y < ourGameObjects.Count; y++)
             {
-              if ((ourGameObjects[y].theBullet != null && ourGameObjects[y].tankOverallStatus.tankID == 0) || ourGameObjects[y].tankOverallStatus.animal > 0)
+              if ((ourGameObjects[y].theBullet != null && ourGameObjects[y].tankOverallStatus.tankID == 0) || ourGameObjects[y].tankOverallStatus.unitKind > 0)
               {
                 t = ourGameObjects[y].theBullet.Position - ourGameObjects[y].theBullet.Scale.Y * 0.5f * Vector3.Up - tanks[x].Position;
                 // Distance is measured to the obstacle's base and reduced by its average X/Z
@@ -427,7 +427,7 @@ namespace Xbox360Game1
 
           // ourGameObjects is indexed by id directly, so id must equal the object's slot.
           team = ourGameObjects[id].tankOverallStatus.team; //assume array order - n^3 is too much!
-          animal = ourGameObjects[id].tankOverallStatus.animal;
+          animal = ourGameObjects[id].tankOverallStatus.unitKind;
 
           if (team == 0)
           {

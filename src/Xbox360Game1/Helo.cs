@@ -350,14 +350,14 @@ namespace Xbox360Game1
             set { tankController.body0.Orientation = value; }
         }
 
-        public Helo(int a, int nt,
+        public Helo(int unitKind, int nt,
             Model ourModel, Effect thisEffect, ref List<GameObject> ours, string t,
             Game game, ContentManager cont)
             : base(game)
         {
             numTanks = nt;
             tankModel = ourModel;
-            tankOverallStatus.initTankState(a);
+            tankOverallStatus.initTankState(unitKind);
             ourGameObjects = ours;
             content = cont;
             tankOverallStatus.tankType = t;
@@ -2000,11 +2000,11 @@ namespace Xbox360Game1
                 fireT.Enabled = true;
                 tankController.destinationPosition = Vector3.Zero;
                 tankController.attackRun = false;
-                // The missile warning shows only to a player-controlled, non-animal target on a
+                // The missile warning shows only to a player-controlled tank (unitKind 0) target on a
                 // nonzero team.
                 if (targetIndex != -1)
                     if (ourGameObjects[targetIndex].tankOverallStatus.team != 0)
-						if (ourGameObjects[targetIndex].tankOverallStatus.animal == 0)
+						if (ourGameObjects[targetIndex].tankOverallStatus.unitKind == 0)
 							if (ourGameObjects[targetIndex].tankIndex == ourGameObjects[targetIndex].ourIndex)
 							{
 								ourGameObjects[targetIndex].displayComm("* Incoming missile! *");

@@ -157,7 +157,7 @@ namespace Xbox360Game1
 
         public struct TankStatus
         {
-            public void initTankState(int a)
+            public void initTankState(int unitKind)
             {
                 theTankState = MachineState.Inactive;
                 thePowerState = PowerState.Off;
@@ -165,9 +165,9 @@ namespace Xbox360Game1
                 theCommandState = CommandState.FireOnSite;
                 theWeapons.init();
                 theDamage.init();
-                theMotion.init(a);
+                theMotion.init(unitKind);
                 isVisible = false;
-                animal = a;
+                this.unitKind = unitKind;
                 description2 = "";
                 description3 = "";
                 tankType = "";
@@ -204,7 +204,7 @@ namespace Xbox360Game1
             //  Weapons variables
             //-------------------------------------------------
             public WeaponsStatus theWeapons;
-            public int animal;
+            public int unitKind;
             public int tankID;
             public int team;
         }
@@ -244,7 +244,7 @@ namespace Xbox360Game1
         //-------------------------------------------------
         public struct MoveStatus
         {
-            public void init(int a)
+            public void init(int unitKind)
             {
                 theDriveTrainState = MachineState.Active;
                 theDestinationState = MobileState.None;
@@ -252,7 +252,7 @@ namespace Xbox360Game1
                 theControl.initialDestinationState = MobileState.None;
                 theOrders = DriverOrders.AutoDrive;
                 theControl.closestTank = -1;
-                animal = a;
+                this.unitKind = unitKind;
             }
 
             //----------------------------------------------
@@ -271,7 +271,7 @@ namespace Xbox360Game1
             {
                 set
                 {
-                    if (animal == 0)
+                    if (unitKind == 0)
                     {
                         tankController.impulseVelocity = value;
                     }
@@ -282,7 +282,7 @@ namespace Xbox360Game1
                 }
                 get
                 {
-                    if (animal == 0)
+                    if (unitKind == 0)
                     {
                         return tankController.impulseVelocity;
                     }
@@ -297,7 +297,7 @@ namespace Xbox360Game1
             {
                 set
                 {
-                    if (animal == 0)
+                    if (unitKind == 0)
                     {
                         tankController.impulsePosition = value;
                     }
@@ -308,7 +308,7 @@ namespace Xbox360Game1
                 }
                 get
                 {
-                    if (animal == 0)
+                    if (unitKind == 0)
                     {
                         return tankController.impulsePosition;
                     }
@@ -325,7 +325,7 @@ namespace Xbox360Game1
             public DriverOrders theOrders;
             public ControlStatus theControl;
 
-            public int animal;
+            public int unitKind;
             public ObjectController tankController;
             public HeloController heloController;
 
@@ -897,11 +897,11 @@ namespace Xbox360Game1
         /// <summary>
         /// Constructor initializes the 3DRacer model Class
         /// </summary>
-        public Tank(int a, Model ourModel, Effect thisEffect, ref List<GameObject> ours, string t, Game game, ContentManager cont)
+        public Tank(int unitKind, Model ourModel, Effect thisEffect, ref List<GameObject> ours, string t, Game game, ContentManager cont)
             : base(game)
         {
             tankModel = ourModel;
-            tankOverallStatus.initTankState(a);
+            tankOverallStatus.initTankState(unitKind);
             ourGameObjects = ours;
             content = cont;
             tankOverallStatus.tankType = t;
@@ -3276,9 +3276,9 @@ namespace Xbox360Game1
 
                 #region Clear the gun to fire
 
-                // Autofire takes the machine gun only at helicopters (animal > 0) or team-0
+                // Autofire takes the machine gun only at helicopters (unitKind > 0) or team-0
                 // objects.
-                if (fireGun || (autoGun && isTargetVisible && targetIndex != -1 && (ourGameObjects[targetIndex].tankOverallStatus.animal > 0 || ourGameObjects[targetIndex].tankOverallStatus.team == 0)))
+                if (fireGun || (autoGun && isTargetVisible && targetIndex != -1 && (ourGameObjects[targetIndex].tankOverallStatus.unitKind > 0 || ourGameObjects[targetIndex].tankOverallStatus.team == 0)))
                 {
                     clearToFire = true;
                 }

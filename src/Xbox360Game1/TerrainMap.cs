@@ -1297,10 +1297,10 @@ namespace Xbox360Game1
                 for (int i = numTanks; i < ourGameObjects.Count; i++)
                 {
 
-                    // Markers are drawn for live objects with no team and for animals that are not
+                    // Markers are drawn for live objects with no team and for non-tank units (unitKind not 0) that are not
                     // powered off. Every other game object is skipped.
                     if (ourGameObjects[i].tankOverallStatus.team == 0 && ourGameObjects[i].theBullet.alive ||
-                        ourGameObjects[i].tankOverallStatus.animal != 0 && ourGameObjects[i].tankOverallStatus.thePowerState != Tank.PowerState.Off)
+                        ourGameObjects[i].tankOverallStatus.unitKind != 0 && ourGameObjects[i].tankOverallStatus.thePowerState != Tank.PowerState.Off)
                     {
                         testExist = false;
 
@@ -1313,7 +1313,7 @@ namespace Xbox360Game1
                             continue;
 
 
-                        if (ourGameObjects[i].tankOverallStatus.animal != 0)
+                        if (ourGameObjects[i].tankOverallStatus.unitKind != 0)
                         {
                             if (ourGameObjects[i].tankOverallStatus.team != tanks[tankIndex].tankOverallStatus.team)
                             {

@@ -351,7 +351,7 @@ namespace Xbox360Game1
         }
 
         public Helo(int unitKind, int nt,
-            Model ourModel, Effect thisEffect, ref List<GameObject> ours, string t,
+            Model ourModel, Effect thisEffect, ref List<GameObject> ours, string tankType,
             Game game, ContentManager cont)
             : base(game)
         {
@@ -360,7 +360,7 @@ namespace Xbox360Game1
             tankOverallStatus.initTankState(unitKind);
             ourGameObjects = ours;
             content = cont;
-            tankOverallStatus.tankType = t;
+            tankOverallStatus.tankType = tankType;
             this.bumpmapEffect = thisEffect;
             tankOverallStatus.thePowerState = Tank.PowerState.MasterBattery;
             theCamera[0, 0] = CameraPositionOffsetConstant3;

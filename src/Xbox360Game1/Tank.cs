@@ -897,14 +897,14 @@ namespace Xbox360Game1
         /// <summary>
         /// Constructor initializes the 3DRacer model Class
         /// </summary>
-        public Tank(int unitKind, Model ourModel, Effect thisEffect, ref List<GameObject> ours, string t, Game game, ContentManager cont)
+        public Tank(int unitKind, Model ourModel, Effect thisEffect, ref List<GameObject> ours, string tankType, Game game, ContentManager cont)
             : base(game)
         {
             tankModel = ourModel;
             tankOverallStatus.initTankState(unitKind);
             ourGameObjects = ours;
             content = cont;
-            tankOverallStatus.tankType = t;
+            tankOverallStatus.tankType = tankType;
             bumpmapEffect = thisEffect;
             tankOverallStatus.thePowerState = PowerState.MasterBattery;
 

@@ -1325,14 +1325,14 @@ namespace Xbox360Game1
                 UpdatePosition();
                 followPoint = Position;
 
-                Vector3 tempy;
+                Vector3 samplePoint;
                 // While airborne, the terrain is sampled ahead along the body axis by the current
                 // speed, so the lift reacts before the helo reaches a rise.
                 if (tankController.isInAir)
-                    tempy = Position + Orientation.Backward * Velocity.Length();
+                    samplePoint = Position + Orientation.Backward * Velocity.Length();
                 else
-                    tempy = Position;
-                float heightDifference = tempy.Y - heightMapInfo.GetHeight(tempy);
+                    samplePoint = Position;
+                float heightDifference = samplePoint.Y - heightMapInfo.GetHeight(samplePoint);
                 // Below chop minus 5 units of clearance, lift grows with the inverse square of the
                 // height. At 3 units it is 400000/(9+1) = 40000. At 0 it is 400000.
                 if (heightDifference < (chop - 5))
@@ -1886,9 +1886,9 @@ namespace Xbox360Game1
                         if ((ourGameObjects[tankOverallStatus.theWeapons.theMainGun.allTargets[j]].theBullet.Position - Position).LengthSquared() < lastDistance)
                         {
                             lastDistance = (ourGameObjects[tankOverallStatus.theWeapons.theMainGun.allTargets[j]].theBullet.Position - Position).LengthSquared();
-                            int temp2 = tankOverallStatus.theWeapons.theMainGun.allTargets[j];
+                            int closestTarget = tankOverallStatus.theWeapons.theMainGun.allTargets[j];
                             tankOverallStatus.theWeapons.theMainGun.allTargets[j] = tankOverallStatus.theWeapons.theMainGun.allTargets[0];
-                            tankOverallStatus.theWeapons.theMainGun.allTargets[0] = temp2;
+                            tankOverallStatus.theWeapons.theMainGun.allTargets[0] = closestTarget;
                         }
                     }
                 }

@@ -1625,7 +1625,7 @@ namespace Xbox360Game1
                     case 0:
                         {
                             menuAlpha = new Color(new Vector4(Color.White.ToVector3(), menuAlpha.A));
-                            DriverOrders tempDO = tankOverallStatus.theMotion.theOrders;
+                            DriverOrders lastDriverOrders = tankOverallStatus.theMotion.theOrders;
 
                             // The step is applied only if the result stays inside the enum.
                             // DriverOrders and GunnerOrders cover 0..1, and CommandState covers
@@ -1635,7 +1635,7 @@ namespace Xbox360Game1
                             // On entering FreeDrive, the current destination state is saved and
                             // the controller forces are zeroed. Without zeroing them, the tank
                             // would keep driving on the last automatic command.
-                            if (tankOverallStatus.theMotion.theOrders == DriverOrders.FreeDrive && tempDO != DriverOrders.FreeDrive)
+                            if (tankOverallStatus.theMotion.theOrders == DriverOrders.FreeDrive && lastDriverOrders != DriverOrders.FreeDrive)
                             {
                                 // save the mobile state
                                 saveMobileState = tankOverallStatus.theMotion.theDestinationState;
@@ -1647,7 +1647,7 @@ namespace Xbox360Game1
 
                             }
                             else
-                                if (tankOverallStatus.theMotion.theOrders != DriverOrders.FreeDrive && tempDO != DriverOrders.AutoDrive)
+                                if (tankOverallStatus.theMotion.theOrders != DriverOrders.FreeDrive && lastDriverOrders != DriverOrders.AutoDrive)
                                 {
                                     // return to the saved driver state
                                     tankOverallStatus.theMotion.theDestinationState = saveMobileState;
@@ -1663,12 +1663,12 @@ namespace Xbox360Game1
                     case 1:
                         {
                             menuAlpha = new Color(new Vector4(Color.White.ToVector3(), menuAlpha.A));
-                            GunnerOrders tempGO = tankOverallStatus.theWeapons.theMainGun.theOrders;
+                            GunnerOrders lastGunnerOrders = tankOverallStatus.theWeapons.theMainGun.theOrders;
 
                             if (theOrder.X + (int)tankOverallStatus.theWeapons.theMainGun.theOrders >= 0 && theOrder.X + (int)tankOverallStatus.theWeapons.theMainGun.theOrders <= 1)
                                 tankOverallStatus.theWeapons.theMainGun.theOrders = (GunnerOrders)((int)theOrder.X + (int)tankOverallStatus.theWeapons.theMainGun.theOrders);
 
-                            if (tempGO == GunnerOrders.FreeFire && tankOverallStatus.theWeapons.theMainGun.theOrders != GunnerOrders.FreeFire)
+                            if (lastGunnerOrders == GunnerOrders.FreeFire && tankOverallStatus.theWeapons.theMainGun.theOrders != GunnerOrders.FreeFire)
                                 description2 = "";
 
                             break;

@@ -773,8 +773,8 @@ namespace Xbox360Game1
         public float ZRotation;
 
         public Vector3 theCenter;
-        Vector3 Ytemp;
-        Vector3 Rtemp;
+        Vector3 flatBackward;
+        Vector3 flatRight;
 
         // Wheel positions relative to the tank
         Vector3 Iwbr;
@@ -1871,13 +1871,13 @@ namespace Xbox360Game1
         {
             // The X and Z offsets are uniform in [-range, +range] around the target. They are then
             // clamped 50 units inside the heightmap and placed on the terrain height.
-            Vector3 temp = new Vector3((float)(random.NextDouble() * 2.0 * XmaxRange - XmaxRange) + target.X, 0,
+            Vector3 point = new Vector3((float)(random.NextDouble() * 2.0 * XmaxRange - XmaxRange) + target.X, 0,
                                             (float)(random.NextDouble() * 2.0 * ZmaxRange - ZmaxRange) + target.Z);
-            temp.X = MathHelper.Clamp(temp.X, 50f, heightMapInfo.heightmapWidth - 50f);
-            temp.Z = MathHelper.Clamp(temp.Z, 50f, heightMapInfo.heightmapHeight - 50f);
-            float terrainHeight = heightMapInfo.GetHeight(temp);
-            temp.Y = terrainHeight;
-            return temp;
+            point.X = MathHelper.Clamp(point.X, 50f, heightMapInfo.heightmapWidth - 50f);
+            point.Z = MathHelper.Clamp(point.Z, 50f, heightMapInfo.heightmapHeight - 50f);
+            float terrainHeight = heightMapInfo.GetHeight(point);
+            point.Y = terrainHeight;
+            return point;
         }
 
         public void MainGunStandDown(Vector3 rest)
@@ -2250,15 +2250,15 @@ namespace Xbox360Game1
 
                 if (ourIndex == tankIndex)
                 {
-                    Ytemp = Orientation.Backward;
-                    Ytemp.Y = 0;
-                    Ytemp.Normalize();
-                    Rtemp = Orientation.Right;
-                    Rtemp.Y = 0;
-                    Rtemp.Normalize();
+                    flatBackward = Orientation.Backward;
+                    flatBackward.Y = 0;
+                    flatBackward.Normalize();
+                    flatRight = Orientation.Right;
+                    flatRight.Y = 0;
+                    flatRight.Normalize();
                     // The player's yaw is read back from the physics body: the flattened forward
                     // axis gives the angle, and the right axis supplies the sign.
-                    Yrotation = (float)Math.Acos(Vector3.Dot(Ytemp, Vector3.Backward)) * Math.Sign(Vector3.Dot(Rtemp, Vector3.Backward));
+                    Yrotation = (float)Math.Acos(Vector3.Dot(flatBackward, Vector3.Backward)) * Math.Sign(Vector3.Dot(flatRight, Vector3.Backward));
                 }
                 // Calculate the max throttle speed based on the set throttle
                 tankController.maxThrottleSpeed = tankController.maxVelocity * (int)tankOverallStatus.theMotion.theThrottleState / (float)ThrottleState.Full;

@@ -150,7 +150,7 @@ namespace Xbox360Game1
         private Vector3 flightPath = Vector3.Zero;
         private bool bulletAlive = true;
         public Vector3 adjust = new Vector3(0.025f, -3.318f, -0.22f);
-        private int yy = 0;
+        private int gunCallCount = 0;
 
         public float collisionAlert
         {
@@ -1158,18 +1158,18 @@ namespace Xbox360Game1
                     }
                 }
 
-                float excellent = Vector3.Dot(targetDirection, Orientation.Backward);
+                float aimAlignment = Vector3.Dot(targetDirection, Orientation.Backward);
                 // Auto-fire uses a much wider cone (dot below about -0.9) than the lock test
                 // below. The gun can therefore spray before a lock is held.
                 if ((tankOverallStatus.theWeapons.theMainGun.theOrders == Tank.GunnerOrders.Autofire) &&
                     (tankOverallStatus.theWeapons.theMainGun.theWeaponsState == Tank.WeaponsState.GunLock) &&
-                    (excellent < -0.9f + .015f / (targetDistance + 1)))
+                    (aimAlignment < -0.9f + .015f / (targetDistance + 1)))
                 {
                     autoGun = true;
                 }
 				// The aim cone tightens to a dot of about -0.99. The added 0.015/(d+1) widens it
 				// slightly when close: at 14 units the threshold is -0.989.
-				if (excellent < -0.99f + .015f / (targetDistance + 1))
+				if (aimAlignment < -0.99f + .015f / (targetDistance + 1))
 				{
 					flightPath = Vector3.One;
 					if (!targetLocked)
@@ -2060,9 +2060,9 @@ namespace Xbox360Game1
 
         public void fireMachineGun(ref Physics ourPhysics)
         {
-            yy++;
+            gunCallCount++;
             // Only every second call fires, which halves the gun's rate.
-            if (yy % 2 == 0)
+            if (gunCallCount % 2 == 0)
                 return;
             if (tankOverallStatus.theTankState == Tank.MachineState.Inactive)
             {

@@ -63,7 +63,7 @@ namespace Xbox360Game1
         public float maxVelocity = 9;
         public float maxVelocity2 = 9;
         private bool slip=false;
-        private int ttc = 0;
+        private int callsSinceUserDrive = 0;
         public ObjectController()
         {
             
@@ -207,13 +207,13 @@ namespace Xbox360Game1
 
         /// <summary>
         /// After user driving stops, the AI waits 100 calls before steering, because each
-        /// user-driven call resets ttc.
+        /// user-driven call resets callsSinceUserDrive.
         /// </summary>
         public void destination(float minRange)
         {
-            if (userDrive) { ttc = 0; }
-            ttc += 1;
-            if (userDrive || ttc<100) return;
+            if (userDrive) { callsSinceUserDrive = 0; }
+            callsSinceUserDrive += 1;
+            if (userDrive || callsSinceUserDrive<100) return;
             maxVelocity2 = maxVelocity;
             columnDistance = Vector3.Distance(Position, destinationPosition);
             columnVector = Vector3.Normalize(destinationPosition - Position);
@@ -266,7 +266,7 @@ namespace Xbox360Game1
         }
         /// <summary>
         /// Backs the tank away when it is within 0.4 times minRange, and otherwise reports arrival.
-        /// Unlike destination, there is no ttc delay here.
+        /// Unlike destination, there is no callsSinceUserDrive delay here.
         /// </summary>
         public void destination2(float minRange)
         {

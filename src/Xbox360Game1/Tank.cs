@@ -729,7 +729,7 @@ namespace Xbox360Game1
 
         int oldOrderIndex = 0;
 
-        int ttc = 0;
+        int callsSinceUserControl = 0;
 
 
         public float waterHeight = 0;
@@ -1898,12 +1898,12 @@ namespace Xbox360Game1
 
         public void turretAquire()
         {
-            // User input sets ttc to 0. The automatic turret stays idle until 100 calls pass
+            // User input sets callsSinceUserControl to 0. The automatic turret stays idle until 100 calls pass
             // without user control.
             if (isUserControl)
-                ttc = 0;
+                callsSinceUserControl = 0;
 
-            ttc++;
+            callsSinceUserControl++;
             float d;
 
             float a = .000525f;
@@ -1962,7 +1962,7 @@ namespace Xbox360Game1
                         return;
                     }
 
-                if (!isUserControl && ttc >= 100 && targetPosition != Vector3.Zero)
+                if (!isUserControl && callsSinceUserControl >= 100 && targetPosition != Vector3.Zero)
                 {
                     CannonRotationAcceleration = (targetDownAngle * 12f) * 2f * cannonAccelerationValue;
                     TurretRotationAcceleration = targetLeftAngle * 32f * turretAccelerationValue;

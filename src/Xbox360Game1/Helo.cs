@@ -1857,7 +1857,7 @@ namespace Xbox360Game1
                 // divided by 3, so it depends on both enum values. If either is zero the result is
                 // zero. Reordering either enum changes the result.
                 tankOverallStatus.theMotion.theDriveTrainState = (Tank.MachineState)
-                    ((int)tankOverallStatus.theTankState * (int)tankOverallStatus.thePowerState / 3);
+                    ((int)tankOverallStatus.theTankState * (int)tankOverallStatus.thePowerState / (int)Tank.PowerState.Running);
                 tankOverallStatus.theWeapons.theMainGun.theWeaponsMachineState = tankOverallStatus.theTankState;
 
                 if (fireEffect != null)

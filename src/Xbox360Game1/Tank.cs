@@ -1616,13 +1616,13 @@ namespace Xbox360Game1
                 }
 
                 // increment the order category
-                orderIndex = (int)MathHelper.Clamp(orderIndex + theOrder.Y, 0, 2);
+                orderIndex = (int)MathHelper.Clamp(orderIndex + theOrder.Y, 0, (int)SelectState.Command);
 
                 // adjust the orders according to the category
                 switch (orderIndex)
                 {
 
-                    case 0:
+                    case (int)SelectState.Driver:
                         {
                             menuAlpha = new Color(new Vector4(Color.White.ToVector3(), menuAlpha.A));
                             DriverOrders lastDriverOrders = tankOverallStatus.theMotion.theOrders;
@@ -1660,7 +1660,7 @@ namespace Xbox360Game1
                                 }
                             break;
                         }
-                    case 1:
+                    case (int)SelectState.Gunner:
                         {
                             menuAlpha = new Color(new Vector4(Color.White.ToVector3(), menuAlpha.A));
                             GunnerOrders lastGunnerOrders = tankOverallStatus.theWeapons.theMainGun.theOrders;
@@ -1673,7 +1673,7 @@ namespace Xbox360Game1
 
                             break;
                         }
-                    case 2:
+                    case (int)SelectState.Command:
                         {
                             menuAlpha = new Color(new Vector4(Color.LightBlue.ToVector3(), menuAlpha.A));
                             commT.Enabled = false;

@@ -379,13 +379,11 @@ namespace Xbox360Game1
             Model newModel = content.Load<Model>(assetName);
 
             textures = new Texture2D[newModel.Meshes.Count];
-            ModelMeshPart lpart;
             foreach (ModelMesh mesh in newModel.Meshes)
             {
                 foreach (ModelMeshPart meshPart in mesh.MeshParts)
                 {
-                    lpart = meshPart;
-                    lpart.Effect = ourEffect;
+                    meshPart.Effect = ourEffect;
                 }
             }
             return newModel;

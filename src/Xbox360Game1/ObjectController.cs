@@ -226,7 +226,7 @@ namespace Xbox360Game1
             // While an alert is active, steering toward the target is cut to 10%, so avoidance
             // steering dominates.
             if (collisionAlert != 0) preAngle *= 0.1f;
-            columnAngle = MathHelper.Lerp(columnAngle, (float)(preAngle + collisionAlert), 0.25f);
+            columnAngle = MathHelper.Lerp(columnAngle, preAngle + collisionAlert, 0.25f);
             torque0 = Vector3.Up * 3 * columnAngle * maxRotation;
             force0 = Vector3.Zero;
             reachedDestination = false;
@@ -278,7 +278,7 @@ namespace Xbox360Game1
             // drive direction. It is 0 when the target is exactly sideways, which cancels both
             // torque and force.
             proximity = Math.Sign(Vector3.Dot(body0.Orientation.Backward, Vector3.Normalize(columnVector)));
-            columnAngle = MathHelper.Lerp(columnAngle, (float)(preAngle + collisionAlert), 0.25f);
+            columnAngle = MathHelper.Lerp(columnAngle, preAngle + collisionAlert, 0.25f);
             torque0 = Vector3.Up * 1f * columnAngle * collisionDetect *proximity;
             force0 = Vector3.Zero;
             reachedDestination = false;

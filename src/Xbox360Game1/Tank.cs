@@ -3060,7 +3060,7 @@ namespace Xbox360Game1
                             if (ourGameObjects[collidee.ID % 100].tankOverallStatus.team != tankOverallStatus.team)
                             {
                                 if (ourGameObjects[collidee.ID % 100].tankOverallStatus.team != 0)
-                                    tankOverallStatus.theWeapons.theMainGun.targetAttacking = (int)(collidee.ID % 100);
+                                    tankOverallStatus.theWeapons.theMainGun.targetAttacking = collidee.ID % 100;
                                 enemyHits++;
                                 if (tankIndex == ourIndex)
                                     displayComm("Taking fire!");

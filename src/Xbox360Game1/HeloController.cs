@@ -19,7 +19,7 @@ namespace Xbox360Game1
 
         public Vector3 destinationPosition;
         public Vector3 avoidVector = Vector3.Zero;
-        private float preAngle, preAngle1, preAngle2;
+        private float preAngle, rollTilt, pitchTilt;
 
         private float proximity;
 
@@ -203,8 +203,8 @@ namespace Xbox360Game1
             preAngle = columnVector + avoidVector == Vector3.Zero ? 0 : Vector3.Dot(body0.Orientation.Right, Vector3.Normalize(columnVector + avoidVector));
             // These two tilt terms feed torqueStabalize and drive the roll and pitch back toward
             // level.
-            preAngle1 = Vector3.Dot(body0.Orientation.Right, Vector3.Up);
-            preAngle2 = Vector3.Dot(body0.Orientation.Forward, Vector3.Up);
+            rollTilt = Vector3.Dot(body0.Orientation.Right, Vector3.Up);
+            pitchTilt = Vector3.Dot(body0.Orientation.Forward, Vector3.Up);
 
 
 
@@ -221,8 +221,8 @@ namespace Xbox360Game1
                 Vector3.Up * 2f * tankInertia * columnAngle
                 + Vector3.Forward * turnOffset * tankInertia * (preAngle + collisionAlert);
             torqueStabalize =
-                Vector3.Forward * 1f * tankInertia * preAngle1
-                + Vector3.Left * 1f * tankInertia * preAngle2;
+                Vector3.Forward * 1f * tankInertia * rollTilt
+                + Vector3.Left * 1f * tankInertia * pitchTilt;
             
 
             force0 = Vector3.Zero;

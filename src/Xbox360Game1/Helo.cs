@@ -150,7 +150,7 @@ namespace Xbox360Game1
         private Vector3 flightPath = Vector3.Zero;
         private bool bulletAlive = true;
         public Vector3 adjust = new Vector3(0.025f, -3.318f, -0.22f);
-        private int yy = 0;
+        private int gunCallCount = 0;
 
         public float collisionAlert
         {
@@ -350,17 +350,17 @@ namespace Xbox360Game1
             set { tankController.body0.Orientation = value; }
         }
 
-        public Helo(int a, int nt,
-            Model ourModel, Effect thisEffect, ref List<GameObject> ours, string t,
+        public Helo(int unitKind, int nt,
+            Model ourModel, Effect thisEffect, ref List<GameObject> ours, string tankType,
             Game game, ContentManager cont)
             : base(game)
         {
             numTanks = nt;
             tankModel = ourModel;
-            tankOverallStatus.initTankState(a);
+            tankOverallStatus.initTankState(unitKind);
             ourGameObjects = ours;
             content = cont;
-            tankOverallStatus.tankType = t;
+            tankOverallStatus.tankType = tankType;
             this.bumpmapEffect = thisEffect;
             tankOverallStatus.thePowerState = Tank.PowerState.MasterBattery;
             theCamera[0, 0] = CameraPositionOffsetConstant3;
@@ -379,13 +379,11 @@ namespace Xbox360Game1
             Model newModel = content.Load<Model>(assetName);
 
             textures = new Texture2D[newModel.Meshes.Count];
-            ModelMeshPart lpart;
             foreach (ModelMesh mesh in newModel.Meshes)
             {
                 foreach (ModelMeshPart meshPart in mesh.MeshParts)
                 {
-                    lpart = meshPart;
-                    lpart.Effect = ourEffect;
+                    meshPart.Effect = ourEffect;
                 }
             }
             return newModel;
@@ -1158,18 +1156,18 @@ namespace Xbox360Game1
                     }
                 }
 
-                float excellent = Vector3.Dot(targetDirection, Orientation.Backward);
+                float aimAlignment = Vector3.Dot(targetDirection, Orientation.Backward);
                 // Auto-fire uses a much wider cone (dot below about -0.9) than the lock test
                 // below. The gun can therefore spray before a lock is held.
                 if ((tankOverallStatus.theWeapons.theMainGun.theOrders == Tank.GunnerOrders.Autofire) &&
                     (tankOverallStatus.theWeapons.theMainGun.theWeaponsState == Tank.WeaponsState.GunLock) &&
-                    (excellent < -0.9f + .015f / (targetDistance + 1)))
+                    (aimAlignment < -0.9f + .015f / (targetDistance + 1)))
                 {
                     autoGun = true;
                 }
 				// The aim cone tightens to a dot of about -0.99. The added 0.015/(d+1) widens it
 				// slightly when close: at 14 units the threshold is -0.989.
-				if (excellent < -0.99f + .015f / (targetDistance + 1))
+				if (aimAlignment < -0.99f + .015f / (targetDistance + 1))
 				{
 					flightPath = Vector3.One;
 					if (!targetLocked)
@@ -1325,14 +1323,14 @@ namespace Xbox360Game1
                 UpdatePosition();
                 followPoint = Position;
 
-                Vector3 tempy;
+                Vector3 samplePoint;
                 // While airborne, the terrain is sampled ahead along the body axis by the current
                 // speed, so the lift reacts before the helo reaches a rise.
                 if (tankController.isInAir)
-                    tempy = Position + Orientation.Backward * Velocity.Length();
+                    samplePoint = Position + Orientation.Backward * Velocity.Length();
                 else
-                    tempy = Position;
-                float heightDifference = tempy.Y - heightMapInfo.GetHeight(tempy);
+                    samplePoint = Position;
+                float heightDifference = samplePoint.Y - heightMapInfo.GetHeight(samplePoint);
                 // Below chop minus 5 units of clearance, lift grows with the inverse square of the
                 // height. At 3 units it is 400000/(9+1) = 40000. At 0 it is 400000.
                 if (heightDifference < (chop - 5))
@@ -1857,7 +1855,7 @@ namespace Xbox360Game1
                 // divided by 3, so it depends on both enum values. If either is zero the result is
                 // zero. Reordering either enum changes the result.
                 tankOverallStatus.theMotion.theDriveTrainState = (Tank.MachineState)
-                    ((int)tankOverallStatus.theTankState * (int)tankOverallStatus.thePowerState / 3);
+                    ((int)tankOverallStatus.theTankState * (int)tankOverallStatus.thePowerState / (int)Tank.PowerState.Running);
                 tankOverallStatus.theWeapons.theMainGun.theWeaponsMachineState = tankOverallStatus.theTankState;
 
                 if (fireEffect != null)
@@ -1886,9 +1884,9 @@ namespace Xbox360Game1
                         if ((ourGameObjects[tankOverallStatus.theWeapons.theMainGun.allTargets[j]].theBullet.Position - Position).LengthSquared() < lastDistance)
                         {
                             lastDistance = (ourGameObjects[tankOverallStatus.theWeapons.theMainGun.allTargets[j]].theBullet.Position - Position).LengthSquared();
-                            int temp2 = tankOverallStatus.theWeapons.theMainGun.allTargets[j];
+                            int closestTarget = tankOverallStatus.theWeapons.theMainGun.allTargets[j];
                             tankOverallStatus.theWeapons.theMainGun.allTargets[j] = tankOverallStatus.theWeapons.theMainGun.allTargets[0];
-                            tankOverallStatus.theWeapons.theMainGun.allTargets[0] = temp2;
+                            tankOverallStatus.theWeapons.theMainGun.allTargets[0] = closestTarget;
                         }
                     }
                 }
@@ -2000,11 +1998,11 @@ namespace Xbox360Game1
                 fireT.Enabled = true;
                 tankController.destinationPosition = Vector3.Zero;
                 tankController.attackRun = false;
-                // The missile warning shows only to a player-controlled, non-animal target on a
+                // The missile warning shows only to a player-controlled tank (unitKind 0) target on a
                 // nonzero team.
                 if (targetIndex != -1)
                     if (ourGameObjects[targetIndex].tankOverallStatus.team != 0)
-						if (ourGameObjects[targetIndex].tankOverallStatus.animal == 0)
+						if (ourGameObjects[targetIndex].tankOverallStatus.unitKind == 0)
 							if (ourGameObjects[targetIndex].tankIndex == ourGameObjects[targetIndex].ourIndex)
 							{
 								ourGameObjects[targetIndex].displayComm("* Incoming missile! *");
@@ -2060,9 +2058,9 @@ namespace Xbox360Game1
 
         public void fireMachineGun(ref Physics ourPhysics)
         {
-            yy++;
+            gunCallCount++;
             // Only every second call fires, which halves the gun's rate.
-            if (yy % 2 == 0)
+            if (gunCallCount % 2 == 0)
                 return;
             if (tankOverallStatus.theTankState == Tank.MachineState.Inactive)
             {

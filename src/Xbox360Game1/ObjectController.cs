@@ -63,7 +63,7 @@ namespace Xbox360Game1
         public float maxVelocity = 9;
         public float maxVelocity2 = 9;
         private bool slip=false;
-        private int ttc = 0;
+        private int callsSinceUserDrive = 0;
         public ObjectController()
         {
             
@@ -207,13 +207,13 @@ namespace Xbox360Game1
 
         /// <summary>
         /// After user driving stops, the AI waits 100 calls before steering, because each
-        /// user-driven call resets ttc.
+        /// user-driven call resets callsSinceUserDrive.
         /// </summary>
         public void destination(float minRange)
         {
-            if (userDrive) { ttc = 0; }
-            ttc += 1;
-            if (userDrive || ttc<100) return;
+            if (userDrive) { callsSinceUserDrive = 0; }
+            callsSinceUserDrive += 1;
+            if (userDrive || callsSinceUserDrive<100) return;
             maxVelocity2 = maxVelocity;
             columnDistance = Vector3.Distance(Position, destinationPosition);
             columnVector = Vector3.Normalize(destinationPosition - Position);
@@ -226,7 +226,7 @@ namespace Xbox360Game1
             // While an alert is active, steering toward the target is cut to 10%, so avoidance
             // steering dominates.
             if (collisionAlert != 0) preAngle *= 0.1f;
-            columnAngle = MathHelper.Lerp(columnAngle, (float)(preAngle + collisionAlert), 0.25f);
+            columnAngle = MathHelper.Lerp(columnAngle, preAngle + collisionAlert, 0.25f);
             torque0 = Vector3.Up * 3 * columnAngle * maxRotation;
             force0 = Vector3.Zero;
             reachedDestination = false;
@@ -266,7 +266,7 @@ namespace Xbox360Game1
         }
         /// <summary>
         /// Backs the tank away when it is within 0.4 times minRange, and otherwise reports arrival.
-        /// Unlike destination, there is no ttc delay here.
+        /// Unlike destination, there is no callsSinceUserDrive delay here.
         /// </summary>
         public void destination2(float minRange)
         {
@@ -278,7 +278,7 @@ namespace Xbox360Game1
             // drive direction. It is 0 when the target is exactly sideways, which cancels both
             // torque and force.
             proximity = Math.Sign(Vector3.Dot(body0.Orientation.Backward, Vector3.Normalize(columnVector)));
-            columnAngle = MathHelper.Lerp(columnAngle, (float)(preAngle + collisionAlert), 0.25f);
+            columnAngle = MathHelper.Lerp(columnAngle, preAngle + collisionAlert, 0.25f);
             torque0 = Vector3.Up * 1f * columnAngle * collisionDetect *proximity;
             force0 = Vector3.Zero;
             reachedDestination = false;

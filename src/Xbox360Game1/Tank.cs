@@ -157,7 +157,7 @@ namespace Xbox360Game1
 
         public struct TankStatus
         {
-            public void initTankState(int a)
+            public void initTankState(int unitKind)
             {
                 theTankState = MachineState.Inactive;
                 thePowerState = PowerState.Off;
@@ -165,9 +165,9 @@ namespace Xbox360Game1
                 theCommandState = CommandState.FireOnSite;
                 theWeapons.init();
                 theDamage.init();
-                theMotion.init(a);
+                theMotion.init(unitKind);
                 isVisible = false;
-                animal = a;
+                this.unitKind = unitKind;
                 description2 = "";
                 description3 = "";
                 tankType = "";
@@ -204,7 +204,7 @@ namespace Xbox360Game1
             //  Weapons variables
             //-------------------------------------------------
             public WeaponsStatus theWeapons;
-            public int animal;
+            public int unitKind;
             public int tankID;
             public int team;
         }
@@ -244,7 +244,7 @@ namespace Xbox360Game1
         //-------------------------------------------------
         public struct MoveStatus
         {
-            public void init(int a)
+            public void init(int unitKind)
             {
                 theDriveTrainState = MachineState.Active;
                 theDestinationState = MobileState.None;
@@ -252,7 +252,7 @@ namespace Xbox360Game1
                 theControl.initialDestinationState = MobileState.None;
                 theOrders = DriverOrders.AutoDrive;
                 theControl.closestTank = -1;
-                animal = a;
+                this.unitKind = unitKind;
             }
 
             //----------------------------------------------
@@ -271,7 +271,7 @@ namespace Xbox360Game1
             {
                 set
                 {
-                    if (animal == 0)
+                    if (unitKind == 0)
                     {
                         tankController.impulseVelocity = value;
                     }
@@ -282,7 +282,7 @@ namespace Xbox360Game1
                 }
                 get
                 {
-                    if (animal == 0)
+                    if (unitKind == 0)
                     {
                         return tankController.impulseVelocity;
                     }
@@ -297,7 +297,7 @@ namespace Xbox360Game1
             {
                 set
                 {
-                    if (animal == 0)
+                    if (unitKind == 0)
                     {
                         tankController.impulsePosition = value;
                     }
@@ -308,7 +308,7 @@ namespace Xbox360Game1
                 }
                 get
                 {
-                    if (animal == 0)
+                    if (unitKind == 0)
                     {
                         return tankController.impulsePosition;
                     }
@@ -325,7 +325,7 @@ namespace Xbox360Game1
             public DriverOrders theOrders;
             public ControlStatus theControl;
 
-            public int animal;
+            public int unitKind;
             public ObjectController tankController;
             public HeloController heloController;
 
@@ -729,7 +729,7 @@ namespace Xbox360Game1
 
         int oldOrderIndex = 0;
 
-        int ttc = 0;
+        int callsSinceUserControl = 0;
 
 
         public float waterHeight = 0;
@@ -773,8 +773,8 @@ namespace Xbox360Game1
         public float ZRotation;
 
         public Vector3 theCenter;
-        Vector3 Ytemp;
-        Vector3 Rtemp;
+        Vector3 flatBackward;
+        Vector3 flatRight;
 
         // Wheel positions relative to the tank
         Vector3 Iwbr;
@@ -897,14 +897,14 @@ namespace Xbox360Game1
         /// <summary>
         /// Constructor initializes the 3DRacer model Class
         /// </summary>
-        public Tank(int a, Model ourModel, Effect thisEffect, ref List<GameObject> ours, string t, Game game, ContentManager cont)
+        public Tank(int unitKind, Model ourModel, Effect thisEffect, ref List<GameObject> ours, string tankType, Game game, ContentManager cont)
             : base(game)
         {
             tankModel = ourModel;
-            tankOverallStatus.initTankState(a);
+            tankOverallStatus.initTankState(unitKind);
             ourGameObjects = ours;
             content = cont;
-            tankOverallStatus.tankType = t;
+            tankOverallStatus.tankType = tankType;
             bumpmapEffect = thisEffect;
             tankOverallStatus.thePowerState = PowerState.MasterBattery;
 
@@ -1616,16 +1616,16 @@ namespace Xbox360Game1
                 }
 
                 // increment the order category
-                orderIndex = (int)MathHelper.Clamp(orderIndex + theOrder.Y, 0, 2);
+                orderIndex = (int)MathHelper.Clamp(orderIndex + theOrder.Y, 0, (int)SelectState.Command);
 
                 // adjust the orders according to the category
                 switch (orderIndex)
                 {
 
-                    case 0:
+                    case (int)SelectState.Driver:
                         {
                             menuAlpha = new Color(new Vector4(Color.White.ToVector3(), menuAlpha.A));
-                            DriverOrders tempDO = tankOverallStatus.theMotion.theOrders;
+                            DriverOrders lastDriverOrders = tankOverallStatus.theMotion.theOrders;
 
                             // The step is applied only if the result stays inside the enum.
                             // DriverOrders and GunnerOrders cover 0..1, and CommandState covers
@@ -1635,7 +1635,7 @@ namespace Xbox360Game1
                             // On entering FreeDrive, the current destination state is saved and
                             // the controller forces are zeroed. Without zeroing them, the tank
                             // would keep driving on the last automatic command.
-                            if (tankOverallStatus.theMotion.theOrders == DriverOrders.FreeDrive && tempDO != DriverOrders.FreeDrive)
+                            if (tankOverallStatus.theMotion.theOrders == DriverOrders.FreeDrive && lastDriverOrders != DriverOrders.FreeDrive)
                             {
                                 // save the mobile state
                                 saveMobileState = tankOverallStatus.theMotion.theDestinationState;
@@ -1647,7 +1647,7 @@ namespace Xbox360Game1
 
                             }
                             else
-                                if (tankOverallStatus.theMotion.theOrders != DriverOrders.FreeDrive && tempDO != DriverOrders.AutoDrive)
+                                if (tankOverallStatus.theMotion.theOrders != DriverOrders.FreeDrive && lastDriverOrders != DriverOrders.AutoDrive)
                                 {
                                     // return to the saved driver state
                                     tankOverallStatus.theMotion.theDestinationState = saveMobileState;
@@ -1660,20 +1660,20 @@ namespace Xbox360Game1
                                 }
                             break;
                         }
-                    case 1:
+                    case (int)SelectState.Gunner:
                         {
                             menuAlpha = new Color(new Vector4(Color.White.ToVector3(), menuAlpha.A));
-                            GunnerOrders tempGO = tankOverallStatus.theWeapons.theMainGun.theOrders;
+                            GunnerOrders lastGunnerOrders = tankOverallStatus.theWeapons.theMainGun.theOrders;
 
                             if (theOrder.X + (int)tankOverallStatus.theWeapons.theMainGun.theOrders >= 0 && theOrder.X + (int)tankOverallStatus.theWeapons.theMainGun.theOrders <= 1)
                                 tankOverallStatus.theWeapons.theMainGun.theOrders = (GunnerOrders)((int)theOrder.X + (int)tankOverallStatus.theWeapons.theMainGun.theOrders);
 
-                            if (tempGO == GunnerOrders.FreeFire && tankOverallStatus.theWeapons.theMainGun.theOrders != GunnerOrders.FreeFire)
+                            if (lastGunnerOrders == GunnerOrders.FreeFire && tankOverallStatus.theWeapons.theMainGun.theOrders != GunnerOrders.FreeFire)
                                 description2 = "";
 
                             break;
                         }
-                    case 2:
+                    case (int)SelectState.Command:
                         {
                             menuAlpha = new Color(new Vector4(Color.LightBlue.ToVector3(), menuAlpha.A));
                             commT.Enabled = false;
@@ -1871,13 +1871,13 @@ namespace Xbox360Game1
         {
             // The X and Z offsets are uniform in [-range, +range] around the target. They are then
             // clamped 50 units inside the heightmap and placed on the terrain height.
-            Vector3 temp = new Vector3((float)(random.NextDouble() * 2.0 * XmaxRange - XmaxRange) + target.X, 0,
+            Vector3 point = new Vector3((float)(random.NextDouble() * 2.0 * XmaxRange - XmaxRange) + target.X, 0,
                                             (float)(random.NextDouble() * 2.0 * ZmaxRange - ZmaxRange) + target.Z);
-            temp.X = MathHelper.Clamp(temp.X, 50f, heightMapInfo.heightmapWidth - 50f);
-            temp.Z = MathHelper.Clamp(temp.Z, 50f, heightMapInfo.heightmapHeight - 50f);
-            float terrainHeight = heightMapInfo.GetHeight(temp);
-            temp.Y = terrainHeight;
-            return temp;
+            point.X = MathHelper.Clamp(point.X, 50f, heightMapInfo.heightmapWidth - 50f);
+            point.Z = MathHelper.Clamp(point.Z, 50f, heightMapInfo.heightmapHeight - 50f);
+            float terrainHeight = heightMapInfo.GetHeight(point);
+            point.Y = terrainHeight;
+            return point;
         }
 
         public void MainGunStandDown(Vector3 rest)
@@ -1898,12 +1898,12 @@ namespace Xbox360Game1
 
         public void turretAquire()
         {
-            // User input sets ttc to 0. The automatic turret stays idle until 100 calls pass
+            // User input sets callsSinceUserControl to 0. The automatic turret stays idle until 100 calls pass
             // without user control.
             if (isUserControl)
-                ttc = 0;
+                callsSinceUserControl = 0;
 
-            ttc++;
+            callsSinceUserControl++;
             float d;
 
             float a = .000525f;
@@ -1962,7 +1962,7 @@ namespace Xbox360Game1
                         return;
                     }
 
-                if (!isUserControl && ttc >= 100 && targetPosition != Vector3.Zero)
+                if (!isUserControl && callsSinceUserControl >= 100 && targetPosition != Vector3.Zero)
                 {
                     CannonRotationAcceleration = (targetDownAngle * 12f) * 2f * cannonAccelerationValue;
                     TurretRotationAcceleration = targetLeftAngle * 32f * turretAccelerationValue;
@@ -2250,15 +2250,15 @@ namespace Xbox360Game1
 
                 if (ourIndex == tankIndex)
                 {
-                    Ytemp = Orientation.Backward;
-                    Ytemp.Y = 0;
-                    Ytemp.Normalize();
-                    Rtemp = Orientation.Right;
-                    Rtemp.Y = 0;
-                    Rtemp.Normalize();
+                    flatBackward = Orientation.Backward;
+                    flatBackward.Y = 0;
+                    flatBackward.Normalize();
+                    flatRight = Orientation.Right;
+                    flatRight.Y = 0;
+                    flatRight.Normalize();
                     // The player's yaw is read back from the physics body: the flattened forward
                     // axis gives the angle, and the right axis supplies the sign.
-                    Yrotation = (float)Math.Acos(Vector3.Dot(Ytemp, Vector3.Backward)) * Math.Sign(Vector3.Dot(Rtemp, Vector3.Backward));
+                    Yrotation = (float)Math.Acos(Vector3.Dot(flatBackward, Vector3.Backward)) * Math.Sign(Vector3.Dot(flatRight, Vector3.Backward));
                 }
                 // Calculate the max throttle speed based on the set throttle
                 tankController.maxThrottleSpeed = tankController.maxVelocity * (int)tankOverallStatus.theMotion.theThrottleState / (float)ThrottleState.Full;
@@ -3060,7 +3060,7 @@ namespace Xbox360Game1
                             if (ourGameObjects[collidee.ID % 100].tankOverallStatus.team != tankOverallStatus.team)
                             {
                                 if (ourGameObjects[collidee.ID % 100].tankOverallStatus.team != 0)
-                                    tankOverallStatus.theWeapons.theMainGun.targetAttacking = (int)(collidee.ID % 100);
+                                    tankOverallStatus.theWeapons.theMainGun.targetAttacking = collidee.ID % 100;
                                 enemyHits++;
                                 if (tankIndex == ourIndex)
                                     displayComm("Taking fire!");
@@ -3276,9 +3276,9 @@ namespace Xbox360Game1
 
                 #region Clear the gun to fire
 
-                // Autofire takes the machine gun only at helicopters (animal > 0) or team-0
+                // Autofire takes the machine gun only at helicopters (unitKind > 0) or team-0
                 // objects.
-                if (fireGun || (autoGun && isTargetVisible && targetIndex != -1 && (ourGameObjects[targetIndex].tankOverallStatus.animal > 0 || ourGameObjects[targetIndex].tankOverallStatus.team == 0)))
+                if (fireGun || (autoGun && isTargetVisible && targetIndex != -1 && (ourGameObjects[targetIndex].tankOverallStatus.unitKind > 0 || ourGameObjects[targetIndex].tankOverallStatus.team == 0)))
                 {
                     clearToFire = true;
                 }

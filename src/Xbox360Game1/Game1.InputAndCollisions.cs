@@ -418,7 +418,7 @@ namespace Xbox360Game1
       lock (_locker)
       {
         int team;
-        int animal;
+        int unitKind;
 
         try
         {
@@ -427,7 +427,7 @@ namespace Xbox360Game1
 
           // ourGameObjects is indexed by id directly, so id must equal the object's slot.
           team = ourGameObjects[id].tankOverallStatus.team; //assume array order - n^3 is too much!
-          animal = ourGameObjects[id].tankOverallStatus.unitKind;
+          unitKind = ourGameObjects[id].tankOverallStatus.unitKind;
 
           if (team == 0)
           {
@@ -471,11 +471,11 @@ namespace Xbox360Game1
           else
         if (team != tanks[tankIndex].tankOverallStatus.team)
           {
-            // animal 1 counts as a helo and animal 2 as a mech.
-            if ((animal == 1 && missionData.obs.EheloUnits > 0) || (animal == 2 && missionData.obs.EmechUnits > 0))
+            // unitKind 1 counts as a helo and unitKind 2 as a mech.
+            if ((unitKind == 1 && missionData.obs.EheloUnits > 0) || (unitKind == 2 && missionData.obs.EmechUnits > 0))
             {
-              if (animal == 1 && missionData.obs.EheloUnits > 0) missionData.obs.EheloUnits--;
-              if (animal == 2 && missionData.obs.EmechUnits > 0) missionData.obs.EmechUnits--;
+              if (unitKind == 1 && missionData.obs.EheloUnits > 0) missionData.obs.EheloUnits--;
+              if (unitKind == 2 && missionData.obs.EmechUnits > 0) missionData.obs.EmechUnits--;
 
 
               if (!OurContent.missionType.Contains("support")) missionData.obs.numMissionObjectives--;

@@ -1852,7 +1852,7 @@ namespace Xbox360Game1
                 // particle state 2. particlesT_Elapsed caps damageLevel at 4.
                 tankOverallStatus.theDamage.theParticlesState = (Tank.ParticleState)((int)tankOverallStatus.theDamage.damageLevel);
                 // The drive-train state is the integer product of tank state and power state
-                // divided by 3, so it depends on both enum values. If either is zero the result is
+                // divided by Running (3), so it depends on both enum values. If either is zero the result is
                 // zero. Reordering either enum changes the result.
                 tankOverallStatus.theMotion.theDriveTrainState = (Tank.MachineState)
                     ((int)tankOverallStatus.theTankState * (int)tankOverallStatus.thePowerState / (int)Tank.PowerState.Running);

@@ -52,9 +52,18 @@ namespace JigLibX.Physics
             lock (sync) return bodies.Remove(b);
         }
 
+        // Time given to Integrate and not yet stepped: the world advances in whole steps of MaxStep,
+        // so controllers, which act once a step, act as often however often Integrate is called.
+        private float unstepped;
+
         public void Integrate(float dt)
         {
             if (!(dt > 0)) return;
+            unstepped = System.Math.Min(unstepped + dt, MaxSubSteps * MaxStep);
+            int n = (int)(unstepped / MaxStep);
+            if (n == 0) return;
+            unstepped -= n * MaxStep;
+            float h = MaxStep;
             Body[] bodyArr;
             Controller[] controllerArr;
             lock (sync)
@@ -62,8 +71,6 @@ namespace JigLibX.Physics
                 bodyArr = bodies.ToArray();
                 controllerArr = controllers.ToArray();
             }
-            int n = System.Math.Min(MaxSubSteps, (int)System.Math.Ceiling(dt / MaxStep));
-            float h = System.Math.Min(dt / n, MaxStep);
             answers.Clear();
             skinIds.Clear();
             List<Contact> contacts = new List<Contact>();
